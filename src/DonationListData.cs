@@ -1,0 +1,13 @@
+using UnityEngine;
+
+public class DonationListData {
+	
+	
+	public DonationListData() {
+		
+	}
+	
+	public void LoadAndSync() {
+	
+	}
+}

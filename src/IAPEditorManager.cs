@@ -1,0 +1,8 @@
+public class IAPEditorManager : IAPManager
+{
+	public override bool IsCurrentPlatform()
+	{
+		
+		return UnityEngine.Application.isEditor;
+	}
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Adds no members; all behaviour comes from UIElementBase.
+/// </summary>
+public class UIElementTitleMenuBtn : UIElementBase
+{
+}
