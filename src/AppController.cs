@@ -389,7 +389,7 @@ public class AppController : MonoBehaviour
 	
 	public void ConsumGiftResult (MIGSInterface.Result status, int giftId)
 	{		
-		if (status == MIGSInterface.Result.SUCCESS)
+		if (status == MIGSInterface.Result.Success)
 		{
 			Dictionary<string, object> giftDict = MiniJSON.Json.Deserialize(gifts[curGiftIdx]) as Dictionary<string, object>;
 			string itemID = DMUtils.GetValueFromDict(giftDict, StoreItemData.ID_KEY, string.Empty);
@@ -496,7 +496,7 @@ public class AppController : MonoBehaviour
 				break;
 			case 4: // Gifts
 				MIGSInterface.Result result = MIGSInterface.Instance.GetGifts(out gifts);
-				if (result == MIGSInterface.Result.SUCCESS)
+				if (result == MIGSInterface.Result.Success)
 				{
 					if(gifts.Length>0)
 					{

@@ -235,7 +235,7 @@ public class Block : Matchable, IGridValue, IPoolable {
 			float hueForRange1 = bData.particleStemHue;
 			float brightnessForRange1 = bData.particleStemBrightness;
 			
-			normalParticles.setHueBrightnessOfType(ParticleTypes.Type.VeggieStem, hueForRange1, brightnessForRange1);
+			normalParticles.setHueBrightnessOfType(ParticleTypes.Type.VeggieStem, (int)hueForRange1, (int)brightnessForRange1);
 			normalParticles.play(bData.particleHue, bData.particleBrightness);
 		}
 		

@@ -613,7 +613,7 @@ public class Dog : GridCharacter
 	
 	public void playIntroAnim (string animationName)
 	{
-		subAnimator.play (animationName);
+		subAnimator.play (animationName, false);
 	}
 	
 	public void playOutro ()

@@ -507,7 +507,7 @@ public class GameData
 		set
 		{
 			playerInfo = value;
-			playerInfo.LoadDataAndSync();
+			playerInfo.LoadDataAndSync("");
 		}
 	}	
 
@@ -560,7 +560,7 @@ public class GameData
 	{
 		string[] sItemSection = null;
 		MIGSInterface.Result itemGetResult = MIGSInterface.Instance.GetStoreItems(out sItemSection);
-		if(itemGetResult != MIGSInterface.Result.SUCCESS)
+		if(itemGetResult != MIGSInterface.Result.Success)
 		{
 			notify.Warning("No store items in category " + category);
 			return null;
@@ -588,7 +588,7 @@ public class GameData
 		MIGSInterface.Result itemGetResult = MIGSInterface.Instance.GetStoreItemsWithInternalID(id, out sItemSection);
 		StoreItemData itemData = new StoreItemData();
 		// On failure this still returns a StoreItemData, not null, but it has never been loaded.
-		if(itemGetResult != MIGSInterface.Result.SUCCESS || string.IsNullOrEmpty(sItemSection))
+		if(itemGetResult != MIGSInterface.Result.Success || string.IsNullOrEmpty(sItemSection))
 		{
 			notify.Error("Store item ID not found, id = " + t.ToString());
 		}

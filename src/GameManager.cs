@@ -289,7 +289,7 @@ public class GameManager : MonoBehaviour
 		backgroundIndex = loc.mapID;
 		
 		// Used for determining which background to use and the gradient art displayed on the buttons
-		List<LevelInfoForMap> levels = GCSDataHelper.getLevelsInMap(backgroundIndex);
+		IList<LevelInfoForMap> levels = GCSDataHelper.getLevelsInMap(backgroundIndex);
 		
 		if (levels.Count > 0)
 		{

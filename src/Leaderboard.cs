@@ -176,7 +176,7 @@ public class LeaderboardData
 
         // NONE counts as success, and the returned jsons are loaded at once. The event callback
         // may later reload them.
-        if (result == MIGSInterface.Result.NONE)
+        if (result == MIGSInterface.Result.Success)
         {
             LoadData(jsons, curlevelname);
         }

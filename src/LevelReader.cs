@@ -19,6 +19,23 @@ public class LevelReader {
 		DownRight = 1 << 3
 	}
 	
+	// The level editor's cell kinds, each the GridTypes value written for it.
+	public enum BOARD_POS_TYPE {
+		VOID   = (int)LevelParser.GridTypes.Null,
+		GROUND = (int)LevelParser.GridTypes.Empty,
+		BLOCK  = (int)LevelParser.GridTypes.Block,
+		CRATE  = (int)LevelParser.GridTypes.Crate,
+		ROCK   = (int)LevelParser.GridTypes.Rock,
+		SEED_1 = (int)LevelParser.GridTypes.SeedStart,
+		SEED_2 = (int)LevelParser.GridTypes.SeedStart + 1,
+		SEED_3 = (int)LevelParser.GridTypes.SeedStart + 2,
+		RAMP   = (int)LevelParser.GridTypes.ObstacleStart + (int)ObstacleTypes.Type.Ramp,
+		SPRING = (int)LevelParser.GridTypes.ObstacleStart + (int)ObstacleTypes.Type.Spring,
+		HOLE   = (int)LevelParser.GridTypes.ObstacleStart + (int)ObstacleTypes.Type.Hole,
+		SWITCH = (int)LevelParser.GridTypes.ObstacleStart + (int)ObstacleTypes.Type.Switch,
+		MUD    = (int)LevelParser.GridTypes.ObstacleStart + (int)ObstacleTypes.Type.Mud
+	}
+	
 	LevelParser parser               = new LevelParser();
 	LevelInfoForGame levelInfo;
 	
@@ -46,7 +63,7 @@ public class LevelReader {
 	/// Online level data wins when it is present. Otherwise the XML is read from disk in the editor
 	/// or from persistent storage, and from a Resources text asset in a player build.
 	/// </summary>
-	public void loadLevelFromFile( string filename, bool isInPersistentStorage ) {
+	public void loadLevelFromFile( string filename, bool isInPersistentStorage = false ) {
 		//PROTOTYPE TEST get level data from the GCS
 		levelInfo = GCSDataHelper.getLevelInfo( filename );
 		

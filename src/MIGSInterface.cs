@@ -892,7 +892,10 @@ public abstract class MIGSInterface : MonoBehaviour
 			this.PurchaseAppStoreProductInProgress = true;
 			this.PurchaseAppStoreProductHandler = callback;
 
-			return _PurchaseAppStoreProduct(product);
+			// A purchase that did not start gets no reply, so it must not keep the lock.
+			Result result = _PurchaseAppStoreProduct(product);
+			if (result != Result.Success) PurchaseAppStoreProductInProgress = false;
+			return result;
 		}
 	}
 	protected abstract Result _PurchaseAppStoreProduct(string product);
@@ -922,7 +925,9 @@ public abstract class MIGSInterface : MonoBehaviour
 			this.RestoreAppStorePurchasesInProgress = true;
 			this.RestoreAppStorePurchasesHandler = callback;
 			
-			return _RestoreAppStorePurchases();
+			Result result = _RestoreAppStorePurchases();
+			if (result != Result.Success) RestoreAppStorePurchasesInProgress = false;
+			return result;
 		}
 	}
 	protected abstract Result _RestoreAppStorePurchases();

@@ -39,7 +39,7 @@ class MIGSInterfaceForAndroid : MIGSInterface
 	{
 		// Native data is kept in a "MIGS" folder under the app data path. serverEnvironment
 		// crosses as its int value, and version and layer are not passed on.
-		return (Result)bridge.Call<int>("init", gameID, Fabric.DMUtils.GetAppDataPath() + Path.DirectorySeparatorChar + "MIGS", (int)serverEnvironment, privateKey);
+		return (Result)bridge.Call<int>("init", gameID, DMUtils.GetAppDataPath() + Path.DirectorySeparatorChar + "MIGS", (int)serverEnvironment, privateKey);
 	}
 
 	override protected void _SetLanguageCode(string languageCode)

@@ -2,11 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Security.Cryptography;
-using Cytera.MobileNetwork;
 using Cytera.MIGS;
 using MiniJSON;
 using UnityEngine;
-using Email;
 
 /// <summary>
 /// Wraps MIGSClient and receives its callbacks through IMIGSClient. Replies to the caller are
@@ -90,8 +88,8 @@ class MIGSInterfaceForCSS : MIGSInterface, IMIGSClient
 		Dictionary<string, object> mergedProfile = new Dictionary<string, object>();
 
 		// Figure out who has the more up to date Powerups (maybe also lives)
-		uint localTimeStamp = Fabric.DMUtils.GetUintValueFromDict(localProfile, "powerupsTimeStamp", 0);
-		uint serverTimeStamp = Fabric.DMUtils.GetUintValueFromDict(serverProfile, "powerupsTimeStamp", 0);
+		uint localTimeStamp = DMUtils.GetUintValueFromDict(localProfile, "powerupsTimeStamp", 0);
+		uint serverTimeStamp = DMUtils.GetUintValueFromDict(serverProfile, "powerupsTimeStamp", 0);
 		// A missing timestamp reads as 0. Equal timestamps count as local, so ties keep the local
 		// powerups.
 		bool localIsMoreRecent = localTimeStamp >= serverTimeStamp;		// could the times be the same?
@@ -398,7 +396,7 @@ class MIGSInterfaceForCSS : MIGSInterface, IMIGSClient
 	override protected string _GetGifts()
 	{
 		// Currently we don't use this. We just return null and don't give away anything.
-		return "0::";
+		return "0::" + clientInstance.getGifts();
 	}
 
 	override protected Result _ConsumeGift(int giftId)

@@ -259,7 +259,7 @@ class MIGSInterfaceForEditor : MIGSInterface
         List< object >  list = (List< object >) dictObj;
         foreach (object  list_elem in list ) {
             var dict = (Dictionary<string,System.Object>)list_elem;
-            var storeItemID = Fabric.DMUtils.GetValueFromDict(dict, StoreItemData.ID_KEY, string.Empty);
+            var storeItemID = DMUtils.GetValueFromDict(dict, StoreItemData.ID_KEY, string.Empty);
 			if (internalID == storeItemID ) {
 			    return "0::"+Json.Serialize(dict);
             }

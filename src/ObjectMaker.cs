@@ -243,7 +243,7 @@ public class ObjectMaker : MonoBehaviour {
         }
 		newFence.name = fenceTypeName + name;
 		
-		if( fenceType == Fence.FenceTypes.Outer )
+		if( fenceType == Fence.FenceTypes.Perimeter )
         {
 			newFence.transform.parent = outerFenceHandle;
 		}

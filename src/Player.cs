@@ -695,7 +695,7 @@ public class Player : GridCharacter {
 
     public override void notifyRoundComplete(BaseGameState.WinLoseTypes winLoseType) {
         base.notifyRoundComplete(winLoseType);
-        if(winLoseType == BaseGameState.WinLoseTypes.WIN) {
+        if(winLoseType == BaseGameState.WinLoseTypes.Win) {
 			if(Fabric.EventManager.Instance != null) {
 				Fabric.EventManager.Instance.PostEvent("Rabbit/Win");
 			}

@@ -487,7 +487,7 @@ public class StoreItemData
         string itemJsonString = string.Empty;
         MIGSInterface.Result result = MIGSInterface.Instance.GetStoreItemsWithInternalID(internalID,out itemJsonString);
         // Returns null when the lookup fails or returns no JSON.
-        if(result != MIGSInterface.Result.SUCCESS || string.IsNullOrEmpty(itemJsonString))
+        if(result != MIGSInterface.Result.Success || string.IsNullOrEmpty(itemJsonString))
         {
             notify.Error(result.ToString());
             return null;
@@ -553,7 +553,7 @@ public class StoreItemData
 
         List<string> theIds = new List<string>();
         string[] allStoreItems;
-        if (MIGSInterface.Instance.GetStoreItems(out allStoreItems) == MIGSInterface.Result.SUCCESS)
+        if (MIGSInterface.Instance.GetStoreItems(out allStoreItems) == MIGSInterface.Result.Success)
         {
             foreach (string itemId in allStoreItems)
             {

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Wellezo.Core.Util;
 
 // System manager - Manages all the processes and services that are offered to be managed by the OS, and provide information about the device
 public class SystemManager

@@ -1,4 +1,4 @@
-using FacebookSELLARIA;
+using static FacebookSELLARIA;
 using UnityEngine;
 
 public class UIAskFriendItem : MonoBehaviour

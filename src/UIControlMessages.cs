@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 public class UIControlMessages : UIControlBase
 {
-	public UIControlMessages Instance;
+	public static UIControlMessages Instance;
 		
 	public UIElementMessageList list;
 	public UIElementScrollBar scrollBar;	

@@ -16,7 +16,7 @@ public class UIControlPresentInGame : UIControlPresentBase {
 	public override void EnableUI(System.Collections.Generic.Dictionary<string, string> propertyList = null) {
 		base.EnableUI();
 		if (powerupUI) {
-			powerupUI.controllerInit();
+			powerupUI.controllerInit(null);
 		}
 		// Slot positions are read while the presenter is shown, so icons aim at where the slots
 		// sit when presented. It is dismissed again until presentPowerups.

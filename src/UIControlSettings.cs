@@ -143,7 +143,7 @@ public class UIControlSettings : UIControlBase
 	/// </summary>
 	public void RestoreAppStorePurchasesResult(MIGSInterface.Result status, string internalId)
 	{
-		if (status != MIGSInterface.Result.SUCCESS) {
+		if (status != MIGSInterface.Result.Success) {
 			notify.Error("Restoring purchased itemID MIGS failed = " + internalId + " error =" + status.ToString());
 			return;
 		}
@@ -209,7 +209,7 @@ public class UIControlSettings : UIControlBase
 		if (supportEmail != "") {
 			MIGSInterface.Result result = MIGSInterface.Instance.EmailSupport("\"Stack Rabbit\" Support", "");
 			// On failure the countdown is not started.
-			if (result != MIGSInterface.Result.SUCCESS) {
+			if (result != MIGSInterface.Result.Success) {
 				//error
 				notify.Info("MailComposerNotAvailable");
 				Dictionary<string, string> plist = new Dictionary<string, string>();

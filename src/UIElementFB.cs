@@ -172,7 +172,7 @@ public class UIElementFB : UIElementBase
     void SignedInHandler(FacebookSELLARIA.LoginResult result)
     {
         isClicked = false;
-        if (result == FacebookSELLARIA.LoginResult.SUCCESS)
+        if (result == FacebookSELLARIA.LoginResult.Success)
         {
             // On success outside Android, unless sign-in started from the main menu or settings,
             // go to the main menu. That path skips the success callback and the title refresh

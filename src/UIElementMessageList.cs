@@ -8,7 +8,7 @@ using System.Collections.Generic;
 
 using UnityEngine;
 
-using FacebookSELLARIA;
+using static FacebookSELLARIA;
 
 /// <summary>
 /// Inbox list. It fills the grid with the player's messages and trims SEND_ENERGY gifts so the list

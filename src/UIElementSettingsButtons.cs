@@ -1,6 +1,6 @@
 using UnityEngine;
 
-using FacebookSELLARIA;
+using static FacebookSELLARIA;
 
 public class UIElementSettingsButtons : UIElementBase
 {

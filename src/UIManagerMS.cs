@@ -1161,7 +1161,7 @@ public class UIManagerMS : MonoBehaviour
         Instance.GoToScreen(ScreenType.ST_PromptMedium, true, properties);
     }
 
-    public static bool CheckInternetAndPrompt(bool popscreen)
+    public static bool CheckInternetAndPrompt(bool popscreen = false)
     {
         // Only NotReachable counts as offline. Any other reachability is treated as online.
         if (Application.internetReachability == NetworkReachability.NotReachable)

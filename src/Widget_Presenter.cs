@@ -119,7 +119,7 @@ public class Widget_Presenter : MonoBehaviour
         
 	}
 	
-    public void present(bool instant, float duration = -1f) {
+    public void present(bool instant = false, float duration = -1f) {
  		
 		this._init();
 		
@@ -133,7 +133,7 @@ public class Widget_Presenter : MonoBehaviour
         
         _setupAnimation(instant, duration, this.originalPosition);
     }
-    public void dismiss(bool instant, float duration = -1f) {
+    public void dismiss(bool instant = false, float duration = -1f) {
 		
 		this._init();
 		

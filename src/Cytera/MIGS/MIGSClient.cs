@@ -117,16 +117,16 @@ namespace Cytera.MIGS {
 		private string kDevelopmentServerUrl = "https://int.api.example/dev/mobile/migs";
 		private string kDevelopmentServerAuthHeader = "<DEVELOPMENT_AUTH_HEADER>";
 
-		private string kQALoadServerUrl = "https://int.api.example/qa/mobile/migs/v1";
+		private string kQALoadServerUrl = "https://int.api.example/qa/mobile/migs";
 		private string kQALoadServerAuthHeader = "<QA_LOAD_AUTH_HEADER>";
 
-		private string kQAFunctionalServerUrl = "https://int.api.example/qafunc/mobile/migs/v1";
+		private string kQAFunctionalServerUrl = "https://int.api.example/qafunc/mobile/migs";
 		private string kQAFunctionalServerAuthHeader = "<QA_FUNCTIONAL_AUTH_HEADER>";
 
 		private string kStagingServerUrl = "https://stage.api.example/stage/mobile/migs";
 		private string kStagingServerAuthHeader = "<STAGING_AUTH_HEADER>";
 
-		private string kProductionServerUrl = "https://api.example/mobile/migs/v1";
+		private string kProductionServerUrl = "https://api.example/mobile/migs";
 		private string kProductionServerAuthHeader = "<PRODUCTION_AUTH_HEADER>";	
 
 		/// <summary>
@@ -1435,6 +1435,9 @@ namespace Cytera.MIGS {
 				errorCode = kErrorCodeInvalidParameters;				
 				break;
 			}
+			// A server named in the settings takes the place of the environment's URL.
+			if (Settings.GetString("migs-server-url", "") != "")
+				mServerUrl = Settings.GetString("migs-server-url", "") + "/" + kServerVersion + "/";
 				
 			if (privateKey != null) 
 			{
@@ -3405,7 +3408,7 @@ namespace Cytera.MIGS {
 
 						MIGSUtils.debugLog("cached friends JSON=" + jsonString);
 
-						friendsArray = MIGSMiniJsonExtensions.dictionaryListFromMIGSJson(jsonString);
+						friendsArray = MIGSUtils.getListFromDictionary(MIGSMiniJsonExtensions.dictionaryFromMIGSJson(jsonString), "friends");
 					}
 					else {
 						MIGSUtils.errorLog("_parseGetFriendsResponse error: couldn't find " + cacheFileName);

@@ -4,7 +4,6 @@ using System.Text;
 using System.Security.Cryptography;
 using System.Text.RegularExpressions;
 using UnityEngine;
-using Fabric.Core;
 
 namespace Cytera.MIGS
 {

@@ -117,6 +117,9 @@ namespace com.cytera.mobile.gcs
 					headerKey = " FD <PRODUCTION_API_KEY>";
 					break;
 			}
+			// A server named in the settings takes the place of the environment's URL.
+			if (Settings.GetString("gcs-server-url", "") != "")
+				baseURL = Settings.GetString("gcs-server-url", "");
 			lastUpdatedURL =  baseURL + "lastupdated/" + applicationName;
 			// "live" is always requested. Each listed data status adds another propertyStatus
 			// parameter; for example, DevFeat and Hotfix give

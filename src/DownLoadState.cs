@@ -1,0 +1,7 @@
+public enum DownLoadState
+{
+	NotStarted,
+	Downloading,
+	Success,
+	Failed
+}

@@ -1,0 +1,1 @@
+public delegate void GCSEventHandler(bool success, string result);

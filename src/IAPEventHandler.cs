@@ -1,0 +1,1 @@
+public delegate void IAPEventHandler(string result, IAPReturnCode code);

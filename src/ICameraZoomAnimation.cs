@@ -1,0 +1,5 @@
+// Told by CameraZoomAnimation when a zoom ends.
+public interface ICameraZoomAnimation
+{
+	void CameraZoomAnimationFinished();
+}

@@ -1,0 +1,5 @@
+// The screen controller that UIElementGatingDisplay tells when its display ends.
+public interface IGatingDisplayInterface
+{
+	void gateDisplayFinished();
+}

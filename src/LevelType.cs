@@ -1,0 +1,11 @@
+public enum LevelType
+{
+	SCORE,
+	CRATE,
+	ORDER,
+	RECIPE,
+	BOSSBATTLE,
+	BONUS,
+	LETTERS,
+	POSTCARD
+}

@@ -1,0 +1,5 @@
+public enum MIGSEvent
+{
+	ProfileDataChanged,
+	GET_LEADERBOARD
+}

@@ -1,0 +1,1 @@
+public delegate void OverstackCallback(bool intro);

@@ -1,0 +1,4 @@
+public enum PurchaseCurrencyType
+{
+	RealMoney
+}

@@ -1,0 +1,1 @@
+public delegate void RecipeCallback(int amount, int[] matchIndices);

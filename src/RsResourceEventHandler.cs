@@ -1,0 +1,1 @@
+public delegate void RsResourceEventHandler(string inURL, UtAsyncEvent inEvent, object inObject);

@@ -1,0 +1,3 @@
+using UnityEngine;
+
+public delegate void ScoreNotificationComplete(int amount, Vector3 direction, bool showBlink);

@@ -1,0 +1,4 @@
+// The channel a playing SnISound returns.
+public interface SnIChannel
+{
+}

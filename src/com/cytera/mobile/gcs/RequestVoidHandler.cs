@@ -1,0 +1,6 @@
+using System;
+
+namespace com.cytera.mobile.gcs
+{
+	public delegate void RequestVoidHandler(EventArgs args);
+}

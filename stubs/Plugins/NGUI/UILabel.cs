@@ -1,0 +1,5 @@
+// Replacement of NGUI: UILabel.
+public class UILabel : UIWidget
+{
+	public string text = "";
+}
