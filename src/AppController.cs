@@ -411,7 +411,7 @@ public class AppController : MonoBehaviour
 		
 		if(curGiftIdx < gifts.Length)
 		{
-			MIGSInterface.Instance.ConsumeGift(curGiftIdx, ConsumGiftResult);
+			MIGSInterface.Instance.ConsumeGift(DMUtils.GetIntValueFromDict(MiniJSON.Json.Deserialize(gifts[curGiftIdx]) as Dictionary<string, object>, "giftId", 0), ConsumGiftResult);
 		}else{
 			NextPrompt("NextGift");
 		}

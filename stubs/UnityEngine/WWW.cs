@@ -13,7 +13,7 @@ namespace UnityEngine
 {
 	public class WWW : IDisposable
 	{
-		static readonly HttpClient client = new HttpClient();
+		static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
 
 		readonly CancellationTokenSource cancel = new CancellationTokenSource();
 		volatile bool done;
@@ -35,7 +35,9 @@ namespace UnityEngine
 		{
 			this.url = url;
 			threadPriority = ThreadPriority.Normal;
-			Task.Run(() => Fetch(postData, headers));
+			// The reply is in before the constructor returns, so the frame loop (which runs at game time,
+			// not wall time) never outpaces the server.
+			Task.Run(() => Fetch(postData, headers)).Wait();
 		}
 
 		static Dictionary<string, string> ToDictionary(Hashtable headers)
