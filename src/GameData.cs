@@ -150,7 +150,7 @@ public class GCSDataHelper
 
 		// Sorted ascending by the order field, so list positions, not order values, are the node
 		// indices used below.
-		list.Sort((LevelInfoForMap x, LevelInfoForMap y) => (x.order < y.order) ? -1 : 1);
+		list.Sort((LevelInfoForMap x, LevelInfoForMap y) => x.order.CompareTo(y.order));
 
 		// Once gate ticket data is loaded, it replaces every per-entry gateTicketStoreID. A node
 		// with no gate entry is set to empty even if the map data gave one.

@@ -2243,4 +2243,44 @@ public class Grid : MonoBehaviour
         }
         staticGridShadowMesh.colors32 = staticGridShadowMeshColors;
     }
+
+    /// <summary>
+    /// The board cell under a screen position, seen through the game camera in use (camera 1
+    /// while a powerup has moved there, else camera 0). The ray is met with the level plane of
+    /// each cell; a cell counts when the point lies within its half-width (cells are 2 apart).
+    /// </summary>
+    public bool reportTouch(Vector2 screenPos, out Vector2 cell)
+    {
+        cell = Vector2.zero;
+        Camera cam = gameManager.getGameCamera(0);
+        Camera second = gameManager.getGameCamera(1);
+        if (!cam.enabled && second.enabled)
+        {
+            cam = second;
+        }
+        Ray ray = cam.ScreenPointToRay(screenPos);
+        float bestDistance = 1.0f;
+        bool found = false;
+        for (int c = 0; c < cols; ++c)
+        {
+            for (int r = 0; r < rows; ++r)
+            {
+                Vector3 pos = getPositionAt(c, r);
+                Plane plane = new Plane(Vector3.up, pos);
+                float enter;
+                if (plane.Raycast(ray, out enter))
+                {
+                    Vector3 hit = ray.GetPoint(enter);
+                    float distance = Mathf.Max(Mathf.Abs(hit.x - pos.x), Mathf.Abs(hit.z - pos.z));
+                    if (distance <= bestDistance)
+                    {
+                        bestDistance = distance;
+                        cell = new Vector2(c, r);
+                        found = true;
+                    }
+                }
+            }
+        }
+        return found;
+    }
 }

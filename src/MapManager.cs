@@ -57,6 +57,11 @@ public class MapManager : MonoBehaviour
 		{
 			inputManager = FindObjectOfType(typeof(InputManager)) as InputManager;
 		}
+		// Node templates not set on the object come from their own prefabs.
+		levelNodeReference = levelNodeReference ?? Resources.Load(MAP_PREFAB_PATH + "LevelNode") as GameObject;
+		letterReference = letterReference ?? Resources.Load(MAP_PREFAB_PATH + "LetterNode") as GameObject;
+		gateReference = gateReference ?? Resources.Load(MAP_PREFAB_PATH + "Gate") as GameObject;
+		presentReference = presentReference ?? Resources.Load(MAP_PREFAB_PATH + "MapPresent") as GameObject;
 		// The camera keeps its starting offset from the ground point it looks at.
 		Ray view = new Ray(cameraInMap.transform.position, cameraInMap.transform.forward);
 		float enter = 0f;
@@ -127,7 +132,6 @@ public class MapManager : MonoBehaviour
 
 	public void HideMap()
 	{
-		StopAllCoroutines();
 		gameObject.SetActive(false);
 	}
 

@@ -50,6 +50,13 @@ namespace UnityEngine
 			return (GameObject)Cloner.Clone(template, true);
 		}
 
+		// The scene's own objects, written in the view format in a file outside Resources (the start's main scene).
+		public static GameObject LoadFileIntoScene(string file)
+		{
+			GameObject template = new PrefabReader(file, System.IO.Path.GetFileNameWithoutExtension(file)).Read(System.IO.File.ReadAllText(file));
+			return (GameObject)Cloner.Clone(template, true);
+		}
+
 		// What Application.LoadLevel does to the scene: every root not kept by DontDestroyOnLoad goes.
 		public static void UnloadLevel()
 		{

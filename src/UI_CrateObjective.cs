@@ -1,0 +1,5 @@
+/// <summary>
+/// Deck with one card counting the crates still to clear; its crate icon is set in the view.
+/// </summary>
+public class UI_CrateObjective : UI_ObjectiveDeck {
+}
