@@ -1,13 +1,12 @@
-// The main scene's objects, as the engine player would load them: the managers the code finds
-// through Instance, FindObjectOfType or inspector fields.
+// The main scene's objects (host/MainScene.prefab, in the view format), as the engine player loads them.
+using System;
+using System.IO;
 using UnityEngine;
 
 public static class MainScene
 {
-	public static void Create()
+	public static GameObject Create()
 	{
-		GameObject cameraObject = new GameObject("Main Camera");
-		cameraObject.tag = "MainCamera";
-		cameraObject.AddComponent<Camera>();
+		return EngineLoop.LoadFileIntoScene(Path.Combine(AppContext.BaseDirectory, "MainScene.prefab"));
 	}
 }

@@ -7,7 +7,7 @@ public static class Program
 	public static int Main(string[] args)
 	{
 		string dataDir = args.Length > 0 ? args[0] : Path.Combine(Environment.CurrentDirectory, ".gamedata");
-		Player player = new Player(dataDir, Console.Out);
+		HostPlayer player = new HostPlayer(dataDir, Console.Out);
 		player.Boot();
 		string line;
 		while ((line = Console.ReadLine()) != null)

@@ -7,25 +7,42 @@ using System.IO;
 using System.Reflection;
 using UnityEngine;
 
-public class Player
+public class HostPlayer
 {
 	public const float DeltaTime = 1f / 30f;
 	readonly string dataDir;
 	readonly TextWriter output;
 
-	public Player(string dataDir, TextWriter output)
+	public HostPlayer(string dataDir, TextWriter output)
 	{
 		this.dataDir = dataDir;
 		this.output = output;
 	}
 
-	public void Boot()
+	public const int ServerPort = 18080;
+	ServerStandIn server;
+	bool ownsServer;
+
+	// Starts the server stand-in (unless one is given) and the main scene, as the installed app starts.
+	public void Boot(ServerStandIn runningServer = null)
 	{
-		Directory.CreateDirectory(dataDir);
+		ownsServer = runningServer == null;
+		server = runningServer ?? ServerStandIn.Start(ServerPort);
+		InstallPackage();
 		EngineLoop.Reset();
 		Application.SetDataPath(dataDir);
 		MainScene.Create();
 		EngineLoop.RunFrame(DeltaTime);
+	}
+
+	// What the app's install puts in its data folder: the MIGS folder with the factory profile.
+	void InstallPackage()
+	{
+		string migs = Path.Combine(dataDir, "MIGS");
+		Directory.CreateDirectory(migs);
+		string factory = Path.Combine(migs, "factory_profile.json");
+		if (!File.Exists(factory))
+			File.Copy(Path.Combine(AppContext.BaseDirectory, "Resources", "MIGS", "factory_profile.json"), factory);
 	}
 
 	// Runs one input line; false when the line ends the session.
@@ -69,6 +86,8 @@ public class Player
 	{
 		EngineLoop.SendToAll("OnApplicationPause", true);
 		EngineLoop.RunFrame(DeltaTime);
+		if (ownsServer)
+			server.Stop();
 	}
 
 	// The tap NGUI's camera delivers on the active object NAME; the one on the top screen wins.
