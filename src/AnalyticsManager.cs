@@ -186,7 +186,7 @@ public class AnalyticsManager : MonoBehaviour
 		string parameters = GetBaseParameters();
 		parameters += ",currency," + currency;
 		parameters += ",locale," + locale;
-		parameters += ",amount_paid," + (-amountPaid).ToString();
+		parameters += ",amount_paid," + (amountPaid).ToString();
 		parameters += ",type," + type;
 		parameters += ",subtype," + subtype;
 		parameters += ",context," + context;

@@ -18,14 +18,14 @@ public class BoxManager
 	private const string BOX_AUTH_TOKEN_KEY = "box_auth_token";
 	private const string BOX_AUTH_TOKEN_REFRESH_KEY = "box_auth_refresh_token";
 
-	private const string LOGIN_FORMAT = "https://cytera.box.com/api/oauth2/authorize?response_type=code&client_id={0}&redirect_uri={1}";
-	private const string GET_TOKEN_URL = "https://cytera.box.com/api/oauth2/token";
-	private const string REFRESH_TOKEN_URL = "https://cytera.box.com/api/oauth2/token";
+	private static readonly string LOGIN_FORMAT = _url("https://cytera.box.com/api/oauth2/authorize?response_type=code&client_id={0}&redirect_uri={1}");
+	private static readonly string GET_TOKEN_URL = _url("https://cytera.box.com/api/oauth2/token");
+	private static readonly string REFRESH_TOKEN_URL = _url("https://cytera.box.com/api/oauth2/token");
 
-	private const string FOLDER_CONTENT_FORMAT 	= "https://api.box.com/2.0/folders/{0}";
-	private const string FILE_CONTENT_FORMAT	= "https://api.box.com/2.0/files/{0}/content";
-	private const string FILE_UPLOAD_FORMAT 	= "https://upload.box.com/api/2.0/files/content";
-	private const string FILE_UPDATE_FORMAT 	= "https://upload.box.com/api/2.0/files/{0}/content";
+	private static readonly string FOLDER_CONTENT_FORMAT 	= _url("https://api.box.com/2.0/folders/{0}");
+	private static readonly string FILE_CONTENT_FORMAT	= _url("https://api.box.com/2.0/files/{0}/content");
+	private static readonly string FILE_UPLOAD_FORMAT 	= _url("https://upload.box.com/api/2.0/files/content");
+	private static readonly string FILE_UPDATE_FORMAT 	= _url("https://upload.box.com/api/2.0/files/{0}/content");
 
 	private string _clientID = string.Empty;
 	private string _clientSECRET = string.Empty;
@@ -386,6 +386,12 @@ public class BoxManager
 	#endregion
 
 	#region private helpers
+	// The setting box-server-url, when set, takes the place of the cloud hosts; the path stays.
+	private static string _url(string url){
+		string server = Settings.GetString("box-server-url", "");
+		return server == "" ? url : server + url.Substring(url.IndexOf('/', 8));
+	}
+
 	/// <summary>
 	/// Uses the client id and secret from the last login or refreshAuthCode call. On failure it
 	/// only logs, and the previous token values are kept.

@@ -284,7 +284,7 @@ public class BurstlyAndroidManager : BurstlyManager {
     	string descr = string.Empty;
     	string method = string.Empty;
     	// Messages take the form "description|type", where type is a flag from 1 to 128. int.Parse
-    	// throws if the part after '|' is not an integer. Unknown types leave method empty.
+    	// throws if the part after '|' is not an integer. The event goes on to this object as method(descr).
     	string[] typestring = msg.Split(new char[]{'|'});
     	if(typestring.Length == 2)
     	{
@@ -322,6 +322,7 @@ public class BurstlyAndroidManager : BurstlyManager {
 	        	default:
 	        		break;
 	        }
+			SendMessage(method, descr, SendMessageOptions.DontRequireReceiver);
     	}
 		else if(msg == "FAILED")
 		{

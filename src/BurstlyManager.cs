@@ -1,9 +1,7 @@
 using UnityEngine;
 
-/// <summary>
-/// Base of the platform ad managers. The subclass whose IsCurrentPlatform is true becomes the
-/// single persistent Instance; Init then creates the placements of its platform's zones.
-/// </summary>
+// Base of the platform ad managers. The subclass whose IsCurrentPlatform is true becomes the
+// single persistent Instance; Init then creates the placements of its platform's zones.
 public class BurstlyManager : MonoBehaviour
 {
 	// Placement name of the offer wall; it is not one of the BurstlyZoneID zones.
@@ -11,10 +9,8 @@ public class BurstlyManager : MonoBehaviour
 
 	public static BurstlyManager Instance = null;
 
-	/// <summary>
-	/// Makes the platform managers stand aside so the editor manager takes over. It must be set
-	/// before Awake runs.
-	/// </summary>
+	// Makes the platform managers stand aside so the editor manager takes over. It must be set
+	// before Awake runs.
 	public static bool ForceUseEditor = false;
 
 	// General kill switch, set from the game parameter DISABLE_BURSTLY.
@@ -84,9 +80,7 @@ public class BurstlyManager : MonoBehaviour
 		}
 	}
 
-	/// <summary>
-	/// Creates the banner and interstitial placements of every zone.
-	/// </summary>
+	// Creates the banner and interstitial placements of every zone.
 	public virtual void Init()
 	{
 		AddBannerZone(BurstlyZoneID.icon_banner, zoneIDs[(int)BurstlyZoneID.icon_banner]);

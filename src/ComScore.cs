@@ -1,9 +1,7 @@
 using UnityEngine;
 
-/// <summary>
-/// Audience measurement: hands the app context and the account keys to the native comScore
-/// library once at start. Only the Android player has the library.
-/// </summary>
+// Audience measurement: hands the app context and the account keys to the native comScore
+// library once at start. Only the Android player has the library.
 public static class ComScore
 {
 	private const string kCustomerC2 = "YOUR_COMSCORE_C2";

@@ -1,10 +1,8 @@
 using System.IO;
 using UnityEngine;
 
-/// <summary>
-/// Downloads the font bundle of a language whose glyphs the built-in font lacks (see
-/// SystemManager.GetLocalizedBundleName) and keeps it as a file, which SysFontText then loads.
-/// </summary>
+// Downloads the font bundle of a language whose glyphs the built-in font lacks (see
+// SystemManager.GetLocalizedBundleName) and keeps it as a file, which SysFontText then loads.
 public class DownloadManagerFont : DownloadManager
 {
 	public class FontData
@@ -46,9 +44,7 @@ public class DownloadManagerFont : DownloadManager
 		return data;
 	}
 
-	/// <summary>
-	/// Makes an already downloaded font the loaded one; false when it must be downloaded first.
-	/// </summary>
+	// Makes an already downloaded font the loaded one; false when it must be downloaded first.
 	public static bool CheckAndLoadFont()
 	{
 		FontData data = GetFontData();
@@ -75,9 +71,7 @@ public class DownloadManagerFont : DownloadManager
 		StartDownload(ui, handler, GetFontData()._BundleName);
 	}
 
-	/// <summary>
-	/// The downloaded bytes are saved as the font file; a failed save counts as a failed download.
-	/// </summary>
+	// The downloaded bytes are saved as the font file; a failed save counts as a failed download.
 	public override void OnDownloadSucccess(object inObject)
 	{
 		byte[] bytes = inObject as byte[];

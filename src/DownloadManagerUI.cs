@@ -1,9 +1,7 @@
 using UnityEngine;
 
-/// <summary>
-/// Downloads the high-resolution UI bundle for screens large enough to need it. The downloaded
-/// bundle stays loaded in ResourceManager, and the saved version marks it as present.
-/// </summary>
+// Downloads the high-resolution UI bundle for screens large enough to need it. The downloaded
+// bundle stays loaded in ResourceManager, and the saved version marks it as present.
 public class DownloadManagerUI : DownloadManager
 {
 	public static DownloadManagerUI Instance = null;

@@ -1,18 +1,14 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-/// <summary>
-/// The game's Facebook behaviour over FacebookSELLARIA: signs in, then fetches the player's own
-/// info (linked to the MIGS profile) and the friend list that names leaderboard rows.
-/// </summary>
+// The game's Facebook behaviour over FacebookSELLARIA: signs in, then fetches the player's own
+// info (linked to the MIGS profile) and the friend list that names leaderboard rows.
 public static class FBBHVRManager
 {
 	private static Notify notify = new Notify(typeof(FBBHVRManager).Name);
 
-	/// <summary>
-	/// Set while a sign-in leaves the app for Facebook, so the resume it causes is not taken as a
-	/// fresh return to the game.
-	/// </summary>
+	// Set while a sign-in leaves the app for Facebook, so the resume it causes is not taken as a
+	// fresh return to the game.
 	public static bool isCalled = false;
 
 	public static FacebookSELLARIA.UserInfo myInfo = new FacebookSELLARIA.UserInfo(string.Empty, string.Empty);
@@ -20,9 +16,7 @@ public static class FBBHVRManager
 	// Null until the friend list has been fetched.
 	public static List<FacebookSELLARIA.UserInfo> friendsInfo = null;
 
-	/// <summary>
-	/// The callback gets the sign-in result once the player's own info has been asked for.
-	/// </summary>
+	// The callback gets the sign-in result once the player's own info has been asked for.
 	public static void Login(string location, FacebookSELLARIA.DelegateLogInResult callback)
 	{
 		isCalled = true;
@@ -82,9 +76,7 @@ public static class FBBHVRManager
 		});
 	}
 
-	/// <summary>
-	/// An unknown id gives an empty name.
-	/// </summary>
+	// An unknown id gives an empty name.
 	public static string GetFriendName(string fbId)
 	{
 		if (friendsInfo != null)
@@ -100,10 +92,8 @@ public static class FBBHVRManager
 		return string.Empty;
 	}
 
-	/// <summary>
-	/// A picture the engine could not decode comes back as a tiny error texture (8x8 or less);
-	/// a real profile picture is at least 50 pixels a side.
-	/// </summary>
+	// A picture the engine could not decode comes back as a tiny error texture (8x8 or less);
+	// a real profile picture is at least 50 pixels a side.
 	public static bool IsValidFBPhoto(Texture photo)
 	{
 		return photo != null && photo.width > 8 && photo.height > 8;

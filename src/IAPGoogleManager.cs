@@ -118,6 +118,11 @@ public class IAPGoogleManager : IAPManager
 		}
 		if ( restoringPurchases && restoreOneItemCallback != null )
 		{
+			// Nothing owned: one empty answer ends the restore, so MIGS releases its restore lock.
+			if ( purchases.Count == 0 )
+			{
+				restoreOneItemCallback( "7::" );
+			}
 			foreach ( GooglePurchase recpt in purchases )
 			{
 				string appStorePurchasedProductId = recpt.productId;
@@ -267,7 +272,7 @@ public class IAPGoogleManager : IAPManager
 
 		// If this is a MIGS internal/custom item ID, convert it to the Google SKU
 		// so the purchase will occur
-		GoogleSkuInfo googleSku = appStoreSkus.Find( item => item.productId == code );
+		GoogleSkuInfo googleSku = appStoreSkus?.Find( item => item.productId == code );
 		if ( googleSku==null )
 		{
 			StoreItemData storeItemData;

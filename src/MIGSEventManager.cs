@@ -1,9 +1,6 @@
 using UnityEngine;
 
-/// <summary>
-/// Lives on the __MIGS object beside the MIGS service and passes MIGS replies that arrive later
-/// (the friends leaderboard) to whoever registered for them.
-/// </summary>
+// On the __MIGS object beside the MIGS service: passes later MIGS replies (the friends leaderboard) to the registered handlers.
 public class MIGSEventManager : MonoBehaviour
 {
 	public delegate void MIGSEventHandler(MIGSEvent evn, object data);
@@ -28,9 +25,7 @@ public class MIGSEventManager : MonoBehaviour
 		migsEvent -= handler;
 	}
 
-	/// <summary>
-	/// Gets the raw "code::payload" leaderboard reply.
-	/// </summary>
+	// The raw "code::payload" leaderboard reply.
 	public void _GetLeaderboardHandler(string message)
 	{
 		if (migsEvent != null)
@@ -39,10 +34,7 @@ public class MIGSEventManager : MonoBehaviour
 		}
 	}
 
-	/// <summary>
-	/// The store items of a category (all for an empty one), one JSON string each: the server's
-	/// list as last cached, or the store shipped with the game while none is cached yet.
-	/// </summary>
+	// A category's store items (all for ""), one JSON each: the server's cached list, else the shipped store.
 	public static string[] LoadStoreItemsToStringsByCategory(string category)
 	{
 		string[] items;

@@ -395,7 +395,6 @@ class MIGSInterfaceForCSS : MIGSInterface, IMIGSClient
 
 	override protected string _GetGifts()
 	{
-		// Currently we don't use this. We just return null and don't give away anything.
 		return "0::" + clientInstance.getGifts();
 	}
 

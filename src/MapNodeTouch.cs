@@ -18,7 +18,8 @@ public class MapNodeTouch : MonoBehaviour, IInputHandler
 	private MonoBehaviour panCallbackObj;
 	private string panCallbackMethod;
 
-	private void Start()
+	// Registered while the map is shown: a level's swipe controls clear the handlers meanwhile.
+	private void OnEnable()
 	{
 		inputManager = MapManager.Instance.inputManager;
 		if (inputManager != null)
@@ -27,8 +28,9 @@ public class MapNodeTouch : MonoBehaviour, IInputHandler
 		}
 	}
 
-	private void OnDestroy()
+	private void OnDisable()
 	{
+		fingerID = -2;
 		if (inputManager != null)
 		{
 			inputManager.unregisterHandler(this);

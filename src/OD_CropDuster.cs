@@ -209,6 +209,7 @@ public class OD_CropDuster : OnDemandPowerup
         {
             //otherwise the crop duster is just an instantaneous powerup
             this._shuffleBoard();
+            this.powerupFinished();
         }
     }
 

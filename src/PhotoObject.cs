@@ -1,9 +1,7 @@
 using UnityEngine;
 
-/// <summary>
-/// A friend's profile picture on a 3D card. The picture comes from the photo cache, or is
-/// downloaded when asked to update or when it is not cached yet.
-/// </summary>
+// A friend's profile picture on a 3D card. The picture comes from the photo cache, or is
+// downloaded when asked to update or when it is not cached yet.
 public class PhotoObject : MonoBehaviour
 {
 	public Renderer photoMesh;

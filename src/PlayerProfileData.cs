@@ -448,7 +448,7 @@ public class PlayerProfileData : ProfileData
         {
             return false;
         }
-        return (purchaseData != string.Empty || facebookID != string.Empty || Progress.GetProgress() <= nonePlayerLavel);
+        return (purchaseData != string.Empty || (facebookID != string.Empty && facebookID != "N/A") || Progress.GetProgress() <= nonePlayerLavel);
     }
 
     public void UpdatePurchaseData(string itemID, int amount)

@@ -2,11 +2,9 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
-/// <summary>
-/// Loads resources by URL through WWWProcess and keeps each loaded one until Unload. Handlers get
-/// COMPLETE with the object for the asked type (IMAGE a Texture, TEXT_ASSET and XML the text,
-/// ASSET_BUNDLE an AssetBundle, AUDIO an AudioClip, NONE and MOVIE the bytes), or ERROR with null.
-/// </summary>
+// Loads resources by URL through WWWProcess and keeps each loaded one until Unload. Handlers get
+// COMPLETE with the object for the asked type (IMAGE a Texture, TEXT_ASSET and XML the text,
+// ASSET_BUNDLE an AssetBundle, AUDIO an AudioClip, NONE and MOVIE the bytes), or ERROR with null.
 public class ResourceManager : MonoBehaviour
 {
 	public class Resource
@@ -56,9 +54,7 @@ public class ResourceManager : MonoBehaviour
 		}
 	}
 
-	/// <summary>
-	/// A URL already loaded answers at once; one still loading gets the handler added.
-	/// </summary>
+	// A URL already loaded answers at once; one still loading gets the handler added.
 	public static Resource Load(string url, RsResourceEventHandler handler, RsResourceType type)
 	{
 		Resource res;
@@ -93,9 +89,7 @@ public class ResourceManager : MonoBehaviour
 		return res;
 	}
 
-	/// <summary>
-	/// Loads the named bundle from the asset server, then the asset of the given type from it.
-	/// </summary>
+	// Loads the named bundle from the asset server, then the asset of the given type from it.
 	public static void LoadAssetFromBundleAsync(string bundle, string asset, RsResourceEventHandler handler, System.Type type)
 	{
 		string url = DownloadManager.GetFullAssetBundleURL(bundle);
@@ -123,9 +117,7 @@ public class ResourceManager : MonoBehaviour
 		handler(url, UtAsyncEvent.COMPLETE, request.asset);
 	}
 
-	/// <summary>
-	/// Forgets the resource; a load still running reports to no one.
-	/// </summary>
+	// Forgets the resource; a load still running reports to no one.
 	public static void Unload(string url)
 	{
 		Resource res;

@@ -143,7 +143,7 @@ public class StoreItemData
     protected float costReal;
     protected float quantityModifier;
     protected uint quantity = 1;
-    protected float costModifier = -1;
+    protected float costModifier = 1;
     protected string category = string.Empty;
     protected System.DateTime expDateModifier;
     protected string name = string.Empty;
@@ -355,6 +355,7 @@ public class StoreItemData
         afterPurchaseText = metadatastring;
 
             string tempPlatformIdKey = APPLE_IAPID_KEY;
+#if UNITY_ANDROID
             string androidDistributionString = Settings.GetString("android-store", string.Empty);
             // "google" selects the Google store id. Any other setting, including an empty one,
             // selects the Amazon store id.
@@ -366,6 +367,7 @@ public class StoreItemData
             {
                 tempPlatformIdKey = AMAZON_IAPID_KEY;
             }
+#endif
             IapID = DMUtils.GetValueFromDict<string>(inDict, tempPlatformIdKey, string.Empty);
 
         parentID = DMUtils.GetValueFromDict<string>(inDict,PARENT_ID_KEY,string.Empty);

@@ -46,7 +46,7 @@ public class UICoinStoreItemCustomized : MonoBehaviour
         }
         if(price!=null)
         {
-            price.Text = sd.CostReal.ToString();
+            price.Text = AppController.GetPriceString(sd, "BUY_NOW");
         }
         if (sd.isOnSale)
         {

@@ -908,6 +908,7 @@ public class UIControlLevelEditor : UIControlBase
 
 		int[] distributionBlock = null;
 		GridOperations.getColorDistributionForBlockCount( blockCount, ref weights, out distributionBlock );
+		distributionBlock = (int[])distributionBlock.Clone();
 		
 		int[] distributionCrate = null;
 		GridOperations.getColorDistributionForBlockCount( crateCount, ref weights, out distributionCrate );

@@ -34,6 +34,7 @@ public class UIControlPrompt : UIControlBase {
 	public override void EnableUI(Dictionary<string, string> propertyList) {
 		base.EnableUI (propertyList);
 		sendCallbackOnPress = false;
+		onOkCallback = onYesCallback = onNoCallback = onCloseCallback = null;
 		// All buttons start hidden, so only those named in the list appear. A null list shows no
 		// buttons.
 		InitButtons(false, false, false, false);

@@ -25,6 +25,12 @@ public class UIControlStore : UIControlBase
 		return true;
 	}
 
+	// Energy screens: the button that asks Facebook friends for carrots.
+	public void OnAskFriendsClicked()
+	{
+		UIManagerMS.Instance.GoToScreen(ScreenType.ST_AskFriends, true);
+	}
+
 	public void OnTransitionOutEnd()
 	{
 		isInTransition = false;

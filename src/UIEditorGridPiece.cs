@@ -66,9 +66,10 @@ public class UIEditorGridPiece : MonoBehaviour, IInputHandler
 		return gameObject;
 	}
 
+	// Asked before the level's swipe controls (10), which take any touch.
 	int IInputHandler.getPriority()
 	{
-		return 10;
+		return 0;
 	}
 
 	bool IInputHandler.getEnabled()

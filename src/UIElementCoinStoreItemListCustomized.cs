@@ -74,6 +74,10 @@ public class UIElementCoinStoreItemListCustomized : UIElementBase
 		padding.x = (boardSize.x - gridLayout.x * itemPrefabScript.Size.x) / (gridLayout.x);
 		padding.y = (boardSize.y - gridLayout.y * itemPrefabScript.Size.y) / (gridLayout.y);
 		
+		foreach (UICoinStoreItemCustomized old in GetComponentsInChildren<UICoinStoreItemCustomized>())
+		{
+			Destroy(old.gameObject);
+		}
 		//add items
         for (int i = 0; i < itemToShow.Length; i++)
         {

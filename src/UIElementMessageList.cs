@@ -42,6 +42,11 @@ public class UIElementMessageList : UIElementBase
 		
 	private void PopulateData()
 	{
+		foreach (UIMessageItem old in grid.GetComponentsInChildren<UIMessageItem>())
+		{
+			old.gameObject.SetActive(false);
+			Destroy(old.gameObject);
+		}
 		Controller.ShowLoadingIcon(true);
 
 		// The reply is asynchronous. The loading icon is hidden on every result, and layout is

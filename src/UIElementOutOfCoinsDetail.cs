@@ -34,7 +34,7 @@ public class UIElementOutOfCoinsDetail : UIElementBase
         }
         // The coin count is passed as the first parameter and the localized item name as the
         // second.
-        detailLabel.Text = TextManager.Instance.getStringWithParams(detailTextDevonKey, new object[]{ coinsNum, nameOfItemToBuy });
+        detailLabel.Text = TextManager.Instance.getStringWithParams(controller.GetUIIdentifier(), detailTextDevonKey, new object[]{ coinsNum, nameOfItemToBuy });
     }
 
     #endregion

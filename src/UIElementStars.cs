@@ -66,9 +66,9 @@ public class UIElementStars : UIElementBase
 				this.levelType = (LevelType) System.Enum.Parse(typeof(LevelType), propertyList["levelType"]);
 			}
 			
-			if(propertyList.ContainsKey("matchesLeft"))
+			if(propertyList.ContainsKey("MatchesLeft"))
 			{
-				string matchesLeft = propertyList["matchesLeft"];
+				string matchesLeft = propertyList["MatchesLeft"];
 				// int.Parse throws if "matchesLeft" is not an integer.
 				this.matchNum.text = int.Parse(matchesLeft).ToString(); 
 			}
@@ -129,14 +129,14 @@ public class UIElementStars : UIElementBase
 				}
 			}
 			
-			if (propertyList.ContainsKey("parScore3"))
+			if (propertyList.ContainsKey("ParScore3"))
 			{
 				if (this.scoreTaskLabel != null)
 				{
 					this.scoreTaskLocalize = this.scoreTaskLabel.GetComponent<DMUILocalize>();
 					if (this.scoreTaskLocalize != null)
 					{
-						string parScore = propertyList["parScore3"];
+						string parScore = propertyList["ParScore3"];
 						
 						this.scoreTaskLocalize.Localize();
 						string fiveMillionFormat = this.scoreTaskLabel.Text;

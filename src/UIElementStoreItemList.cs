@@ -39,6 +39,11 @@ public class UIElementStoreItemList : UIElementBase
 			return;
 		}
 		
+		foreach (UIStoreItem old in grid.GetComponentsInChildren<UIStoreItem>())
+		{
+			old.gameObject.SetActive(false);
+			Destroy(old.gameObject);
+		}
 		for( int i = 0; i < storeItemList.Length; ++i )
 		{
 			StoreItemData sd = new StoreItemData();

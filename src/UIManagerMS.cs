@@ -396,7 +396,7 @@ public class UIManagerMS : MonoBehaviour
 
             if (top != null)
             {
-                top.OnStacked(screenController.ScreenType);
+                top.OnStacked(screenNameToScreenType(screenController.gameObject.name));
             }
         }
 

@@ -29,11 +29,7 @@ public sealed class ServerStandIn : IDisposable
 		Port = port;
 	}
 
-	/// <summary>
-	/// Starts listening on 127.0.0.1 at the port (0 = any free one, see Port). The store and
-	/// config data are read from resourcesDir, by default the Resources folder beside the program
-	/// (or src/Resources above it).
-	/// </summary>
+	// Listens on 127.0.0.1 at the port (0 = any free one); data from resourcesDir (default: Resources beside the program, or src/Resources).
 	public static ServerStandIn Start(int port, string resourcesDir = null)
 	{
 		if (port == 0)
@@ -107,8 +103,14 @@ public sealed class ServerStandIn : IDisposable
 		}
 	}
 
+	readonly StandInCloudFolder cloud = new StandInCloudFolder();
+
 	void Answer(HttpListenerContext context)
 	{
+		if (cloud.Answer(context) || StandInBundles.Answer(context))
+		{
+			return;
+		}
 		string body;
 		using (StreamReader reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
 		{

@@ -18,11 +18,29 @@ public sealed class GameRun : IDisposable
 	public readonly StringWriter Output = new StringWriter();
 	public HostPlayer Player;
 
-	public GameRun()
+	readonly bool ownsDir;
+
+	public GameRun() : this(Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N")), Server)
 	{
-		DataDir = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+		ownsDir = true;
+	}
+
+	// Boots on a data folder the caller keeps (a restart), against the given server (a stopped one: offline).
+	public GameRun(string dataDir, ServerStandIn server)
+	{
+		DataDir = dataDir;
 		Player = new HostPlayer(DataDir, Output);
-		Player.Boot(Server);
+		Player.Boot(server);
+	}
+
+	// Drops a stopped shared server; the next use of Server starts a new one.
+	public static void RestartServer()
+	{
+		lock (typeof(ServerStandIn))
+		{
+			Server.Stop();
+			AppDomain.CurrentDomain.SetData("server-stand-in", null);
+		}
 	}
 
 	// One server stand-in for the whole test run, shared by every fresh copy of the game.
@@ -60,7 +78,8 @@ public sealed class GameRun : IDisposable
 	public void Dispose()
 	{
 		Player.Quit();
-		try { Directory.Delete(DataDir, true); } catch (IOException) { }
+		if (ownsDir)
+			try { Directory.Delete(DataDir, true); } catch (IOException) { }
 	}
 
 	// Runs a test body (a lambda that captures nothing) in a fresh copy of the game's assemblies.

@@ -1,8 +1,6 @@
 namespace Cytera.MIGS
 {
-	/// <summary>
-	/// Version of the MIGS client library, written to the log by MIGSClient at init.
-	/// </summary>
+	// Version of the MIGS client library, logged by MIGSClient at init.
 	public static class MIGSClientVersion
 	{
 		public const string kLogTag = "[MIGS]";

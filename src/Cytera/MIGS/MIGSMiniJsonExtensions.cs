@@ -3,9 +3,7 @@ using MiniJSON;
 
 namespace Cytera.MIGS
 {
-	/// <summary>
-	/// The JSON conversions MIGS uses, over MiniJSON.
-	/// </summary>
+	// The JSON conversions MIGS uses, over MiniJSON.
 	public static class MIGSMiniJsonExtensions
 	{
 		// Null when the text is not a JSON object.

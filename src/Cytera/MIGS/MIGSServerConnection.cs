@@ -5,13 +5,7 @@ using UnityEngine;
 
 namespace Cytera.MIGS
 {
-	/// <summary>
-	/// One request to the MIGS server: a POST whose form field "data" holds the parameters as JSON
-	/// (with the game id), and "hash" the MD5 of that JSON and the private key. The Authorization
-	/// header carries the environment's key, If-None-Match the traffic reducer code. The reply
-	/// runs as a coroutine on the given MonoBehaviour and reaches onCompleted on the main thread,
-	/// with the parsed JSON object, or null on a connection error or a reply that isn't one.
-	/// </summary>
+	// One MIGS request: POST form "data" (parameters as JSON) and "hash"; onCompleted gets the reply object, or null on an error.
 	public class MIGSServerConnection
 	{
 		public delegate void onCompletedHandler(MIGSServerConnection connection, Dictionary<string, object> responseJSONObject);

@@ -1,0 +1,258 @@
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class MapTests
+{
+	// Boots, gives the player this progress and presses Play: a returning player goes to the map.
+	static GameRun ToMap(int mapID, int nodeID, string gateTicket = null)
+	{
+		GameRun game = new GameRun();
+		game.Run("wait 3");
+		GameData.Instance.PlayerInfo.Progress = new MapLocation(mapID, nodeID);
+		if (gateTicket != null)
+		{
+			GameData.Instance.PlayerInfo.collectPigGateTicket(gateTicket);
+		}
+		game.Run("click ButtonPlay", "wait 3");
+		Assert.Contains("screens: Map", game.Look());
+		return game;
+	}
+
+	static MapNode Node(int mapID, int nodeID)
+	{
+		return MapManager.Instance.GetLevelIcon(new MapLocation(mapID, nodeID));
+	}
+
+	// The "tap X Y" line on an object's screen position through the map camera.
+	static string Tap(Component target)
+	{
+		Vector3 p = MapManager.Instance.CameraInMap.WorldToScreenPoint(target.transform.position);
+		Assert.InRange(p.x, 0f, Screen.width);
+		Assert.InRange(p.y, 0f, Screen.height);
+		return string.Format(CultureInfo.InvariantCulture, "tap {0} {1}", p.x, p.y);
+	}
+
+	static int StarsShown(LevelNode node)
+	{
+		return node.starPanel.activeSelf ? node.stars.Count(s => s.activeSelf) : 0;
+	}
+
+	[Fact]
+	public void TitleToMapShowsNodesLockedBeyondProgressWithStars()
+	{
+		GameRun.Fresh(() =>
+		{
+			GameRun game = new GameRun();
+			game.Run("wait 3");
+			GameData.Instance.PlayerInfo.Progress = new MapLocation(0, 3);
+			GameData.Instance.PlayerInfo.SetLevelStars(new MapLocation(0, 2), 2);
+			game.Run("click ButtonPlay", "wait 3");
+			using (game)
+			{
+				Assert.Contains("screens: Map", game.Look());
+				Assert.Equal(new[] { 11, 5 }, MapManager.Instance.mapLogicList.Select(m => m.MapNodeList.Length));
+				Assert.False(Node(0, 3).Locked);
+				Assert.True(Node(0, 4).Locked);
+				Assert.True(Node(1, 0).Locked);
+				Assert.Equal("level_4", Node(0, 3).LevelName);
+				Assert.IsType<LetterNode>(Node(0, 5));
+				Assert.Equal(2, StarsShown((LevelNode)Node(0, 2)));
+				Assert.Equal(0, StarsShown((LevelNode)Node(0, 4)));
+				Assert.Null(World3DManager.Instance.getScene(World3DManager.SceneType.Title));
+				game.Run("click ButtonMapBack", "wait 2");
+				Assert.Equal(new[] { "Title" }, HostPlayer.ScreenStack());
+				Assert.NotNull(World3DManager.Instance.getScene(World3DManager.SceneType.Title));
+				Assert.Empty(EngineLoop.Exceptions);
+			}
+		});
+	}
+
+	[Fact]
+	public void TappingAnUnlockedNodeOpensItsPreLevelAndALockedOneNothing()
+	{
+		GameRun.Fresh(() =>
+		{
+			using (GameRun game = ToMap(0, 1))
+			{
+				game.Run(Tap(Node(0, 2)), "wait 1");
+				Assert.Equal(new[] { "Map" }, HostPlayer.ScreenStack());
+				game.Run(Tap(Node(0, 1)), "wait 1");
+				Assert.Equal("PreLevel", HostPlayer.ScreenStack().Last());
+				Assert.Equal("level_2", DataHolder.getSingleton().getLevelName());
+				Assert.Equal(1, GameData.Instance.CurrentPlayingLevelLocation.GetProgress());
+				game.Run("click ButtonPlay", "wait 3");
+				Assert.StartsWith("InGame", string.Join(" > ", HostPlayer.ScreenStack()));
+				Assert.Empty(EngineLoop.Exceptions);
+			}
+		});
+	}
+
+	[Fact]
+	public void WinningTheFurthestLevelUnlocksTheNextNodeOnTheMap()
+	{
+		GameRun.Fresh(() =>
+		{
+			using (GameRun game = ToMap(0, 1))
+			{
+				// What a won level does (GameStateManager) and its results screen's way back to the map.
+				GameData.Instance.CurrentPlayingLevelLocation = new MapLocation(0, 1);
+				Assert.True(GameData.Instance.UnlockNextLevel());
+				UIManagerMS.Instance.GoToScreen(ScreenType.ST_Map, false, new Dictionary<string, string> { { "unlockLevel", "1" } }, "Test");
+				Assert.True(Node(0, 2).Locked);
+				Assert.False(MapManager.Instance.CanAcceptTouch);
+				game.Run("wait 3");
+				Assert.False(Node(0, 2).Locked);
+				Assert.True(MapManager.Instance.CanAcceptTouch);
+				Assert.Equal(Node(0, 2).transform.position, MapManager.Instance.PlayerPosition);
+				Assert.Equal(2, GameData.Instance.PlayerInfo.Progress.GetProgress());
+				Assert.Empty(EngineLoop.Exceptions);
+			}
+		});
+		GameRun.Fresh(() =>
+		{
+			using (GameRun game = ToMap(0, 10, "ProgressionGate1"))
+			{
+				// The last level of a farm opens the next farm, whose landmarks pop up on the way.
+				GameData.Instance.CurrentPlayingLevelLocation = new MapLocation(0, 10);
+				Assert.True(GameData.Instance.UnlockNextLevel());
+				UIManagerMS.Instance.GoToScreen(ScreenType.ST_Map, false, new Dictionary<string, string> { { "unlockLevel", "1" } }, "Test");
+				game.Run("wait 12");
+				Assert.False(Node(1, 0).Locked);
+				Assert.True(MapManager.Instance.CanAcceptTouch);
+				Assert.True(GameObject.Find("LandMark2").activeSelf);
+				Assert.Equal(1000, GameData.Instance.PlayerInfo.Progress.GetProgress());
+				Assert.Empty(EngineLoop.Exceptions);
+			}
+		});
+	}
+
+	[Fact]
+	public void ALetterNodeOpensItsLetterAndClosesBackToTheMap()
+	{
+		GameRun.Fresh(() =>
+		{
+			using (GameRun game = ToMap(0, 5))
+			{
+				LetterNode letter = (LetterNode)Node(0, 5);
+				Assert.False(letter.Locked);
+				game.Run(Tap(letter), "wait 2");
+				Assert.Equal(new[] { "Map", "Letters" }, HostPlayer.ScreenStack());
+				Assert.NotNull(World3DManager.Instance.getScene(World3DManager.SceneType.Letter));
+				game.Run("click PanelDlgCloseBtn", "wait 4");
+				Assert.Equal(new[] { "Map" }, HostPlayer.ScreenStack());
+				Assert.Null(World3DManager.Instance.getScene(World3DManager.SceneType.Letter));
+				// Reading the letter at the player's progress moves on to the next level.
+				Assert.Equal(6, GameData.Instance.PlayerInfo.Progress.GetProgress());
+				Assert.False(Node(0, 6).Locked);
+				Assert.True(MapManager.Instance.CanAcceptTouch);
+				Assert.Empty(EngineLoop.Exceptions);
+			}
+		});
+	}
+
+	[Fact]
+	public void AGateBlocksItsNodeUntilItsTicketIsHeld()
+	{
+		GameRun.Fresh(() =>
+		{
+			using (GameRun game = ToMap(0, 10))
+			{
+				MapNode node = Node(0, 10);
+				Gate gate = node.GetComponentInChildren<Gate>();
+				Assert.True(node.Locked && node.HasGate);
+				game.Run(Tap(node), "wait 1");
+				Assert.Equal(new[] { "Map" }, HostPlayer.ScreenStack());
+				game.Run(Tap(gate), "wait 2");
+				Assert.Equal(new[] { "Map", "Gating" }, HostPlayer.ScreenStack());
+				game.Run("click PanelDlgCloseBtn", "wait 1");
+				Assert.Equal(new[] { "Map" }, HostPlayer.ScreenStack());
+				Assert.True(node.Locked);
+
+				GoogleIAB.TestPayAll(true);
+				game.Run(Tap(gate), "wait 2", "click ButtonGatingBuy", "wait 3");
+				Assert.Equal(new[] { "Map" }, HostPlayer.ScreenStack());
+				Assert.True(GameData.Instance.PlayerInfo.isPigGateTicketCollected("ProgressionGate1"));
+				Assert.False(node.Locked || node.HasGate);
+				Assert.Empty(EngineLoop.Exceptions);
+			}
+		});
+	}
+
+	[Fact]
+	public void DeepLinksOpenTheMapAtANodeTheInboxAndTheStore()
+	{
+		GameRun.Fresh(() =>
+		{
+			using (GameRun game = new GameRun())
+			{
+				AppController.Instance.HandleOpenURL("map/level_12");
+				game.Run("wait 4");
+				Assert.Equal(new[] { "Map" }, HostPlayer.ScreenStack());
+				Assert.Equal(Node(1, 1).transform.position.x, MapManager.Instance.GetCameraLookPos().x, 3);
+				AppController.Instance.HandleOpenURL("inbox");
+				AppController.CheckDeepLinking(ScreenType.ST_Map);
+				game.Run("wait 2");
+				Assert.Equal(new[] { "Map", "Messages" }, HostPlayer.ScreenStack());
+			}
+		});
+		GameRun.Fresh(() =>
+		{
+			using (GameRun game = new GameRun())
+			{
+				AppController.Instance.HandleOpenURL("store");
+				game.Run("wait 5");
+				Assert.Equal(new[] { "Map", "Store" }, HostPlayer.ScreenStack());
+			}
+		});
+	}
+
+	[Fact]
+	public void DeepLinkParsingIgnoresUnknownAndIncompleteLocations()
+	{
+		GameRun.Fresh(() =>
+		{
+			using (GameRun game = ToMap(0, 1))
+			{
+				Assert.Null(UIManagerMS.Instance.DeepLinkToScreen("map", false));
+				Assert.Null(UIManagerMS.Instance.DeepLinkToScreen("farm/3", false));
+				Assert.False(MapManager.Instance.LookAtNode("level_99", 0f));
+				// A node given by its progress number, on the second farm.
+				Assert.Same(UIControlMap.Instance, UIManagerMS.Instance.DeepLinkToScreen("map/1003", false));
+				game.Run("wait 2");
+				Assert.Equal(Node(1, 3).transform.position.x, MapManager.Instance.GetCameraLookPos().x, 3);
+				Assert.Equal(new[] { "Map" }, HostPlayer.ScreenStack());
+			}
+		});
+	}
+
+	[Fact]
+	public void GatesAndLocksFollowTicketsProgressAndTheLastAvailableNode()
+	{
+		GameRun.Fresh(() =>
+		{
+			using (ToMap(0, 10, "ProgressionGate1"))
+			{
+				// A collected ticket leaves no gate.
+				Assert.False(Node(0, 10).Locked || Node(0, 10).HasGate);
+			}
+		});
+		GameRun.Fresh(() =>
+		{
+			using (GameRun game = ToMap(1, 4))
+			{
+				// Past the gate without its ticket: no gate. The last node available is the end.
+				Assert.False(Node(0, 10).Locked || Node(0, 10).HasGate);
+				Assert.False(Node(1, 4).Locked);
+				GameData.Instance.CurrentPlayingLevelLocation = new MapLocation(1, 4);
+				Assert.False(GameData.Instance.UnlockNextLevel());
+				UIManagerMS.Instance.GoToScreen(ScreenType.ST_Map, false, new Dictionary<string, string> { { "unlockLevel", "1" } }, "Test");
+				Assert.True(MapManager.Instance.CanAcceptTouch);
+				Assert.Equal(new[] { 11, 5 }, MapManager.Instance.mapLogicList.Select(m => m.MapNodeList.Length));
+				Assert.True(MapManager.Instance.mapLogicList.All(m => m.MapNodeList.All(n => !n.Locked)));
+			}
+		});
+	}
+}
