@@ -31,6 +31,9 @@ namespace UnityEngine
 		public void Call(string methodName, params object[] args)
 		{
 			Record(methodName, args);
+			// The activity runs a runnable handed to it on its UI thread.
+			if (methodName == "runOnUiThread" && args.Length == 1 && args[0] is AndroidJavaRunnable runnable)
+				runnable();
 		}
 
 		public T Call<T>(string methodName, params object[] args)
