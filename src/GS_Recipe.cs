@@ -251,8 +251,9 @@ public class GS_Recipe : BaseGameState
 				for (int k=j; k<matchStacks[i].getStackCount(); ++k)
 				{
 					Matchable match = matchStacks[i].getMatchableAt(k);
-					int recipeFoodIndex = recipeInfoList[currentRecipeIndex].getRecipe()[k - j];
-					if (currentRecipeIndex < recipeInfoList.Length && 
+					int[] recipe = currentRecipeIndex < recipeInfoList.Length ? recipeInfoList[currentRecipeIndex].getRecipe() : new int[0];
+					int recipeFoodIndex = k - j < recipe.Length ? recipe[k - j] : -1;
+					if (k - j < recipe.Length && 
 						match != null         &&
 						match.isCleared() == false &&
 						this.canMatch(match.getMatchIndex(), recipeFoodIndex))

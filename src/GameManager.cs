@@ -42,6 +42,7 @@ public class GameManager : MonoBehaviour
 
 	private Dictionary<GrownPowerupTypes.Type, Vector2> grownTypeToCell = new Dictionary<GrownPowerupTypes.Type, Vector2>();
 	private List<int> matchList = new List<int>();
+	private bool lifeSpent;
 
 	public GameObject introManagerPrefab;
 
@@ -271,6 +272,7 @@ public class GameManager : MonoBehaviour
 		initialized = true;
 
 		matchList.Clear();
+		lifeSpent = false;
 		// Uninitialized always passes setScreenState's change check, so the UI is reset even when
 		// already in that state.
 		setScreenState(InGameScreenState.InGameScreenStates.Uninitialized);
@@ -605,8 +607,6 @@ public class GameManager : MonoBehaviour
 				gameStateManager.notifyGameState(BaseGameState.GameStateEvents.CratesCleared, crates);
 			
 			bool originalSandwich = isSandwich;
-			isSandwich = false;
-			pendingSandwich = false;
 			
 			if(!ignoreTurn)
 			{
@@ -711,8 +711,9 @@ public class GameManager : MonoBehaviour
 		gameStateManager.notifyGameState(BaseGameState.GameStateEvents.TurnTaken, turns, isSandwich ? 1 : 0);
 		
 		// A life is spent only on the first counted turn of a level.
-		if(currentTurn == 0 && turns > 0)
+		if(!lifeSpent && turns > 0)
 		{
+			lifeSpent = true;
 			GameData.Instance.PlayerInfo.UseLife();
 		}
 

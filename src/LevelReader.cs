@@ -260,7 +260,7 @@ public class LevelReader {
 	public bool validSquare( LevelParser.GridTypes type ) {
 		bool success = false;
 		
-		if ( type != LevelParser.GridTypes.Empty ) {
+		if ( type != LevelParser.GridTypes.Null ) {
 			success = true;
 		}
 		

@@ -1,9 +1,148 @@
 using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
 public class PowerupTests
 {
+	static Grid Grid { get { return (Grid)Object.FindObjectOfType(typeof(Grid)); } }
+	static Player Rabbit { get { return (Player)Object.FindObjectOfType(typeof(Player)); } }
+	static GameManager Manager { get { return (GameManager)Object.FindObjectOfType(typeof(GameManager)); } }
+	static uint Owned(ItemType t) { return PlayerProfileData.Instance.AmountOfPowerUp(t); }
+
+	// Boots with these powerups owned, goes to the map and opens the level's pre-level screen as a map node does.
+	static GameRun PreLevel(string level, params ItemType[] owned)
+	{
+		GameRun game = new GameRun();
+		game.Run("wait 3");
+		UnityEngine.Random.seed = 7;
+		GameData.Instance.PlayerInfo.Progress = new MapLocation(0, 4);
+		foreach (ItemType t in owned)
+			GameData.Instance.PlayerInfo.AddPowerupAndSave(t, 1);
+		game.Run("click ButtonPlay", "wait 3");
+		GameData.Instance.CurrentPlayingLevelLocation = new MapLocation(0, 2);
+		DataHolder.getSingleton().setLevel(level);
+		LevelReader.Instance.loadLevelFromFile(level, false);
+		UIManagerMS.Instance.GoToScreen(ScreenType.ST_PreLevel, true, new Dictionary<string, string>());
+		game.Run("wait 2");
+		return game;
+	}
+
+	static GameRun Play(string level, params ItemType[] owned)
+	{
+		return PreLevel(level, owned).Run("click ButtonPlay", "wait 6");
+	}
+
+	static Vector2 At() { return Grid.getCellOf(Rabbit); }
+
+	static IEnumerable<Vector2> Cells<T>()
+	{
+		for (int c = 0; c < Grid.getCols(); c++)
+			for (int r = 0; r < Grid.getRows(); r++)
+				if (Grid.getGridCell(c, r) is T && new Vector2(c, r) != At())
+					yield return new Vector2(c, r);
+	}
+
+	// The "tap X Y" line on a board cell through the game camera.
+	static string Tap(Vector2 cell)
+	{
+		Vector3 p = Manager.getGameCamera(0).WorldToScreenPoint(Grid.getPositionAt((int)cell.x, (int)cell.y));
+		return string.Format(CultureInfo.InvariantCulture, "tap {0} {1}", p.x, p.y);
+	}
+
+	// Job 1: each on-demand powerup does what its class says; the three with buttons use one owned each.
+	[Fact]
+	public void OnDemandPowerupsActAndTheirCountsGoDown()
+	{
+		GameRun.Fresh(() =>
+		{
+			using (GameRun game = Play("level_powerups_1", ItemType.ClearStack, ItemType.CropDuster, ItemType.Telepathy))
+			{
+				game.Run("key LeftArrow", "wait 1");
+				Assert.Equal(1, Rabbit.matchStack.getStackCount());
+				game.Run("click Powerup4", "wait 4");
+				Assert.Equal(0, Rabbit.matchStack.getStackCount());
+				Assert.Equal(0u, Owned(ItemType.ClearStack));
+
+				Assert.NotEmpty(Cells<Seed>());
+				game.Run("click Powerup1", "wait 8");
+				Assert.Empty(Cells<Seed>());
+				Assert.Equal(0u, Owned(ItemType.CropDuster));
+
+				game.Run("click Powerup3", "wait 3");
+				Assert.True(Grid.isLevitating());
+				List<Vector2> picked = Cells<Block>().Take(3).ToList();
+				List<IGridValue> blocks = picked.Select(c => Grid.getGridCell((int)c.x, (int)c.y)).ToList();
+				foreach (Vector2 cell in picked)
+					game.Run(Tap(cell), "wait 0.5");
+				game.Run("wait 6");
+				Assert.All(Enumerable.Range(0, 3), i => Assert.NotSame(blocks[i], Grid.getGridCell((int)picked[i].x, (int)picked[i].y)));
+				Assert.False(Grid.isLevitating());
+				Assert.Equal(0u, Owned(ItemType.Telepathy));
+
+				// The three without buttons, applied as a button would.
+				List<Vector2> seedCells = Cells<Seed>().Take(2).ToList();
+				Assert.True(Manager.applyOnDemandPowerup(OnDemandPowerupTypes.Type.Fertilizer));
+				foreach (Vector2 cell in seedCells)
+					game.Run(Tap(cell), "wait 0.5");
+				Assert.All(seedCells, c => Assert.IsAssignableFrom<Block>(Grid.getGridCell((int)c.x, (int)c.y)));
+
+				List<Vector2> painted = Cells<Block>().Take(3).ToList();
+				Assert.True(Manager.applyOnDemandPowerup(OnDemandPowerupTypes.Type.BlockPainter));
+				foreach (Vector2 cell in painted)
+					game.Run(Tap(cell), "wait 0.5");
+				Assert.All(painted, c => Assert.Equal(-1, ((Matchable)Grid.getGridCell((int)c.x, (int)c.y)).getMatchIndex()));
+				Assert.True(Manager.applyOnDemandPowerup(OnDemandPowerupTypes.Type.BlackHole));
+				Assert.Empty(EngineLoop.Exceptions);
+			}
+		});
+	}
+
+	// Job 2: the wild block joins a red pair, the weed wacker strikes every block of its colour, the seed packet recolours its neighbours.
+	[Fact]
+	public void GrownPowerupsFireWhenPickedUp()
+	{
+		GameRun.Fresh(() =>
+		{
+			using (GameRun game = Play("level_powerups_1"))
+			{
+				Assert.IsType<GP_Wild>(Grid.getGridCell(4, 0));
+				game.Run("key RightArrow", "wait 1", "key RightArrow", "wait 1", "key DownArrow", "wait 4");
+				Assert.Equal(0, Rabbit.matchStack.getStackCount());
+
+				int struck = ((Matchable)Grid.getGridCell(2, 0)).getMatchIndex();
+				game.Run("key LeftArrow", "wait 1", "key LeftArrow", "wait 4");
+				Assert.Equal(new Vector2(2, 0), At());
+				Assert.DoesNotContain(Cells<Block>(), c => !(Grid.getGridCell((int)c.x, (int)c.y) is GrownPowerup) && ((Block)Grid.getGridCell((int)c.x, (int)c.y)).getMatchIndex() == struck);
+
+				int packet = ((Matchable)Grid.getGridCell(0, 0)).getMatchIndex();
+				game.Run("key LeftArrow", "wait 1", "key LeftArrow", "wait 4");
+				Assert.Equal(new Vector2(0, 0), At());
+				Assert.All(new[] { new Vector2(1, 0), new Vector2(0, 1), new Vector2(1, 1) }.Where(c => Grid.getGridCell((int)c.x, (int)c.y) is Matchable), c => Assert.Equal(packet, ((Matchable)Grid.getGridCell((int)c.x, (int)c.y)).getMatchIndex()));
+				Assert.Empty(EngineLoop.Exceptions);
+			}
+		});
+	}
+
+	// Job 3: grown powerups chosen on the pre-level screen are placed on the board and used up.
+	[Fact]
+	public void ChosenGrownPowerupsArePutInTheLevel()
+	{
+		GameRun.Fresh(() =>
+		{
+			using (GameRun game = PreLevel("level_obstacles_1", ItemType.SeedPacket, ItemType.WildBlock))
+			{
+				game.Run("click Powerup1", "click Powerup3", "click ButtonPlay", "wait 6");
+				List<GrownPowerupTypes.Type> placed = Cells<GrownPowerup>().Select(c => ((GrownPowerup)Grid.getGridCell((int)c.x, (int)c.y)).getGrownPowerupType()).ToList();
+				Assert.Equal(new[] { GrownPowerupTypes.Type.SeedPacket, GrownPowerupTypes.Type.WildBlock }, placed.OrderBy(t => t));
+				Assert.Equal(0u, Owned(ItemType.SeedPacket));
+				Assert.Equal(0u, Owned(ItemType.WildBlock));
+				Assert.Empty(EngineLoop.Exceptions);
+			}
+		});
+	}
+
 	// Job 3: the preview shows the offer's price and description; buying meets the unpaid billing stand-in.
 	[Fact]
 	public void PreviewShowsPriceAndBuyingFailsUnpaid()
@@ -25,10 +164,59 @@ public class PowerupTests
 				Assert.Contains("LabelPrice: \"Buy now\"", shown);
 				Assert.Contains("ms_ui_power_cropduster", shown);
 				game.Run("click PanelPUpPreviewBuy", "wait 1");
-				shown = game.Look();
-				Assert.Contains("PromptMedium", shown);
+				Assert.Contains("PromptMedium", game.Look());
 				Assert.Empty(EngineLoop.Exceptions);
 			}
 		});
+	}
+
+	// Job 4: mud slides the rabbit on, the ramp lets it in from below, the burrow sends it to its exit, the rock topples the stack.
+	[Fact]
+	public void ObstaclesActWhenMet()
+	{
+		GameRun.Fresh(() =>
+		{
+			using (GameRun game = Play("level_obstacles_1"))
+			{
+				game.Run("key LeftArrow", "wait 1.5", "key UpArrow", "wait 1.5");
+				Assert.Equal(new Vector2(1, 2), At());
+				game.Run("key UpArrow", "wait 1.5");
+				Assert.Equal(new Vector2(1, 3), At());
+				game.Run("key RightArrow", "wait 1.5", "key RightArrow", "wait 2");
+				Assert.Equal(new Vector2(0, 5), At());
+				Assert.NotEqual(0, Rabbit.matchStack.getStackCount());
+				game.Run("key DownArrow", "wait 1.5", "key DownArrow", "wait 1.5", "key DownArrow", "wait 3");
+				Assert.Equal(new Vector2(0, 2), At());
+				Assert.Equal(0, Rabbit.matchStack.getStackCount());
+				Assert.Empty(EngineLoop.Exceptions);
+			}
+		});
+	}
+
+	// Job 5: the dog knocks out a rabbit that stays in its column; a puzzle level wins on its goal and loses when the board runs out; a treasure level ends on the first pickup.
+	[Fact]
+	public void SpecialModesWinAndLose()
+	{
+		string[][] runs =
+		{
+			new[] { "level_15", "LevelResultsLose", "wait 12" },
+			new[] { "level_puzzle_1", "LevelResultsWin", "key UpArrow", "wait 1", "key RightArrow", "wait 1", "key RightArrow", "wait 6" },
+			new[] { "level_puzzle_1", "LevelResultsLose", "key RightArrow", "wait 1", "key RightArrow", "wait 1", "key UpArrow", "wait 1", "key UpArrow", "wait 1", "key LeftArrow", "wait 1", "key DownArrow", "wait 1", "key LeftArrow", "wait 6" },
+			new[] { "level_treasure_1", "LevelResultsLose", "key UpArrow", "wait 6" },
+		};
+		foreach (string[] run in runs)
+		{
+			System.AppDomain.CurrentDomain.SetData("powerup-run", run);
+			GameRun.Fresh(() =>
+			{
+				string[] r = (string[])System.AppDomain.CurrentDomain.GetData("powerup-run");
+				using (GameRun game = Play(r[0]))
+				{
+					Assert.Equal(new[] { "InGameV2" }, HostPlayer.ScreenStack());
+					game.Run(r.Skip(2).ToArray());
+					Assert.Contains(r[1], HostPlayer.ScreenStack());
+				}
+			});
+		}
 	}
 }
