@@ -1,16 +1,11 @@
 using UnityEngine;
 
-/// <summary>
-/// Marks a HUD panel the game camera keeps the rabbit's stack out from under. The area is a
-/// rectangle of size (in the panel's local units) centred on this transform.
-/// </summary>
+// Marks a HUD panel the game camera keeps the rabbit's stack out from under.
 public class AvoidUIElement : MonoBehaviour
 {
 	public Vector2 size = new Vector2(100f, 100f);
 
-	/// <summary>
-	/// The area in screen pixels as seen through the given UI camera.
-	/// </summary>
+	// The area in screen pixels as seen through the given UI camera.
 	public Rect getScreenRect(Camera uiCamera)
 	{
 		Vector3 a = uiCamera.WorldToScreenPoint(transform.TransformPoint(new Vector3(-size.x * 0.5f, -size.y * 0.5f, 0f)));

@@ -1,12 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-/// <summary>
-/// Keeps the rabbit's stack visible: the stack is a line from the target (its top) down
-/// stackLength units, and while any point of it falls inside a HUD panel marked AvoidUIElement the
-/// camera holder (this transform) slides so the stack moves out from under it. With nothing in the
-/// way it eases back to where it started.
-/// </summary>
+// Slides the camera holder (this transform) so the rabbit's stack is not under a HUD panel (AvoidUIElement).
 public class AvoidUILineSegments : MonoBehaviour
 {
 	public float stackLength = 4.0f;

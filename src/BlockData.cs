@@ -1,9 +1,6 @@
 using UnityEngine;
 
-/// <summary>
-/// The look of one block colour, on each block prefab of ObjectMaker: models, particle colours,
-/// seed buds and the names shown for it.
-/// </summary>
+// The look of one block colour, on each block prefab of ObjectMaker.
 public class BlockData : MonoBehaviour
 {
 	public GameObject blockModel;

@@ -1,9 +1,6 @@
 using UnityEngine;
 
-/// <summary>
-/// The bone the rabbit throws to the dog after extra moves: it flies in an arc to the target,
-/// then calls back and removes itself.
-/// </summary>
+// The bone the rabbit throws to the dog: it flies in an arc to the target, then calls back and goes.
 public class DogBone : MonoBehaviour
 {
 	public float flightDuration = 0.75f;

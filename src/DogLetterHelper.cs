@@ -1,9 +1,6 @@
 using UnityEngine;
 
-/// <summary>
-/// On the dog letter's base prefab: fades its renderers in while the letter flies to the camera
-/// and out while it flies back.
-/// </summary>
+// Fades the dog letter's renderers in while it flies to the camera and out while it flies back.
 public class DogLetterHelper : MonoBehaviour
 {
 	private Renderer[] fadeRenderers;

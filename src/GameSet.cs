@@ -1,10 +1,6 @@
 using UnityEngine;
 
-/// <summary>
-/// The scenery around the board in the game scene: the ground the grid is raycast onto (a plain
-/// ground, or the barn-front ground of boss fights), the background art of each map and band, and
-/// the pieces that differ between widescreen and tall screens.
-/// </summary>
+// The scenery around the board in the game scene: the ground, the background art and the screen-shape pieces.
 public class GameSet : MonoBehaviour
 {
 	// Colliders on layer GroundCollision that the grid measures cell heights against.
@@ -35,10 +31,7 @@ public class GameSet : MonoBehaviour
 		}
 	}
 
-	/// <summary>
-	/// Shows the ground this level stands on and returns true when it differs from the ground of
-	/// the last level, in which case the colliders are left on so the grid can measure it again.
-	/// </summary>
+	// Shows this level's ground; true when it differs from the last level's (its colliders then stay on).
 	public bool prepareGround(LevelReader levelReader)
 	{
 		bool wantBarnFront = levelReader.getIsBossFight() && barnFrontGround != null;

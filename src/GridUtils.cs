@@ -1,11 +1,7 @@
-/// <summary>
-/// Grid lookups shared by the game code.
-/// </summary>
+// Grid lookups shared by the game code.
 public static class GridUtils
 {
-	/// <summary>
-	/// The cell type a grown powerup is placed as, indexed by GrownPowerupTypes.Type.
-	/// </summary>
+	// The cell type a grown powerup is placed as, indexed by GrownPowerupTypes.Type.
 	public static readonly LevelParser.GridTypes[] GROWN_START_CELL_TYPES = new LevelParser.GridTypes[]
 	{
 		LevelParser.GridTypes.GrownPowerupStart + (int)GrownPowerupTypes.Type.SeedPacket,

@@ -3,10 +3,7 @@ using UnityEngine;
 // The half of InputManager that reads the fingers and finds which handler a finger falls on.
 public partial class InputManager
 {
-	/// <summary>
-	/// Phase and screen position of a finger: -1 is the mouse (known while held and on its release
-	/// frame), any other id the index of a touch. False when there is no such finger now.
-	/// </summary>
+	// Phase and screen position of a finger (-1 is the mouse, any other id a touch); false when there is none.
 	public bool getTouchInfo(int id, out TouchPhase phase, out Vector3 scrPos)
 	{
 		phase = TouchPhase.Canceled;
@@ -31,12 +28,7 @@ public partial class InputManager
 		return true;
 	}
 
-	/// <summary>
-	/// The first enabled handler, in priority order from minPriority up to but not including
-	/// maxPriority, that the finger hits through any of the cameras (camera 0, the UI camera,
-	/// first). A handler on a layer a camera does not draw is not hit through it, unless
-	/// IgnoreCameraLayers is set.
-	/// </summary>
+	// The first enabled handler with a priority in [minPriority, maxPriority) that the finger hits through a camera.
 	public IInputHandler findPotentialOwner(Vector3 scrPos, out Ray fingerRay, out int camIndex, out Vector3 localPos, int minPriority, int maxPriority)
 	{
 		fingerRay = new Ray(Vector3.zero, Vector3.forward);

@@ -1,11 +1,7 @@
 using UnityEngine;
 using System.Collections;
 
-/// <summary>
-/// The cut-scene of a player's first level, seen through its own camera: the rabbit's intro and
-/// the dog looking on before play, and the dog waking at the end of the round. GameManager makes
-/// it from its intro prefab and removes objectToDestory when a later level has no intro.
-/// </summary>
+// The cut-scene of a player's first level, seen through its own camera.
 public class IntroManager : MonoBehaviour
 {
 	public Camera gameCamera;

@@ -1,8 +1,6 @@
 using UnityEngine;
 
-/// <summary>
-/// On a letter prefab: the photo its letter node shows when the letter is opened.
-/// </summary>
+// On a letter prefab: the photo its letter node shows when the letter is opened.
 public class LetterPhotoReference : MonoBehaviour
 {
 	public Texture Photo;

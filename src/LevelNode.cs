@@ -1,10 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-/// <summary>
-/// A playable level on the map. Tapping an unlocked node loads its level and opens the pre-level
-/// screen for it; a present on the node is opened first when it holds a grown powerup.
-/// </summary>
+// A playable level on the map.
 public class LevelNode : MapNode
 {
 	private const string UNLOCKED_TEXTURE = "Textures/ms_level_node_wood_unlocked";
@@ -17,7 +14,6 @@ public class LevelNode : MapNode
 	public GameObject treasureRoomMarker;
 
 	private int starNumber = 0;
-	private string treasureRoom = string.Empty;
 	private string presentID = string.Empty;
 	private MapPresent present;
 
@@ -142,9 +138,7 @@ public class LevelNode : MapNode
 		}
 	}
 
-	/// <summary>
-	/// The key ("MapLoc:map-node") names the present object on the node.
-	/// </summary>
+	// The key ("MapLoc:map-node") names the present object on the node.
 	public void addPresent(string key, string presentID)
 	{
 		if (present != null || MapManager.Instance.presentReference == null)
@@ -162,16 +156,10 @@ public class LevelNode : MapNode
 
 	public void addTreasureRoom(string treasureRoomName)
 	{
-		treasureRoom = treasureRoomName;
 		if (treasureRoomMarker != null)
 		{
 			treasureRoomMarker.SetActive(true);
 		}
-	}
-
-	public string TreasureRoom
-	{
-		get { return treasureRoom; }
 	}
 
 	public override void PlayUnlockAnimation()

@@ -1,10 +1,6 @@
 using UnityEngine;
 
-/// <summary>
-/// In the win scene, recolours the heap of veggies to the colours matched in the level: slot i
-/// shows the i-th matched colour, spread over the whole list when there were more matches than
-/// slots, and slots beyond the matches are hidden.
-/// </summary>
+// In the win scene, recolours the heap of veggies to the colours matched in the level.
 public class LevelWinBlockReplacer : MonoBehaviour
 {
 	public Renderer[] blockSlots = new Renderer[0];

@@ -1,9 +1,6 @@
 using UnityEngine;
 
-/// <summary>
-/// Storm clouds on the game camera rig for the weed wacker: present() slides them down in front
-/// of the view and reports when they are in place, dismiss() slides them away (or at once).
-/// </summary>
+// Storm clouds of the weed wacker that slide in front of the game camera and away again.
 public class LightningClouds : MonoBehaviour
 {
 	public delegate void PresentedCallback();
@@ -28,9 +25,7 @@ public class LightningClouds : MonoBehaviour
 		cloudRoot.localPosition = presentedPosition + dismissedOffset;
 	}
 
-	/// <summary>
-	/// True once the clouds are fully in front of the view.
-	/// </summary>
+	// True once the clouds are fully in front of the view.
 	public bool isPresented()
 	{
 		return presented;

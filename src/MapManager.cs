@@ -2,11 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
-/// <summary>
-/// The 3D world map: lays the farms ("MapPrefabs/f1_map"...) side by side along X, builds their
-/// nodes from the map config and the player's progress, moves the map camera and the player on
-/// it, and plays node unlocks. One instance, made by the map screen.
-/// </summary>
+// The 3D world map: the farms side by side, their nodes, the map camera, the player and node unlocks.
 public class MapManager : MonoBehaviour
 {
 	public static MapManager Instance = null;
@@ -98,11 +94,7 @@ public class MapManager : MonoBehaviour
 		}
 	}
 
-	/// <summary>
-	/// Shows the map with fresh nodes. With "unlockLevel" the node at the player's progress is
-	/// built locked and then unlocked with its animation, the player walking there from the node
-	/// before it.
-	/// </summary>
+	// Shows the map with fresh nodes.
 	public void ShowMap(Dictionary<string, string> propertyList)
 	{
 		gameObject.SetActive(true);
@@ -190,9 +182,7 @@ public class MapManager : MonoBehaviour
 		return go.GetComponent<T>();
 	}
 
-	/// <summary>
-	/// Puts the part's left ground edge at x and moves x past its right edge.
-	/// </summary>
+	// Puts the part's left ground edge at x and moves x past its right edge.
 	private void placePart(Transform part, Vector3 center, Vector2 size, ref float x, ref float zMin, ref float depth)
 	{
 		Vector3 pos = part.position;
@@ -254,10 +244,7 @@ public class MapManager : MonoBehaviour
 		return nodes[location.nodeID];
 	}
 
-	/// <summary>
-	/// Turns the camera toward a node given by its level ID (the progress number, e.g. "1004") or
-	/// its level name. False when no such node is on the map.
-	/// </summary>
+	// Turns the camera toward a node given by its level ID (e.g. "1004") or its level name.
 	public bool LookAtNode(string node, float duration)
 	{
 		MapNode target = null;
@@ -293,9 +280,7 @@ public class MapManager : MonoBehaviour
 		return cameraInMap.transform.position - cameraOffset;
 	}
 
-	/// <summary>
-	/// Places the camera over a ground point, kept within the farms from left to right.
-	/// </summary>
+	// Places the camera over a ground point, kept within the farms from left to right.
 	public void SetCameraLookPos(Vector3 position)
 	{
 		position.x = Mathf.Clamp(position.x, bounds.xMin, bounds.xMax);
@@ -343,9 +328,7 @@ public class MapManager : MonoBehaviour
 		set { canAcceptTouch = value; }
 	}
 
-	/// <summary>
-	/// The map can be dragged while touch is accepted and no letter is open.
-	/// </summary>
+	// The map can be dragged while touch is accepted and no letter is open.
 	public bool CanDragMap
 	{
 		get { return canAcceptTouch && !letterOpen; }
@@ -361,10 +344,7 @@ public class MapManager : MonoBehaviour
 		letterOpen = false;
 	}
 
-	/// <summary>
-	/// Fades the letter's dark mask in (to darkMaskAlpha) or out, then sends callbackMethod to
-	/// callbackObj. A newer fade replaces a running one.
-	/// </summary>
+	// Fades the letter's dark mask in or out, then sends callbackMethod to callbackObj.
 	public void TweenDarkMask(bool show, MonoBehaviour callbackObj, string callbackMethod)
 	{
 		darkMaskTween++;
@@ -404,10 +384,7 @@ public class MapManager : MonoBehaviour
 		}
 	}
 
-	/// <summary>
-	/// The player walks to the node at the current progress, which then unlocks unless a gate
-	/// holds it. Touch is refused until the unlock has finished.
-	/// </summary>
+	// The player walks to the node at the current progress, which then unlocks unless a gate holds it.
 	public void PlayUnlockLevelAnimation()
 	{
 		MapNode node = GetLevelIcon(GameData.Instance.PlayerInfo.Progress);
@@ -442,9 +419,7 @@ public class MapManager : MonoBehaviour
 		}
 	}
 
-	/// <summary>
-	/// Reaching the first node of a new farm reveals that farm's landmarks first.
-	/// </summary>
+	// Reaching the first node of a new farm reveals that farm's landmarks first.
 	public void NodeUnlockedAnimationFinished()
 	{
 		MapLocation progress = GameData.Instance.PlayerInfo.Progress;

@@ -1,10 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-/// <summary>
-/// A node on the world map (a level or a letter). Taps arrive through the map's InputManager;
-/// a press that starts on the node and ends on it calls released().
-/// </summary>
+// A node on the world map (a level or a letter).
 public abstract class MapNode : MonoBehaviour, IInputHandler
 {
 	public GameObject tweenTarget;
@@ -18,9 +15,7 @@ public abstract class MapNode : MonoBehaviour, IInputHandler
 	protected LevelType levelType;
 	protected Gate gate;
 
-	/// <summary>
-	/// -2 means no finger is held.
-	/// </summary>
+	// -2 means no finger is held.
 	private int fingerID = -2;
 
 	protected virtual void Start()
@@ -135,9 +130,7 @@ public abstract class MapNode : MonoBehaviour, IInputHandler
 		set { mLevelName = value; }
 	}
 
-	/// <summary>
-	/// True while a gate blocks this node.
-	/// </summary>
+	// True while a gate blocks this node.
 	public bool HasGate
 	{
 		get { return gate != null; }
@@ -162,9 +155,7 @@ public abstract class MapNode : MonoBehaviour, IInputHandler
 	{
 	}
 
-	/// <summary>
-	/// The gate is a child of the node, so Gate.ShouldUnlockLevelNode finds the node as its parent.
-	/// </summary>
+	// The gate is a child of the node, so Gate.ShouldUnlockLevelNode finds the node as its parent.
 	public void addGate(string gateTicketStoreID)
 	{
 		if (gate != null || MapManager.Instance.gateReference == null)
@@ -180,9 +171,7 @@ public abstract class MapNode : MonoBehaviour, IInputHandler
 		gate.GateTicketStoreID = gateTicketStoreID;
 	}
 
-	/// <summary>
-	/// The gate walks away and the node unlocks; used once its ticket is held.
-	/// </summary>
+	// The gate walks away and the node unlocks; used once its ticket is held.
 	public void OpenGate()
 	{
 		if (gate == null)

@@ -1,9 +1,6 @@
 using UnityEngine;
 
-/// <summary>
-/// The map's touch handler: drags the map camera sideways and pans it on request. It has no
-/// collider and a later priority than nodes and gates, so it gets the fingers they do not take.
-/// </summary>
+// The map's touch handler: drags the map camera sideways and pans it on request.
 public class MapNodeTouch : MonoBehaviour, IInputHandler
 {
 	private InputManager inputManager;
@@ -37,15 +34,7 @@ public class MapNodeTouch : MonoBehaviour, IInputHandler
 		}
 	}
 
-	public bool IsPanning
-	{
-		get { return isPanning; }
-	}
-
-	/// <summary>
-	/// Moves the camera's look position from one point to another over duration seconds, then
-	/// sends callbackMethod to callbackObj.
-	/// </summary>
+	// Moves the camera's look position over duration seconds, then sends callbackMethod to callbackObj.
 	public void PanCamera(Vector3 from, Vector3 to, float duration, MonoBehaviour callbackObj, string callbackMethod)
 	{
 		panFrom = from;

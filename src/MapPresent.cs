@@ -1,11 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-/// <summary>
-/// A present holding a powerup, described by a row of the config group "PowerChargers" (keyed by
-/// presentID). On the map it sits on a level node; in a level (location -1,-1) it is opened after
-/// the objectives. Opening shows the present screen; dismissing it grants the powerup once.
-/// </summary>
+// A present holding a powerup, described by a row of the config group "PowerChargers".
 public class MapPresent : MonoBehaviour
 {
 	public const string PRESENT_SECTION = "PowerChargers";
@@ -82,10 +78,7 @@ public class MapPresent : MonoBehaviour
 		get { return textKey; }
 	}
 
-	/// <summary>
-	/// A present inside a level opens the in-game present screen, one on the map the map present
-	/// screen, which carries the pre-level property list on.
-	/// </summary>
+	// Opens the in-game present screen inside a level, else the map present screen.
 	public void open()
 	{
 		ScreenType screenType = (location.mapID < 0) ? ScreenType.ST_PresentInGame : ScreenType.ST_MapPresent;
@@ -100,9 +93,7 @@ public class MapPresent : MonoBehaviour
 		character.open(this, screen, presentCamera);
 	}
 
-	/// <summary>
-	/// Records the present as collected and grants its powerup; a second call does nothing.
-	/// </summary>
+	// Records the present as collected and grants its powerup; a second call does nothing.
 	public void collect()
 	{
 		if (collected)

@@ -1,9 +1,6 @@
 using UnityEngine;
 
-/// <summary>
-/// The present's 3D box. It opens, then hands its powerup icon to the present screen; once open it
-/// may be dismissed, which collects the present and removes the box.
-/// </summary>
+// The present's 3D box.
 public class MapPresentCharacter : MonoBehaviour
 {
 	public Transform iconCenter;

@@ -1,10 +1,6 @@
 using UnityEngine;
 
-/// <summary>
-/// Background music and the sound switch. The music and sound flags are kept in PlayerPrefs; the
-/// themes (menu, level, boss, letters) are Fabric events, and only one plays at a time. Music
-/// starts once init has run, and only while enabled and not paused.
-/// </summary>
+// Background music and the sound switch.
 public class MusicManager : MonoBehaviour
 {
 	public enum LetterMusicType
@@ -104,9 +100,7 @@ public class MusicManager : MonoBehaviour
 		}
 	}
 
-	/// <summary>
-	/// Plays the wanted theme if music may play now, and stops it otherwise.
-	/// </summary>
+	// Plays the wanted theme if music may play now, and stops it otherwise.
 	public void resumeCurrentMusic()
 	{
 		if (!initialized || !musicEnabled || musicPaused)

@@ -1,8 +1,6 @@
 using UnityEngine;
 
-/// <summary>
-/// A path of points for iTween to move along; without points set, its children in order.
-/// </summary>
+// A path of points for iTween to move along; without points set, its children in order.
 public class NodePath : MonoBehaviour
 {
 	public Transform[] PathTransforms;

@@ -1,9 +1,6 @@
 using UnityEngine;
 
-/// <summary>
-/// Holds a material per quality level; the renderer beside it, and meshes combined or batched
-/// from it, use the one for the current level. A null entry keeps the renderer's own material.
-/// </summary>
+// Holds a material per quality level; the renderer beside it uses the one for the current level.
 public class QualitySwapMeshRenderer : MonoBehaviour
 {
 	// Indexed like QualitySettings.names.

@@ -1,8 +1,6 @@
 using UnityEngine;
 
-/// <summary>
-/// Gives its MeshFilter one of several meshes at random, so repeated props do not all look alike.
-/// </summary>
+// Gives its MeshFilter one of several meshes at random, so repeated props do not all look alike.
 public class RandomMesh : MonoBehaviour
 {
 	public Mesh[] meshes = new Mesh[0];

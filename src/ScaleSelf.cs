@@ -1,25 +1,19 @@
 using UnityEngine;
 
-/// <summary>
-/// Pops this object up from nothing to the scale it had when it woke (forward), or shrinks it
-/// away (backward), over Duration along InterpCurveForward, after an optional delay. The sound
-/// sfxName is posted when the scaling starts; at the end the callback is sent by name to the
-/// target, or to this object when there is none.
-/// </summary>
-public class ScaleSelf : MonoBehaviour
+// Pops this object up from nothing to the scale it woke with (forward), or shrinks it away
+// (backward), after an optional delay; sfxName is posted when the scaling starts.
+public class ScaleSelf : UITransitionTimed
 {
-	public float Duration = 0.5f;
 	public AnimationCurve InterpCurveForward;
 	public bool PlayOnStart = true;
 	public string sfxName = string.Empty;
 
 	private Vector3 fullScale;
-	private bool forward = true;
-	private bool playing = false;
-	private float delay = 0f;
-	private float elapsed = 0f;
-	private MonoBehaviour target;
-	private string callbackMethod = string.Empty;
+
+	public ScaleSelf()
+	{
+		Duration = 0.5f;
+	}
 
 	void Awake()
 	{
@@ -34,60 +28,13 @@ public class ScaleSelf : MonoBehaviour
 		}
 	}
 
+	// Hidden (or at full size) until the delay has passed.
 	public void Play(bool forward, float delay, MonoBehaviour target, string callbackMethod)
 	{
-		this.forward = forward;
-		this.delay = delay;
-		this.target = target;
-		this.callbackMethod = callbackMethod;
-		elapsed = 0f;
-		playing = true;
-		enabled = true;
-		// Hidden (or at full size) until the delay has passed.
-		Apply(0f);
-		if (delay <= 0f)
-		{
-			PostSound();
-		}
+		Begin(forward, delay, target, callbackMethod);
 	}
 
-	void Update()
-	{
-		if (!playing)
-		{
-			return;
-		}
-		if (delay > 0f)
-		{
-			delay -= Time.deltaTime;
-			if (delay > 0f)
-			{
-				return;
-			}
-			PostSound();
-		}
-		elapsed += Time.deltaTime;
-		float t = (Duration > 0f) ? Mathf.Clamp01(elapsed / Duration) : 1f;
-		Apply(t);
-		if (t >= 1f)
-		{
-			playing = false;
-			if (string.IsNullOrEmpty(callbackMethod))
-			{
-				return;
-			}
-			if (target != null)
-			{
-				target.SendMessage(callbackMethod);
-			}
-			else
-			{
-				SendMessage(callbackMethod, SendMessageOptions.DontRequireReceiver);
-			}
-		}
-	}
-
-	private void PostSound()
+	protected override void OnRun()
 	{
 		if (sfxName != string.Empty && Fabric.EventManager.Instance != null)
 		{
@@ -95,7 +42,7 @@ public class ScaleSelf : MonoBehaviour
 		}
 	}
 
-	private void Apply(float t)
+	protected override void Apply(float t)
 	{
 		float k = (InterpCurveForward != null) ? InterpCurveForward.Evaluate(forward ? t : 1f - t) : (forward ? t : 1f - t);
 		transform.localScale = fullScale * k;

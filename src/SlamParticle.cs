@@ -1,10 +1,6 @@
 using UnityEngine;
 
-/// <summary>
-/// Flies a cleared piece's particle from the board to its goal on the HUD along a bezier arc, with
-/// a trail in the piece's colour, then reports typeIndex to the goal's callback. Later pieces of
-/// one match wait delayIndex steps before leaving.
-/// </summary>
+// Flies a cleared piece's particle along an arc to its goal on the HUD, then reports typeIndex to the goal.
 public class SlamParticle : MonoBehaviour
 {
 	private const float FLIGHT_DURATION = 0.75f;

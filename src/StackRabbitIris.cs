@@ -1,10 +1,6 @@
 using UnityEngine;
 
-/// <summary>
-/// The game's iris and wipe transitions over IrisEffect, with fixed durations and the tile
-/// pattern shown behind the closed iris: the default one, the current level type's one
-/// (Resources "IrisPatterns/<LevelType>", else the default), or left as it is (DoNotSet).
-/// </summary>
+// The game's iris and wipe transitions over IrisEffect, with the tile pattern behind the closed iris.
 public static class StackRabbitIris
 {
 	public enum PatternType

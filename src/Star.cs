@@ -1,11 +1,7 @@
 using UnityEngine;
 using System.Collections;
 
-/// <summary>
-/// One task board of the win screen with its star. The board slides in and out along a curve;
-/// when the task was met (GetStar) its star flies to its slot in the top bar, bursts there and
-/// knocks the bar. Each step reports back to the caller by method name.
-/// </summary>
+// One task board of the win screen with its star.
 public class Star : MonoBehaviour
 {
 	public bool GetStar = false;

@@ -80,8 +80,13 @@ public class UIAskFriendItem : MonoBehaviour
 
 		if (isPhotoLoaded)
 		{
-			uiControl.list.OnLoadPhotoDone();
+			OnPhotoDone();
 		}
+	}
+
+	protected virtual void OnPhotoDone()
+	{
+		uiControl.list.OnLoadPhotoDone();
 	}
 
 	public void LoadPhoto(string photoURL)
@@ -98,7 +103,7 @@ public class UIAskFriendItem : MonoBehaviour
 		{
 			photoSprite.atlas = parentAtlas;
 			isPhotoLoaded = true;
-			uiControl.list.OnLoadPhotoDone();
+			OnPhotoDone();
 			return;
 		}
 

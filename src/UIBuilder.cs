@@ -1,10 +1,6 @@
 using UnityEngine;
 
-/// <summary>
-/// Builds a screen by name from its view under Resources "UIScreens/". The copy keeps the exact
-/// name and sits under the object named "Anchor", placed as the screen cache places screens it
-/// hands back.
-/// </summary>
+// Builds a screen by name from its view under Resources "UIScreens/".
 public class UIBuilder
 {
 	private const string SCREEN_PATH = "UIScreens/";
@@ -29,9 +25,7 @@ public class UIBuilder
 		notify = new Notify(GetType().Name);
 	}
 
-	/// <summary>
-	/// Returns null (and logs) when no view has this name.
-	/// </summary>
+	// Returns null (and logs) when no view has this name.
 	public GameObject buildScreen(string screenName)
 	{
 		GameObject template = Resources.Load(SCREEN_PATH + screenName) as GameObject;

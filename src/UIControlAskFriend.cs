@@ -1,11 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-/// <summary>
-/// "AskFriends" screen: pick Facebook friends and ask them for carrots (REQUEST_ENERGY) or, with
-/// the property messageType=REQUEST_TICKET, for apples. Signed out, it shows the sign-in group
-/// instead of the list.
-/// </summary>
+// "AskFriends" screen: ask Facebook friends for carrots, or for apples (messageType=REQUEST_TICKET).
 public class UIControlAskFriend : UIControlBase
 {
 	public static UIControlAskFriend Instance;

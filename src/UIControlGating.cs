@@ -1,12 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-/// <summary>
-/// Gating screen ("Gating"), opened by a gate on the player's current node with the gate's ticket
-/// ("gateTicketIAPID", a ProgressionGate item). It shows the apples (ticket gifts from friends)
-/// held out of the number needed; enough apples, or buying the ticket, collects it, and the gate
-/// on the map opens.
-/// </summary>
+// Gating screen, opened by a gate on the player's current node with the gate's ticket ("gateTicketIAPID").
 public class UIControlGating : UIControlBase, IGatingDisplayInterface
 {
 	private static Notify notify = null;

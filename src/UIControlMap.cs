@@ -1,12 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-/// <summary>
-/// Map screen ("Map"). Shows the 3D world map (Resources "MapPrefabs/MapWorld", made once and kept
-/// with the cached screen), opens the iris, then follows the property list: "ShowInbox" opens the
-/// inbox, "ShowStore" the store, "NodeLocation" turns the camera to that node, "unlockLevel" plays
-/// the unlock of the node at the player's progress.
-/// </summary>
+// Map screen ("Map").
 public class UIControlMap : UIControlBase
 {
 	public static UIControlMap Instance = null;
@@ -141,9 +136,7 @@ public class UIControlMap : UIControlBase
 		}
 	}
 
-	/// <summary>
-	/// Back leaves the map for the title screen.
-	/// </summary>
+	// Back leaves the map for the title screen.
 	public override bool OnBtnClose()
 	{
 		if (!canPress() || !base.OnBtnClose())

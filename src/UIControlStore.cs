@@ -1,10 +1,8 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-/// <summary>
-/// Store screens ("Store", "CoinStore"): the item lists fill themselves; the screen slides in on
-/// enable and pops itself once the out transition ends.
-/// </summary>
+// Store screens: the item lists fill themselves; the screen slides in on enable and pops itself
+// once the out transition ends.
 public class UIControlStore : UIControlBase
 {
 	public override void EnableUI(Dictionary<string, string> propertyList = null)
@@ -23,12 +21,6 @@ public class UIControlStore : UIControlBase
 		isInTransition = true;
 		playScreenTransition(false, "OnTransitionOutEnd");
 		return true;
-	}
-
-	// Energy screens: the button that asks Facebook friends for carrots.
-	public void OnAskFriendsClicked()
-	{
-		UIManagerMS.Instance.GoToScreen(ScreenType.ST_AskFriends, true);
 	}
 
 	public void OnTransitionOutEnd()

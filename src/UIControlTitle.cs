@@ -1,12 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-/// <summary>
-/// Title screen ("Title"), the first screen of the game. On the first show of a run the splash
-/// plays, then the menu slides in; later shows go straight to the menu. Play waits for the game
-/// config (GCS), slides the menu out and irises out to the map, or, for a new player, to the
-/// first level's cinematic.
-/// </summary>
+// Title screen ("Title"), the first screen of the game.
 public class UIControlTitle : UIControlBase
 {
 	public static UIControlTitle Instance = null;
@@ -102,9 +97,7 @@ public class UIControlTitle : UIControlBase
 		AppController.CheckDeepLinking(ScreenType.ST_MainMenu);
 	}
 
-	/// <summary>
-	/// Refused during a transition and while the game config is still loading.
-	/// </summary>
+	// Refused during a transition and while the game config is still loading.
 	public void OnBtnPlay()
 	{
 		if (isInTransition || AppController.IsGCSLoading)
@@ -157,9 +150,7 @@ public class UIControlTitle : UIControlBase
 		}
 	}
 
-	/// <summary>
-	/// The config (and its texts) has arrived: Play is accepted and the texts are shown again.
-	/// </summary>
+	// The config (and its texts) has arrived: Play is accepted and the texts are shown again.
 	public void GCSDownloadDone()
 	{
 		ShowLoadingIcon(false);

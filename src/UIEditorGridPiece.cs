@@ -1,9 +1,6 @@
 using UnityEngine;
 
-/// <summary>
-/// A touchable cell (or fence) of the level editor. A finger pressing it, or sliding onto it so a
-/// stroke paints several cells, sends FunctionName with this object to MessageTarget.
-/// </summary>
+// A touchable cell (or fence) of the level editor.
 public class UIEditorGridPiece : MonoBehaviour, IInputHandler
 {
 	public GameObject MessageTarget;

@@ -3,10 +3,7 @@ using UnityEngine;
 
 using static FacebookSELLARIA;
 
-/// <summary>
-/// The friends the player can ask for carrots or apples: one UIAskFriendItem row per Facebook
-/// friend, rebuilt on each open, photos loaded after the rows are in place.
-/// </summary>
+// The friends the player can ask for carrots or apples: one UIAskFriendItem row per Facebook friend.
 public class UIElementAskFriendList : UIElementBase
 {
 	public GameObject ItemPrefab;
@@ -73,9 +70,7 @@ public class UIElementAskFriendList : UIElementBase
 		UIManagerMS.SetEventMessageObjectAsRoot(Item);
 	}
 
-	/// <summary>
-	/// Sends one request to every selected friend; false when none is selected.
-	/// </summary>
+	// Sends one request to every selected friend; false when none is selected.
 	public bool SendRequests(MessageTypes type)
 	{
 		List<string> ids = new List<string>();
@@ -99,9 +94,7 @@ public class UIElementAskFriendList : UIElementBase
 		return true;
 	}
 
-	/// <summary>
-	/// Rows whose photo is loaded are skipped, so each call loads the rest.
-	/// </summary>
+	// Rows whose photo is loaded are skipped, so each call loads the rest.
 	public void OnLoadPhotoDone()
 	{
 		foreach (UIAskFriendItem item in gameObject.GetComponentsInChildren<UIAskFriendItem>())

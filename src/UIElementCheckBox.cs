@@ -1,8 +1,6 @@
 using UnityEngine;
 
-/// <summary>
-/// A check box whose mark is shown while checked.
-/// </summary>
+// A check box whose mark is shown while checked.
 public class UIElementCheckBox : UIElementBase
 {
 	public GameObject checkMark;

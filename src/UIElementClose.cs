@@ -1,7 +1,4 @@
-/// <summary>
-/// Marks a screen's close button so the screen can show, hide and move it; the tap itself reaches
-/// the screen through the button's UIButtonMessage (OnBtnClose).
-/// </summary>
+// Marks a screen's close button so the screen can show, hide and move it.
 public class UIElementClose : UIElementBase
 {
 }

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-/// <summary>
-/// The map's inbox button badge: the number of messages waiting, hidden when there are none.
-/// </summary>
+// The map's inbox button badge: the number of messages waiting, hidden when there are none.
 public class UIElementInbox : UIElementBase
 {
 	public UILabel countLabel;

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-/// <summary>
-/// Busy icon (the gear): shown and spinning once enabled, destroyed by Unload.
-/// </summary>
+// Busy icon (the gear): shown and spinning once enabled, destroyed by Unload.
 public class UIElementLoading : UIElementBase
 {
 	public float DegreesPerSecond = -180f;

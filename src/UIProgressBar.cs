@@ -1,8 +1,6 @@
 using UnityEngine;
 
-/// <summary>
-/// Progress bar: the bar is stretched in x to the given fraction (0 to 1) of its full width.
-/// </summary>
+// Progress bar: the bar is stretched in x to the given fraction (0 to 1) of its full width.
 public class UIProgressBar : UIElementBase
 {
 	public Transform bar;

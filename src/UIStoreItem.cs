@@ -1,9 +1,6 @@
 using UnityEngine;
 
-/// <summary>
-/// One row of a store list: icon, name and price of a store item, bought with a tap on its
-/// button (OnClickPurchase).
-/// </summary>
+// One row of a store list: icon, name and price of a store item, bought with a tap on its button.
 public class UIStoreItem : MonoBehaviour
 {
 	public UISprite iconSprite;
@@ -48,10 +45,7 @@ public class UIStoreItem : MonoBehaviour
 	{
 	}
 
-	/// <summary>
-	/// Cancelled and in-progress results stay silent; refused, failed and timed-out purchases show
-	/// the failed prompt.
-	/// </summary>
+	// Refused, failed and timed-out purchases show the failed prompt.
 	public void PurchaseResult(MIGSInterface.Result status)
 	{
 		switch (status)

@@ -1,61 +1,23 @@
 using UnityEngine;
 
-/// <summary>
-/// A cell of the customized store board. Like UICoinStoreItemCustomized, with the item's
-/// description, and for a permanent item the player already owns an "owned" mark in place of the
-/// buy button.
-/// </summary>
-public class UIStoreItemCustomized : MonoBehaviour
+// A cell of the customized store board: a coin store cell with the item's description, and for a
+// permanent item the player already owns an "owned" mark in place of the buy button.
+public class UIStoreItemCustomized : UICoinStoreItemCustomized
 {
-	public UISprite Background;
-	public UISprite iconSprite;
-	public UISysFontLabel itemName;
 	public UISysFontLabel description;
-	public UISysFontLabel price;
-	public GameObject offerTag;
 	public GameObject buyButton;
 	public GameObject ownedTag;
 
-	private Vector2 size;
-	private UIControlBase controller;
-	StoreItemData itemData;
+	private StoreItemData shownItem;
 
-	static Notify notify = null;
-	void Awake()
-	{
-		if (notify == null)
-		{
-			notify = new Notify(this.GetType().Name);
-		}
-		// Background scale at Awake, x and y only, is what Size reports.
-		size = Background.transform.localScale;
-	}
-
-	/// <summary>
-	/// With showOwned, an item already bought is marked as owned and cannot be bought again.
-	/// </summary>
+	// With showOwned, an item already bought is marked as owned and cannot be bought again.
 	public virtual void Init(StoreItemData sd, bool showOwned)
 	{
-		itemData = sd;
-		if (iconSprite != null)
-		{
-			iconSprite.spriteName = sd.IconSpriteName;
-		}
-		if (itemName != null)
-		{
-			itemName.Text = sd.Name;
-		}
+		base.Init(sd);
+		shownItem = sd;
 		if (description != null)
 		{
 			description.Text = sd.Description;
-		}
-		if (price != null)
-		{
-			price.Text = AppController.GetPriceString(sd, "BUY_NOW");
-		}
-		if (offerTag != null)
-		{
-			offerTag.SetActive(sd.isOnSale);
 		}
 
 		bool owned = showOwned && sd.Category == StoreItemData.PERMANENT_CATEGORY &&
@@ -70,33 +32,18 @@ public class UIStoreItemCustomized : MonoBehaviour
 		}
 	}
 
-	public void OnFailedOKPressed()
+	public new void OnClickPurchase()
 	{
+		GameData.Instance.PlayerInfo.BuyItem(shownItem, new PlayerProfileData.DelegatePurchasResult(PurchaseResult));
 	}
 
-	public void PurchaseResult(MIGSInterface.Result status)
+	// A permanent item just bought shows as owned at once.
+	private void PurchaseResult(MIGSInterface.Result status)
 	{
-		switch (status)
+		if (status == MIGSInterface.Result.Success && shownItem.Category == StoreItemData.PERMANENT_CATEGORY)
 		{
-			case MIGSInterface.Result.Success:
-				if (itemData.Category == StoreItemData.PERMANENT_CATEGORY)
-				{
-					Init(itemData, true);
-				}
-				break;
-			case MIGSInterface.Result.IAPNotAllowed:
-			case MIGSInterface.Result.IAPFailed:
-			case MIGSInterface.Result.IAPTimeOut:
-				UIManagerMS.ShowPurchaseFailedPrompt("PURCHASE_FAILED", OnFailedOKPressed);
-				break;
+			Init(shownItem, true);
 		}
+		PurchsaeResult(status);
 	}
-
-	public void OnClickPurchase()
-	{
-		GameData.Instance.PlayerInfo.BuyItem(itemData, new PlayerProfileData.DelegatePurchasResult(PurchaseResult));
-	}
-
-	public Vector2 Size { get { return size; } }
-	public UIControlBase Controller { get { return controller; } set { controller = value; } }
 }

@@ -1,9 +1,6 @@
 using UnityEngine;
 
-/// <summary>
-/// Sits on the root of a button template and names its parts: the button's background sprite,
-/// its icon sprite and its text label.
-/// </summary>
+// Sits on the root of a button template and names its parts.
 public class UITemplateGetter : MonoBehaviour
 {
 	public UISprite ButtonSprite;

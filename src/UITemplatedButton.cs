@@ -1,10 +1,6 @@
 using UnityEngine;
 
-/// <summary>
-/// A button built from a shared template (NGUIButtonTemplate): the template is added as a child
-/// when the button has none yet, and its parts (UITemplateGetter) take this button's text, icon
-/// and, when OverrideButtonColor is set, its colour.
-/// </summary>
+// A button built from a shared template (NGUIButtonTemplate) that takes this button's text, icon and colour.
 public class UITemplatedButton : MonoBehaviour
 {
 	public GameObject buttonTemplate;
@@ -27,9 +23,7 @@ public class UITemplatedButton : MonoBehaviour
 		}
 	}
 
-	/// <summary>
-	/// A text key is shown localized; anything else (a price) is shown as given.
-	/// </summary>
+	// A text key is shown localized; anything else (a price) is shown as given.
 	public void setText(string text)
 	{
 		if (parts == null || parts.TextLabel == null)

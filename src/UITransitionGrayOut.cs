@@ -1,23 +1,19 @@
 using UnityEngine;
 
-/// <summary>
-/// Fades the colours of every widget under this object toward GrayColor going forward, and back
-/// to their own colours going backward, over Duration along InterpCurve. At the end the callback
-/// is sent by name to the target, or to this object when there is none.
-/// </summary>
-public class UITransitionGrayOut : MonoBehaviour
+// Fades the colours of every widget under this object toward GrayColor going forward, and back to
+// their own colours going backward.
+public class UITransitionGrayOut : UITransitionTimed
 {
 	public Color GrayColor = Color.gray;
-	public float Duration = 0.3f;
 	public AnimationCurve InterpCurve;
 
 	private UIWidget[] widgets;
 	private Color[] colors;
-	private bool forward = true;
-	private bool playing = false;
-	private float elapsed = 0f;
-	private MonoBehaviour target;
-	private string callbackMethod = string.Empty;
+
+	public UITransitionGrayOut()
+	{
+		Duration = 0.3f;
+	}
 
 	public void Play(bool forward, MonoBehaviour target, string callbackMethod)
 	{
@@ -31,43 +27,10 @@ public class UITransitionGrayOut : MonoBehaviour
 				colors[i] = widgets[i].color;
 			}
 		}
-		this.forward = forward;
-		this.target = target;
-		this.callbackMethod = callbackMethod;
-		elapsed = 0f;
-		playing = true;
-		enabled = true;
-		Apply(0f);
+		Begin(forward, 0f, target, callbackMethod);
 	}
 
-	void Update()
-	{
-		if (!playing)
-		{
-			return;
-		}
-		elapsed += Time.deltaTime;
-		float t = (Duration > 0f) ? Mathf.Clamp01(elapsed / Duration) : 1f;
-		Apply(t);
-		if (t >= 1f)
-		{
-			playing = false;
-			if (string.IsNullOrEmpty(callbackMethod))
-			{
-				return;
-			}
-			if (target != null)
-			{
-				target.SendMessage(callbackMethod);
-			}
-			else
-			{
-				SendMessage(callbackMethod, SendMessageOptions.DontRequireReceiver);
-			}
-		}
-	}
-
-	private void Apply(float t)
+	protected override void Apply(float t)
 	{
 		float k = (InterpCurve != null) ? InterpCurve.Evaluate(t) : t;
 		if (!forward)

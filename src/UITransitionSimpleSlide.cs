@@ -1,10 +1,7 @@
 using UnityEngine;
 
-/// <summary>
-/// Screen transition: slides the screen (the controller's object) in x and y from StartPos to
-/// EndPos going forward, and back going backward, over Duration along InterpCurve; z stays with
-/// the screen stack. At the end the callback is sent by name to the screen.
-/// </summary>
+// Screen transition: slides the screen (the controller's object) in x and y from StartPos to EndPos
+// and back; z stays with the screen stack. At the end the callback is sent by name to the screen.
 public class UITransitionSimpleSlide : UIElementBase, IScreenTransition
 {
 	public Vector3 StartPos = Vector3.zero;
@@ -65,12 +62,7 @@ public class UITransitionSimpleSlide : UIElementBase, IScreenTransition
 
 	protected virtual void Apply(float t)
 	{
-		float k = Eval(t);
-		Vector3 from = forward ? StartPos : EndPos;
-		Vector3 to = forward ? EndPos : StartPos;
-		Vector3 p = Target.localPosition;
-		p.x = from.x + (to.x - from.x) * k;
-		p.y = from.y + (to.y - from.y) * k;
-		Target.localPosition = p;
+		Vector3 b = UITransitionTimed.Blend(StartPos, EndPos, forward, Eval(t));
+		Target.localPosition = new Vector3(b.x, b.y, Target.localPosition.z);
 	}
 }

@@ -1,9 +1,7 @@
 using UnityEngine;
 
-/// <summary>
-/// Screen transition that also scales the screen from startScale to endScale while it slides, so
-/// a popup can grow out of the button that opened it (StartPos).
-/// </summary>
+// Screen transition that also scales the screen from startScale to endScale while it slides, so a
+// popup can grow out of the button that opened it (StartPos).
 public class UITransitionSlideAndScale : UITransitionSimpleSlide
 {
 	public Vector3 startScale = new Vector3(0.1f, 0.1f, 0.1f);
@@ -12,9 +10,6 @@ public class UITransitionSlideAndScale : UITransitionSimpleSlide
 	protected override void Apply(float t)
 	{
 		base.Apply(t);
-		float k = Eval(t);
-		Vector3 from = forward ? startScale : endScale;
-		Vector3 to = forward ? endScale : startScale;
-		Target.localScale = from + (to - from) * k;
+		Target.localScale = UITransitionTimed.Blend(startScale, endScale, forward, Eval(t));
 	}
 }

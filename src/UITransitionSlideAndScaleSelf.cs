@@ -1,9 +1,7 @@
 using UnityEngine;
 
-/// <summary>
-/// Slides this object like UITransitionSimpleSlideSelf and scales it from startScale to endScale
-/// on the way.
-/// </summary>
+// Slides this object like UITransitionSimpleSlideSelf and scales it from startScale to endScale on
+// the way.
 public class UITransitionSlideAndScaleSelf : UITransitionSimpleSlideSelf
 {
 	public Vector3 startScale = Vector3.zero;
@@ -12,9 +10,6 @@ public class UITransitionSlideAndScaleSelf : UITransitionSimpleSlideSelf
 	protected override void Apply(float t)
 	{
 		base.Apply(t);
-		float k = Eval(t);
-		Vector3 from = forward ? startScale : endScale;
-		Vector3 to = forward ? endScale : startScale;
-		transform.localScale = from + (to - from) * k;
+		transform.localScale = Blend(startScale, endScale, forward, Eval(t));
 	}
 }

@@ -1,10 +1,6 @@
 using UnityEngine;
 
-/// <summary>
-/// One goal card of an objective deck: the icons of what to match and the count still needed.
-/// Pending cards wait stacked at the inactive x, the active card slides to the active x, and a
-/// finished card slides on past it and hides.
-/// </summary>
+// One goal card of an objective deck: the icons of what to match and the count still needed.
 public class UI_ObjectiveCard : MonoBehaviour {
 
 	private const float CARD_SPEED = 6f;
@@ -80,9 +76,7 @@ public class UI_ObjectiveCard : MonoBehaviour {
 		active = val;
 	}
 
-	/// <summary>
-	/// Sends the card off; false when it was already on its way out.
-	/// </summary>
+	// Sends the card off; false when it was already on its way out.
 	public virtual bool setToRemove() {
 		if (removed) {
 			return false;
@@ -101,9 +95,7 @@ public class UI_ObjectiveCard : MonoBehaviour {
 		}
 	}
 
-	/// <summary>
-	/// Back to its waiting place at once, shown and not removed.
-	/// </summary>
+	// Back to its waiting place at once, shown and not removed.
 	public void restore() {
 		removed = false;
 		active = false;
@@ -114,9 +106,7 @@ public class UI_ObjectiveCard : MonoBehaviour {
 		transform.localPosition = pos;
 	}
 
-	/// <summary>
-	/// Starts the card off screen on the far side, so it slides in to its place.
-	/// </summary>
+	// Starts the card off screen on the far side, so it slides in to its place.
 	public void slideIn() {
 		Vector3 pos = transform.localPosition;
 		pos.x = inactivePositionX + (inactivePositionX - activePositionX);

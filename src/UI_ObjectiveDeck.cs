@@ -1,10 +1,6 @@
 using UnityEngine;
 
-/// <summary>
-/// A row of goal cards on the level screen (crates, orders, recipes). The goal state fills the
-/// cards, reports progress on them and moves the active index on; cards before it are sent off.
-/// Subclasses say which icon and particle colours a match index has.
-/// </summary>
+// A row of goal cards on the level screen (crates, orders, recipes).
 public class UI_ObjectiveDeck : UIElementBase {
 
 	public Transform panelTransform;
@@ -68,25 +64,19 @@ public class UI_ObjectiveDeck : UIElementBase {
 		}
 	}
 
-	/// <summary>
-	/// Past the last card this gives the last one, so late slams still have a target.
-	/// </summary>
+	// Past the last card this gives the last one, so late slams still have a target.
 	public UI_ObjectiveCard getCard(int index) {
 		return cards[Mathf.Clamp(index, 0, cards.Length - 1)];
 	}
 
-	/// <summary>
-	/// The cards of this level slide in from off screen to their places.
-	/// </summary>
+	// The cards of this level slide in from off screen to their places.
 	public void introduceUI() {
 		for (int i = activeIndex; i < cardAmount; i++) {
 			cards[i].slideIn();
 		}
 	}
 
-	/// <summary>
-	/// Puts every card of this level back in place at once, as after setActiveIndex.
-	/// </summary>
+	// Puts every card of this level back in place at once, as after setActiveIndex.
 	public void restoreCards() {
 		for (int i = 0; i < cardAmount; i++) {
 			if (i >= activeIndex) {

@@ -1,11 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-/// <summary>
-/// On the full win screen, turns the matches left into bonus points one tile at a time: the
-/// matches counter steps down and the score goes up by what a match of that many tiles scores,
-/// the same bonus the round end added. Then the star task boards start.
-/// </summary>
+// On the full win screen, turns the matches left into bonus points one tile at a time.
 public class UI_ResultsTileAnimator : UIElementBase
 {
 	public UIElementStars stars;

@@ -1,13 +1,9 @@
 using UnityEngine;
 
-/// <summary>
-/// Curve and spring maths shared by the widgets and particles.
-/// </summary>
+// Curve and spring maths shared by the widgets and particles.
 public static class WelleniaMath
 {
-	/// <summary>
-	/// Cubic bezier from p0 to p1, pulled by the handles h0 (near p0) and h1 (near p1).
-	/// </summary>
+	// Cubic bezier from p0 to p1, pulled by the handles h0 (near p0) and h1 (near p1).
 	public static void bezierInterp(ref Vector3 p0, ref Vector3 h0, ref Vector3 p1, ref Vector3 h1, float t, ref Vector3 result)
 	{
 		float u = 1f - t;
@@ -18,10 +14,7 @@ public static class WelleniaMath
 		result = p0 * a + h0 * b + h1 * c + p1 * d;
 	}
 
-	/// <summary>
-	/// Advances a damped spring by deltaTime with the exact solution, so any step size is stable.
-	/// dampingRatio below 1 oscillates, 1 settles fastest without overshoot, above 1 creeps.
-	/// </summary>
+	// Advances a damped spring by deltaTime with the exact solution, so any step size is stable.
 	public static void calcDampedSimpleHarmonicMotion(ref float pos, ref float vel, float equilibriumPos, float deltaTime, float angularFrequency, float dampingRatio)
 	{
 		const float epsilon = 0.0001f;

@@ -1,11 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-/// <summary>
-/// Carries the pieces on the rabbit's back. Pieces sit one on another in the order added; when the
-/// rabbit moves the stack leans behind it on a damped spring, the higher pieces more. Pieces in
-/// the no-waggle range (a run being matched) stay upright. topTransform rides on top of the stack.
-/// </summary>
+// Carries the pieces on the rabbit's back.
 public class WobbleStack : MonoBehaviour
 {
 	public Transform topTransform;
@@ -64,18 +60,14 @@ public class WobbleStack : MonoBehaviour
 		_layout();
 	}
 
-	/// <summary>
-	/// Pieces from start on, count of them, stay upright; a start of -1 lets all of them lean.
-	/// </summary>
+	// Pieces from start on, count of them, stay upright; a start of -1 lets all of them lean.
 	public void setNoWaggleRange(int start, int count)
 	{
 		noWaggleStart = start;
 		noWaggleCount = count;
 	}
 
-	/// <summary>
-	/// The stack topples: every piece is let go where it is, to fall on its own.
-	/// </summary>
+	// The stack topples: every piece is let go where it is, to fall on its own.
 	public void overstack()
 	{
 		for (int i = 0; i < pieces.Count; i++)
@@ -115,9 +107,7 @@ public class WobbleStack : MonoBehaviour
 		}
 	}
 
-	/// <summary>
-	/// Stands the stack straight at once, e.g. after the rabbit pops out of a burrow.
-	/// </summary>
+	// Stands the stack straight at once, e.g. after the rabbit pops out of a burrow.
 	public void SnapTop()
 	{
 		for (int i = 0; i < leans.Count; i++)

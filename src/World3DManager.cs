@@ -1,12 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-/// <summary>
-/// Owns the 3D scene parts (title, game, results, letter). Each part is loaded from its view at
-/// Resources "World3D/<SceneType name>" under this object the first time it is enabled, and its
-/// World3DMembers then get onPrefabsLoaded once. A disabled part stays in memory, hidden, when the
-/// caller and the device allow it; otherwise it is destroyed and loaded again on its next enable.
-/// </summary>
+// Owns the 3D scene parts (title, game, results, letter).
 public class World3DManager : MonoBehaviour
 {
 	public enum SceneType
@@ -37,10 +32,7 @@ public class World3DManager : MonoBehaviour
 		Instance = this;
 	}
 
-	/// <summary>
-	/// Shows a scene part, loading it first if needed, and returns its root. With disableOthers
-	/// every other part is hidden first.
-	/// </summary>
+	// Shows a scene part, loading it first if needed, and returns its root.
 	public GameObject enableScene(SceneType type, bool disableOthers = false)
 	{
 		if (disableOthers)
@@ -83,10 +75,7 @@ public class World3DManager : MonoBehaviour
 		return scene;
 	}
 
-	/// <summary>
-	/// Hides a scene part. It stays loaded only when keepInMemory is set and the device keeps
-	/// scenes in memory; otherwise it is destroyed.
-	/// </summary>
+	// Hides a scene part.
 	public void disableScene(SceneType type, bool keepInMemory = true)
 	{
 		GameObject scene = null;
@@ -107,9 +96,7 @@ public class World3DManager : MonoBehaviour
 		}
 	}
 
-	/// <summary>
-	/// The root of a scene part that is loaded and shown, else null.
-	/// </summary>
+	// The root of a scene part that is loaded and shown, else null.
 	public GameObject getScene(SceneType type)
 	{
 		GameObject scene = null;
@@ -120,9 +107,7 @@ public class World3DManager : MonoBehaviour
 		return null;
 	}
 
-	/// <summary>
-	/// Destroys every hidden scene part, so each is loaded fresh when next enabled.
-	/// </summary>
+	// Destroys every hidden scene part, so each is loaded fresh when next enabled.
 	public void clearAllDisabledScenes()
 	{
 		foreach (SceneType type in new List<SceneType>(scenes.Keys))

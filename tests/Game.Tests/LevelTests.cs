@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 using UnityEngine;
 using Xunit;
@@ -40,6 +41,34 @@ public class LevelTests
 	static void Play(GameRun game, string lines)
 	{
 		game.Run(lines.Split('|'));
+	}
+
+	static Player Rabbit()
+	{
+		return Object.FindObjectOfType(typeof(Player)) as Player;
+	}
+
+	// A returning player on the map opens a 3x3 test level (left column x=0, bottom row y=0) at node 3 as a map
+	// node does, and plays it from its pre-level screen.
+	static GameRun Open(string level)
+	{
+		GameRun game = new GameRun();
+		game.Run("wait 3");
+		GameData.Instance.PlayerInfo.Progress = new MapLocation(0, 2);
+		game.Run("click ButtonPlay", "wait 3");
+		GameData.Instance.CurrentPlayingLevelLocation = new MapLocation(0, 2);
+		DataHolder.getSingleton().setLevel(level);
+		LevelReader.Instance.loadLevelFromFile(level, false);
+		UIManagerMS.Instance.GoToScreen(ScreenType.ST_PreLevel, true, new Dictionary<string, string>());
+		game.Run("wait 2", "click ButtonPlay", "wait 6");
+		return game;
+	}
+
+	// Arrow keys by their first letters (L U R D), a wait after each.
+	static void Keys(GameRun game, string moves, string wait = "1")
+	{
+		foreach (char m in moves)
+			game.Run("key " + (m == 'L' ? "Left" : m == 'U' ? "Up" : m == 'R' ? "Right" : "Down") + "Arrow", "wait " + wait);
 	}
 
 	[Fact]
@@ -93,6 +122,10 @@ public class LevelTests
 				Assert.Equal(0, player.matchStack.getUnclearedStackCount());
 				// The turn grew every seed one step.
 				Assert.Equal(" s1 @s0  b0 \n s1  s1  b0 \n b0  b0  b0 \n", Board());
+				// The score's notice card flies into the HUD score.
+				Play(game, "wait 4");
+				Assert.Contains("LabelScore: \"1500\"", game.Look());
+				Assert.Empty(EngineLoop.Exceptions);
 			}
 		});
 	}
@@ -161,6 +194,119 @@ public class LevelTests
 				Assert.Contains("Are you sure you want to leave this level?", game.Look());
 				Play(game, "click PanelPromptYes|wait 4");
 				Assert.StartsWith("screens: Map", game.Look());
+			}
+		});
+	}
+
+	// A tap hops in place (swipe controls); the gamepad's stick (the default axes' A/D/S/W keys) moves and its Jump
+	// button (Space) hops.
+	[Fact]
+	public void RabbitHopsByTapAndMovesByGamepad()
+	{
+		GameRun.Fresh(() =>
+		{
+			using (GameRun game = new GameRun())
+			{
+				Play(game, Start + "|tap 320 480");
+				Assert.Equal("HopInPlace", Rabbit().subAnimator.getCurrentAnimationName());
+				Play(game, "wait 1|key A|wait 1|key W|wait 1");
+				Assert.StartsWith("@s0  b0  b0 \n s0  s0  b0 \n", Board());
+				Play(game, "key Space");
+				Assert.Equal("HopInPlace", Rabbit().subAnimator.getCurrentAnimationName());
+				Play(game, "wait 1|key D|wait 1");
+				Assert.StartsWith(" s0 @s0  b0 \n", Board());
+				Assert.Empty(EngineLoop.Exceptions);
+			}
+		});
+	}
+
+	// Going round the rabbit fills the stack of 7 with no three of a kind; the eighth pickup overstacks: the stack
+	// falls, its crates go back to their cells, and three turns are charged.
+	[Fact]
+	public void OverstackDropsTheStackAndCostsThreeTurns()
+	{
+		GameRun.Fresh(() =>
+		{
+			using (GameRun game = Open("level_goal_crates"))
+			{
+				Keys(game, "LURRDDLL");
+				Assert.Equal(0, Rabbit().matchStack.getStackCount());
+				Assert.Equal(7, Turns().getRemainingTurns());
+				Assert.StartsWith(" c0  s0  s0 \n c0  s0  s0 \n c0 @s0  s0 \n", Board());
+				Assert.Equal(new[] { "InGameV2" }, HostPlayer.ScreenStack());
+				Assert.Empty(EngineLoop.Exceptions);
+			}
+		});
+	}
+
+	// Crates: three crates matched. Order: colour 0, then 1. Recipe: colour 2, then 0 under 1; after the first
+	// recipe clears, the stack holds 0 1 0, a run of the second recipe with a piece above it.
+	[Fact]
+	public void CrateOrderAndRecipeGoalsWinWhenMet()
+	{
+		string[][] runs = { new[] { "level_goal_crates", "LUDD" }, new[] { "level_goal_order", "LUDDRUUR" }, new[] { "level_goal_recipe", "LURRD" } };
+		foreach (string[] run in runs)
+		{
+			System.AppDomain.CurrentDomain.SetData("level-run", run);
+			GameRun.Fresh(() =>
+			{
+				string[] r = (string[])System.AppDomain.CurrentDomain.GetData("level-run");
+				using (GameRun game = Open(r[0]))
+				{
+					Keys(game, r[1]);
+					game.Run("wait 6");
+					Assert.Equal(new[] { "InGameV2", "LevelResultsWin" }, HostPlayer.ScreenStack().Take(2));
+					Assert.Empty(EngineLoop.Exceptions);
+				}
+			});
+		}
+	}
+
+	// Orders count only in turn: three of colour 1 first leave the first order (colour 0) undone.
+	[Fact]
+	public void OrdersCountOnlyInTurn()
+	{
+		GameRun.Fresh(() =>
+		{
+			using (GameRun game = Open("level_goal_order"))
+			{
+				BaseGameState order = GameStateManager.Instance.getGameStateType(BaseGameState.GameStateTypes.Order);
+				Keys(game, "URLDD");
+				game.Run("wait 3");
+				Assert.Equal(9, Turns().getRemainingTurns());
+				Assert.Equal(0f, order.getPercentComplete());
+				Keys(game, "LUU");
+				game.Run("wait 3");
+				Assert.Equal(0.5f, order.getPercentComplete());
+			}
+		});
+	}
+
+	// Three of colour 1 reach the top and blink; a crate of colour 0 caps them, so they clear at once, and the crates
+	// below and above then touch: that sandwich clears and wins without a turn. The full results count the turns
+	// left into the score, save score and stars, and Next goes to the map.
+	[Fact]
+	public void SandwichSavesItsTurnAndTheResultsSaveAndGoOn()
+	{
+		GameRun.Fresh(() =>
+		{
+			using (GameRun game = Open("level_goal_crates"))
+			{
+				Keys(game, "LURRLDD");
+				Keys(game, "L", "0.5");
+				game.Run("wait 12");
+				Assert.Equal(9, Turns().getRemainingTurns());
+				Assert.Equal(1500 + 1500 + 1000, Score().CurrentScore); // two matches of 3 and the sandwich bonus
+				string shown = game.Look();
+				Assert.Contains("LevelResultsWin", shown);
+				MapLocation here = new MapLocation(0, 2);
+				Assert.InRange(PlayerProfileData.Instance.GetLevelScore(here), 3501u, 99999u);
+				Assert.Contains("LabelScore: \"" + PlayerProfileData.Instance.GetLevelScore(here) + "\"", shown);
+				Assert.Equal(3u, PlayerProfileData.Instance.GetLevelStarNumber(here));
+				Assert.Equal(3, GameData.Instance.PlayerInfo.Progress.GetProgress());
+				game.Run("click ButtonNext", "wait 5");
+				Assert.Equal(new[] { "Map" }, HostPlayer.ScreenStack());
+				Assert.Empty(EngineLoop.Exceptions);
 			}
 		});
 	}

@@ -51,7 +51,7 @@ public class PowerupTests
 		return string.Format(CultureInfo.InvariantCulture, "tap {0} {1}", p.x, p.y);
 	}
 
-	// Job 1: each on-demand powerup does what its class says; the three with buttons use one owned each.
+	// Job 1: each on-demand powerup does what its class says (telepathy's taps launch their water spouts); the three with buttons use one owned each.
 	[Fact]
 	public void OnDemandPowerupsActAndTheirCountsGoDown()
 	{
@@ -75,7 +75,10 @@ public class PowerupTests
 				List<Vector2> picked = Cells<Block>().Take(3).ToList();
 				List<IGridValue> blocks = picked.Select(c => Grid.getGridCell((int)c.x, (int)c.y)).ToList();
 				foreach (Vector2 cell in picked)
+				{
 					game.Run(Tap(cell), "wait 0.5");
+					Assert.True(Grid.getWaterSpoutAt((int)cell.x, (int)cell.y).position.y > Grid.getWaterSpoutAt((int)At().x, (int)At().y).position.y + 1f);
+				}
 				game.Run("wait 6");
 				Assert.All(Enumerable.Range(0, 3), i => Assert.NotSame(blocks[i], Grid.getGridCell((int)picked[i].x, (int)picked[i].y)));
 				Assert.False(Grid.isLevitating());
@@ -171,6 +174,7 @@ public class PowerupTests
 	}
 
 	// Job 4: mud slides the rabbit on, the ramp lets it in from below, the burrow sends it to its exit, the rock topples the stack.
+	// (The Gate of job 4 is the map's pig gate, tested in MapTests; levels have no gate obstacle.)
 	[Fact]
 	public void ObstaclesActWhenMet()
 	{
@@ -191,9 +195,36 @@ public class PowerupTests
 				Assert.Empty(EngineLoop.Exceptions);
 			}
 		});
+		// The switch opens its fence only while stood on; the closed fence stops the rabbit.
+		GameRun.Fresh(() =>
+		{
+			using (GameRun game = Play("level_obstacles_1"))
+			{
+				Vector2 fence = new Vector2(4, 4.5f);
+				Assert.True(Grid.hasFence(fence));
+				game.Run("key UpArrow", "wait 1.5", "key UpArrow", "wait 1.5", "key UpArrow", "wait 1.5", "key UpArrow", "wait 1.5");
+				Assert.Equal(new Vector2(2, 4), At());
+				Assert.False(Grid.hasFence(fence));
+				game.Run("key RightArrow", "wait 1.5", "key RightArrow", "wait 1.5", "key UpArrow", "wait 1.5");
+				Assert.True(Grid.hasFence(fence));
+				Assert.Equal(new Vector2(4, 4), At());
+			}
+		});
+		// The spring carries the rabbit two cells on, here onto the burrow; one that would throw it off the board refuses it.
+		GameRun.Fresh(() =>
+		{
+			using (GameRun game = Play("level_obstacles_1"))
+			{
+				game.Run("key UpArrow", "wait 1.5", "key RightArrow", "wait 1.5");
+				Assert.Equal(new Vector2(2, 1), At());
+				game.Run("key DownArrow", "wait 1.5", "key RightArrow", "wait 1.5", "key UpArrow", "wait 2");
+				Assert.Equal(new Vector2(0, 5), At());
+				Assert.Empty(EngineLoop.Exceptions);
+			}
+		});
 	}
 
-	// Job 5: the dog knocks out a rabbit that stays in its column; a puzzle level wins on its goal and loses when the board runs out; a treasure level ends on the first pickup.
+	// Job 5: the dog knocks out a rabbit that stays in its column; a puzzle level wins on its goal and loses when the board runs out; a treasure level ends on the first pickup, a win only where its goal is already met.
 	[Fact]
 	public void SpecialModesWinAndLose()
 	{
@@ -203,6 +234,7 @@ public class PowerupTests
 			new[] { "level_puzzle_1", "LevelResultsWin", "key UpArrow", "wait 1", "key RightArrow", "wait 1", "key RightArrow", "wait 6" },
 			new[] { "level_puzzle_1", "LevelResultsLose", "key RightArrow", "wait 1", "key RightArrow", "wait 1", "key UpArrow", "wait 1", "key UpArrow", "wait 1", "key LeftArrow", "wait 1", "key DownArrow", "wait 1", "key LeftArrow", "wait 6" },
 			new[] { "level_treasure_1", "LevelResultsLose", "key UpArrow", "wait 6" },
+			new[] { "level_treasure_2", "LevelResultsWin", "key UpArrow", "wait 6" },
 		};
 		foreach (string[] run in runs)
 		{
@@ -218,5 +250,57 @@ public class PowerupTests
 				}
 			});
 		}
+	}
+
+	// Boots at this progress, goes to the map and taps the node there.
+	static GameRun TapNode(int mapID, int nodeID)
+	{
+		GameRun game = new GameRun();
+		game.Run("wait 3");
+		GameData.Instance.PlayerInfo.Progress = new MapLocation(mapID, nodeID);
+		game.Run("click ButtonPlay", "wait 3");
+		MapNode node = MapManager.Instance.GetLevelIcon(new MapLocation(mapID, nodeID));
+		Assert.NotNull(node.GetComponentInChildren<MapPresent>());
+		Vector3 p = MapManager.Instance.CameraInMap.WorldToScreenPoint(node.transform.position);
+		return game.Run(string.Format(CultureInfo.InvariantCulture, "tap {0} {1}", p.x, p.y), "wait 0.5");
+	}
+
+	// Job 6: a grown powerup present on a map node opens, counts up, flies to its slot and closes on to the pre-level;
+	// an on-demand one on a node opens in the level after the objectives and flies to the level's powerup bar.
+	[Fact]
+	public void PresentsFlyToTheirSlotsAndClose()
+	{
+		GameRun.Fresh(() =>
+		{
+			using (GameRun game = TapNode(0, 6))
+			{
+				Assert.Equal(new[] { "Map", "MapPresent" }, HostPlayer.ScreenStack());
+				game.Run("wait 3");
+				Assert.Contains("Count: \"1\"", game.Look());
+				Assert.Contains("Name: \"Color Splash\"", game.Look());
+				game.Run("wait 2");
+				Assert.DoesNotContain("MapPresent", HostPlayer.ScreenStack());
+				Assert.Contains("PreLevel", HostPlayer.ScreenStack());
+				Assert.Null(MapManager.Instance.GetLevelIcon(new MapLocation(0, 6)).GetComponentInChildren<MapPresent>());
+				Assert.Equal(1u, Owned(ItemType.SeedPacket));
+				Assert.Contains("present_1", GameData.Instance.PlayerInfo.collectedMapPresents);
+				Assert.Empty(EngineLoop.Exceptions);
+			}
+		});
+		GameRun.Fresh(() =>
+		{
+			using (GameRun game = TapNode(1, 3))
+			{
+				Assert.Equal(new[] { "Map", "Leaderboard", "PreLevel" }, HostPlayer.ScreenStack());
+				game.Run("click ButtonPlay", "wait 5");
+				Assert.Equal(new[] { "InGameV2", "PresentInGame" }, HostPlayer.ScreenStack());
+				Assert.Equal(0u, Owned(ItemType.ClearStack));
+				game.Run("wait 4");
+				Assert.DoesNotContain("PresentInGame", HostPlayer.ScreenStack());
+				Assert.Equal(1u, Owned(ItemType.ClearStack));
+				Assert.Equal("1", GameObject.Find("Powerup4").GetComponent<UI_OnDemandPowerup>().counterText.text);
+				Assert.Empty(EngineLoop.Exceptions);
+			}
+		});
 	}
 }
