@@ -214,7 +214,8 @@ public class EditorTests
 		});
 	}
 
-	// The editor pushed over a level being played; Play hands it the edited level as a test run.
+	// The editor pushed over a level being played (a 3x3 level with three crates down its left column); Play hands
+	// it the edited level as a test run, whose end brings the editor back; so does the level screen's exit.
 	[Fact]
 	public void PlaysTheEditedLevelAndComesBack()
 	{
@@ -223,7 +224,8 @@ public class EditorTests
 			using (GameRun game = new GameRun())
 			{
 				game.Run("wait 3");
-				DataHolder.getSingleton().setLevel(Level, "test");
+				GameData.Instance.PlayerInfo.Progress = GameData.Instance.CurrentPlayingLevelLocation = new MapLocation(0, 2);
+				DataHolder.getSingleton().setLevel(((TextAsset)Resources.Load("level_goal_crates")).text, "test");
 				UIManagerMS.Instance.GoToScreen(ScreenType.ST_Level, false, null);
 				game.Run("wait 3");
 				UIManagerMS.Instance.GoToScreen(ScreenType.ST_LevelEditor);
@@ -232,11 +234,19 @@ public class EditorTests
 				Assert.True(UIControlInGame.Instance.TestingLevel);
 				Assert.Equal(LevelParser.GridTypes.Rock, LevelReader.Instance.getGridTypeAt(2, 1));
 				Assert.Equal(-640f, UIControlLevelEditor.Instance.transform.localPosition.x);
-				// The level screen's exit brings a test run back to the editor.
-				game.Run("click ButtonExitLevel", "wait 1");
+				game.Run("key LeftArrow", "wait 1", "key UpArrow", "wait 1", "key DownArrow", "wait 1", "key DownArrow", "wait 6");
+				// Three crates matched win the run; a test run opens no results screen, the editor slides back in.
+				Assert.True(GameStateManager.Instance.isGameOver());
+				Assert.Equal(new[] { "InGameV2", "LevelEditor" }, HostPlayer.ScreenStack());
 				Assert.Equal(0f, UIControlLevelEditor.Instance.transform.localPosition.x);
 				game.Run("click Toggle_Void", Tap(Cell(1, 2)));
 				Assert.Equal("editor_tile_void", Sprite(Cell(1, 2)));
+				// A second run plays the repainted level; the level screen's exit brings it back to the editor.
+				game.Run("click ButtonPlay", "wait 3");
+				Assert.False(GameStateManager.Instance.isGameOver());
+				Assert.Equal(LevelParser.GridTypes.Null, LevelReader.Instance.getGridTypeAt(2, 1));
+				game.Run("click ButtonExitLevel", "wait 1");
+				Assert.Equal(0f, UIControlLevelEditor.Instance.transform.localPosition.x);
 				Assert.Empty(EngineLoop.Exceptions);
 			}
 		});

@@ -51,6 +51,10 @@ public class ServiceTests
 				Assert.True(Called("logAnalyticsEventWithDictionary(page_view, device_id,NULL,player_id,NULL,location,ST_Settings,"));
 				Assert.True(Called("logAnalyticsEventWithDictionary(navigation_action, device_id,NULL,player_id,NULL,button_pressed,MainSettings,from_location,ST_MainMenu,to_location,ST_Settings,"));
 				Assert.True(Called("logAnalyticsEventWithDictionary(game_action, device_id,NULL,player_id,NULL,context,,action,ftue,type,1_first_boot,"));
+				game.Run("click PanelDlgCloseBtn", "wait 1", "click ButtonPlay", "wait 3", "click ButtonContinue", "wait 6");
+				(UnityEngine.Object.FindObjectOfType(typeof(GameManager)) as GameManager).turnTaken(10, false);
+				game.Run("wait 9");
+				System.IO.File.WriteAllLines("/tmp/fixij.log", AndroidJavaObject.CallLog);
 			}
 		});
 	}

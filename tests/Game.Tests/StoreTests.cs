@@ -137,6 +137,37 @@ public class StoreTests
 		});
 	}
 
+	// Job 4: a level's first counted turn spends a life, once, and a loss keeps it spent; a retried level spends
+	// again; with none left, retry opens the out-of-energy screen in place of the level.
+	[Fact]
+	public void LosingSpendsALifeAndAnEmptyCountBlocksPlay()
+	{
+		GameRun.Fresh(() =>
+		{
+			using (GameRun game = new GameRun())
+			{
+				game.Run("wait 3", "click ButtonPlay", "wait 3", "click ButtonContinue", "wait 6");
+				PlayerProfileData player = GameData.Instance.PlayerInfo;
+				player.NoLife();
+				player.AddLife(2);
+				game.Run("swipe left", "wait 1", "swipe up", "wait 1", "key RightArrow", "wait 3");
+				Assert.Equal(1, player.Lives);
+				for (int lives = 1; lives >= 0; lives--)
+				{
+					(UnityEngine.Object.FindObjectOfType(typeof(GameManager)) as GameManager).turnTaken(lives == 1 ? 9 : 10, false);
+					game.Run("wait 9", "click ButtonEndGame", "wait 4", "click ButtonReload", "wait 3");
+					Assert.Equal(lives, player.Lives);
+					if (lives == 1)
+						game.Run("click ButtonPlay", "wait 6");
+				}
+				string shown = game.Look();
+				Assert.Contains("> LevelResultsLose > Leaderboard > OuttaEnergy", shown);
+				Assert.Contains("Out of carrots!", shown);
+				Assert.Empty(EngineLoop.Exceptions);
+			}
+		});
+	}
+
 	// Grant path: a package grants its contents, extra carrots raise the maximum and fill it up.
 	[Fact]
 	public void GrantsPackageContentsAndExtraCarrots()
