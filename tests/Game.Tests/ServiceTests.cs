@@ -39,7 +39,8 @@ public class ServiceTests
 		});
 	}
 
-	// Job 2: page views and navigation reach the device bridge through the Android analytics manager.
+	// Job 2: page views, navigation, and a level's start and end (a loss) reach the device bridge through the
+	// Android analytics manager.
 	[Fact]
 	public void AnalyticsReachTheBridge()
 	{
@@ -52,9 +53,12 @@ public class ServiceTests
 				Assert.True(Called("logAnalyticsEventWithDictionary(navigation_action, device_id,NULL,player_id,NULL,button_pressed,MainSettings,from_location,ST_MainMenu,to_location,ST_Settings,"));
 				Assert.True(Called("logAnalyticsEventWithDictionary(game_action, device_id,NULL,player_id,NULL,context,,action,ftue,type,1_first_boot,"));
 				game.Run("click PanelDlgCloseBtn", "wait 1", "click ButtonPlay", "wait 3", "click ButtonContinue", "wait 6");
+				Assert.True(Called("(game_action, device_id,NULL,player_id,NULL,context,1,action,game_start,type,,message,,level,-1)"));
+				Assert.False(Called("action,fail,"));
 				(UnityEngine.Object.FindObjectOfType(typeof(GameManager)) as GameManager).turnTaken(10, false);
 				game.Run("wait 9");
-				System.IO.File.WriteAllLines("/tmp/fixij.log", AndroidJavaObject.CallLog);
+				Assert.True(Called("(game_action, device_id,NULL,player_id,NULL,context,1,action,fail,type,-1,message,,level,-1)"));
+				Assert.True(Called("(timing, device_id,NULL,player_id,NULL,location,_-1,elapsed_time,"));
 			}
 		});
 	}
@@ -140,6 +144,31 @@ public class ServiceTests
 			Assert.True(BurstlyManager.isCalled);
 		}));
 		Directory.Delete(dir, true);
+	}
+
+	// Job 5: leaving a lost level's results for the map calls the post-game interstitial only for a non-paying player.
+	[Fact]
+	public void PostGameInterstitialOnlyForNonPayingPlayers()
+	{
+		foreach (bool payer in new[] { true, false })
+		{
+			AppDomain.CurrentDomain.SetData("issJ-payer", payer);
+			GameRun.Fresh(() =>
+			{
+				using (GameRun game = new GameRun())
+				{
+					game.Run("wait 3", "click ButtonPlay", "wait 3", "click ButtonContinue", "wait 6");
+					bool paying = (bool)AppDomain.CurrentDomain.GetData("issJ-payer");
+					if (!paying)
+						PlayerProfileData.ToggleForceNoPayer();
+					(UnityEngine.Object.FindObjectOfType(typeof(GameManager)) as GameManager).turnTaken(10, false);
+					game.Run("wait 9", "click ButtonEndGame", "wait 4", "click ButtonClose", "wait 4");
+					Assert.Equal(new[] { "Map" }, HostPlayer.ScreenStack());
+					Assert.Equal(!paying, BurstlyAds.Log.Contains("showAd postgame_interstitial"));
+					Assert.Empty(EngineLoop.Exceptions);
+				}
+			});
+		}
 	}
 
 	public class BurstlyEventProbe : MonoBehaviour
