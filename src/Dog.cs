@@ -126,6 +126,7 @@ public class Dog : GridCharacter
 		base.onPrefabsLoaded ();
 		
 		player = FindObjectOfType(typeof(Player)) as Player;
+		player.registerMatchCallback(matchCallback);
 		
 		forceThrough = true;
 

@@ -101,7 +101,7 @@ public class LevelReader {
 			}
 		} else {
 			//Loads level from a text asset
-			TextAsset asset = ( TextAsset ) Resources.Load( path + filename, typeof( TextAsset ) ); // Smallest level - tutorial level - trying to always load a level
+			TextAsset asset = ( TextAsset ) Resources.Load( filename, typeof( TextAsset ) ); // Smallest level - tutorial level - trying to always load a level
 			LevelXML.LoadXml( asset.text );
 		}
 		

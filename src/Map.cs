@@ -109,9 +109,7 @@ public class Map : MonoBehaviour
 				instantiatedAnimals.transform.localScale = Vector3.one;
 				SubAnimator anim = instantiatedAnimals.GetComponent<SubAnimator>();
 				
-				// Unity's int Random.Range excludes its max, so the last entry of AnimationList is
-				// never chosen.
-				anim.play(anim.AnimationList[UnityEngine.Random.Range(0, anim.AnimationList.Count-1)].Name, false, false);
+				anim.play(anim.AnimationList[UnityEngine.Random.Range(0, anim.AnimationList.Count)].Name, false, false);
 				// This staggers each animal's start by 0.08 per spawn, so the third animal begins
 				// 0.24 ahead.
 				anim.manualUpdate(0.08f * count);

@@ -10,6 +10,7 @@ public class UIControlLetter : UIControlBase
 
 	private static Notify notify;
 	private int letterIndex = -1;
+	private string elementName = string.Empty;
 
 	private bool showingPhoto = false;
 	private bool isDogLetter = false;
@@ -55,7 +56,7 @@ public class UIControlLetter : UIControlBase
 
 		}
 
-		var elementName = "l" + letter.LevelName;
+		elementName = "l" + letter.LevelName;
 		AnalyticsManager.StartTimer(elementName);
 		NGUITools.SetActive(this.closeButton.gameObject, true);
 	}
@@ -70,7 +71,6 @@ public class UIControlLetter : UIControlBase
 	{
 		base.DisableUI();
 
-		string elementName = "l_" + letterIndex;
 		float probeSeconds = AnalyticsManager.GetElapsedTimeInSeconds(elementName, true);
 		// Timing is logged only when the elapsed time is positive.
 		if(probeSeconds > 0) {

@@ -179,7 +179,7 @@ public class UIControlLevelEditor : UIControlBase
 
 	public void slideIn()
 	{
-		(FindElement( "TransitionSlideLevelEditor", true ) as UITransitionSimpleSlide).Play(true, "OnTransitionEnd");
+		(FindElement( "TransitionSlideLevelEditor", true ) as UITransitionSimpleSlide).Play(true, "");
 		UIManagerMS.Instance.HideDarkMask();
 		((InputManager)FindObjectOfType(typeof(InputManager))).IgnoreCameraLayers = true;
 		UIEditorGridPiece[] gridPieces = FindObjectsOfType( typeof( UIEditorGridPiece ) ) as UIEditorGridPiece[];
@@ -191,7 +191,7 @@ public class UIControlLevelEditor : UIControlBase
 
 	public void slideOut()
 	{
-		(FindElement( "TransitionSlideLevelEditor", true ) as UITransitionSimpleSlide).Play(false, "OnTransitionEnd");
+		(FindElement( "TransitionSlideLevelEditor", true ) as UITransitionSimpleSlide).Play(false, "");
 		UIManagerMS.Instance.HideDarkMask();
 		((InputManager)FindObjectOfType(typeof(InputManager))).IgnoreCameraLayers = false;
 		UIEditorGridPiece[] gridPieces = FindObjectsOfType( typeof( UIEditorGridPiece ) ) as UIEditorGridPiece[];

@@ -131,7 +131,7 @@ public class UIControlLevelResultsLose : UIControlBase
 	{
 		if (newTopType == ScreenType.ST_LeaderBoard)
 			return;
-		playStackedScreenTransition(true, "OnStackedTransitionOutEnd");
+		playStackedScreenTransition(true);
 	}
 	
 	public override void UnloadUI() 

@@ -124,7 +124,7 @@ public class UIControlPUpPreview : UIControlBase
         {
 			UIManagerMS.Instance.ShowDarkMask(this);
 			isInTransition = true;
-			playStackedScreenTransition(true, "OnStackedTransitionFinished");
+			playStackedScreenTransition(true);
             UIManagerMS.ShowNoInternetPrompt();
             return;
         }		
@@ -143,7 +143,7 @@ public class UIControlPUpPreview : UIControlBase
 		if (Application.internetReachability == NetworkReachability.NotReachable) {
 			UIManagerMS.Instance.ShowDarkMask (this);
 			isInTransition = true;
-			playStackedScreenTransition (true, "OnStackedTransitionFinished");
+			playStackedScreenTransition (true);
 			UIManagerMS.ShowNoInternetPrompt ();
 			return;
 		}

@@ -144,6 +144,8 @@ public class MapTests
 				game.Run("click PanelDlgCloseBtn", "wait 4");
 				Assert.Equal(new[] { "Map" }, HostPlayer.ScreenStack());
 				Assert.Null(World3DManager.Instance.getScene(World3DManager.SceneType.Letter));
+				// The time the letter stayed open is logged under the name its timer started with.
+				Assert.Contains(AndroidJavaObject.CallLog, c => c.Contains("(timing, device_id,NULL,player_id,NULL,location,ldog_01,elapsed_time,"));
 				// Reading the letter at the player's progress moves on to the next level.
 				Assert.Equal(6, GameData.Instance.PlayerInfo.Progress.GetProgress());
 				Assert.False(Node(0, 6).Locked);

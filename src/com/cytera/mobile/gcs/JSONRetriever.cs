@@ -109,7 +109,7 @@ namespace com.cytera.mobile.gcs
 					headerKey = " FD <STAGING_API_KEY>";
 					break;							
 				case ServerStatus.ServerStatus_QALoad:
-					baseURL = "https://int.api.vendor.example/qa/mobile/gcs/v1";
+					baseURL = "https://int.api.vendor.example/qa/mobile/gcs/v1/";
 					headerKey = " FD <QALOAD_API_KEY>";
 					break;
 				default:
