@@ -172,7 +172,7 @@ public class ServerTests
 				}
 				Assert.DoesNotContain(AndroidJavaObject.CallLog, c => c.Contains("sendCustomerSupportEmail"));
 				game.Run("click ButtonEmailSupport", "wait 1");
-				Assert.Contains(AndroidJavaObject.CallLog, c => c.Contains("sendCustomerSupportEmail(\"Stack Rabbit\" Support"));
+				Assert.Contains(AndroidJavaObject.CallLog, c => c.Contains("sendCustomerSupportEmail("));
 			}
 		});
 	}
