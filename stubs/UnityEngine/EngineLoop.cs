@@ -15,6 +15,7 @@ namespace UnityEngine
 		static readonly List<float> invokeTimes = new List<float>();
 		static readonly List<KeyValuePair<Object, float>> pendingDestroys = new List<KeyValuePair<Object, float>>();
 		static readonly Dictionary<string, MethodInfo[]> methodCache = new Dictionary<string, MethodInfo[]>();
+		static readonly List<string[]> javaMessages = new List<string[]>();
 		internal static int frame;
 
 		// Exceptions thrown by scripts during lifecycle calls, messages, coroutines and invokes (also logged).
@@ -35,6 +36,7 @@ namespace UnityEngine
 			invokes.Clear();
 			invokeTimes.Clear();
 			pendingDestroys.Clear();
+			javaMessages.Clear();
 			Resources.ClearCache();
 			Input.ResetAll();
 			Time.ResetClock();
@@ -80,6 +82,31 @@ namespace UnityEngine
 				SendToTree(child.gameObject, methodName, value);
 		}
 
+		// Java's UnityPlayer.UnitySendMessage: calls METHOD with one string on the object named, at the next frame.
+		public static void UnitySendMessage(string objectName, string methodName, string message)
+		{
+			lock (javaMessages)
+				javaMessages.Add(new[] { objectName, methodName, message });
+		}
+
+		static void RunJavaMessages()
+		{
+			string[][] pending;
+			lock (javaMessages)
+			{
+				pending = javaMessages.ToArray();
+				javaMessages.Clear();
+			}
+			foreach (string[] m in pending)
+			{
+				GameObject go = GameObject.Find(m[0]);
+				if (go == null)
+					Debug.LogError("UnitySendMessage: object " + m[0] + " not found");
+				else
+					go.SendMessage(m[1], m[2]);
+			}
+		}
+
 		public static void RunSeconds(float seconds, float deltaTime)
 		{
 			int frames = (int)Math.Ceiling(seconds / deltaTime - 1e-4);
@@ -92,6 +119,7 @@ namespace UnityEngine
 			frame++;
 			Time.Advance(deltaTime);
 			RunStarts();
+			RunJavaMessages();
 			foreach (MonoBehaviour mb in behaviours.ToArray())
 				if (mb.started && mb.enableCalled && !mb.destroyed)
 					Call(mb, "Update");
