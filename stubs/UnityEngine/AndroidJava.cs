@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: AndroidJavaObject/AndroidJavaClass, the device bridge (records calls; Java never answers back).
+// Stand-in for the Unity engine: AndroidJavaObject/AndroidJavaClass, the device bridge (records calls; Java calls back only to fail a Facebook sign-in).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -13,6 +13,7 @@ namespace UnityEngine
 		public static readonly List<string> CallLog = new List<string>();
 
 		const string Activity = "com.unity3d.player.UnityPlayer.currentActivity";
+		const string FacebookBridge = "com.sellaria.facebook.FacebookBridgeForUnity.instance";
 
 		readonly string javaName;
 
@@ -34,6 +35,9 @@ namespace UnityEngine
 			// The activity runs a runnable handed to it on its UI thread.
 			if (methodName == "runOnUiThread" && args.Length == 1 && args[0] is AndroidJavaRunnable runnable)
 				runnable();
+			// No sign-in service here: the SDK cannot connect and sends the failure ("3::", LoginResult.Fail) to the object and handler named.
+			if (javaName == FacebookBridge && methodName == "logIn")
+				EngineLoop.UnitySendMessage((string)args[1], (string)args[2], "3::");
 		}
 
 		public T Call<T>(string methodName, params object[] args)
@@ -41,6 +45,9 @@ namespace UnityEngine
 			Record(methodName, args);
 			if (javaName == Activity && methodName == "getBundleVersion" && typeof(T) == typeof(string))
 				return (T)(object)BundleVersion();
+			// A current phone (Android 4.4).
+			if (javaName == Activity && methodName == "getAPILevel" && typeof(T) == typeof(int))
+				return (T)(object)19;
 			return Result<T>(methodName + "()");
 		}
 

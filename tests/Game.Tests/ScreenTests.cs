@@ -50,8 +50,6 @@ public class ScreenTests
 				string shown = game.Look();
 				Assert.Contains("screens: Title > Settings\n", shown);
 				Assert.Contains("ButtonMusic: [ms_ui_music_on]", shown);
-				// API level 0 on this device: no quality options.
-				Assert.DoesNotContain("LabelLowQuality", shown);
 				game.Run("click ButtonMusic", "click ButtonSound");
 				Assert.Contains("ButtonSound: [ms_ui_sound_off]", game.Look());
 				game.Run("click PanelDlgCloseBtn", "wait 1");
@@ -268,11 +266,10 @@ public class ScreenTests
 		{
 			using (GameRun game = new GameRun(KeptDir("quality", true), GameRun.Server))
 			{
-				game.Run("wait 3");
-				UIManagerMS.Instance.GoToScreen(ScreenType.ST_Quality);
+				game.Run(OpenSettings);
 				Transform mark = GameObject.Find("CheckMark").transform;
 				Assert.Equal(160f, mark.localPosition.x);
-				game.Run("wait 1", "click ButtonLowQuality", "wait 1");
+				game.Run("click ButtonLowQuality", "wait 1");
 				Assert.Equal(-140f, mark.localPosition.x);
 				Assert.Contains("The game restarts to apply this.", game.Look());
 				game.Run("click PanelPromptNo", "wait 1");
@@ -286,9 +283,8 @@ public class ScreenTests
 		{
 			using (GameRun game = new GameRun(KeptDir("quality", false), GameRun.Server))
 			{
-				game.Run("wait 3");
+				game.Run(OpenSettings);
 				Assert.Equal(DeviceGeneration.MedEnd, SystemManager.deviceGeneration);
-				UIManagerMS.Instance.GoToScreen(ScreenType.ST_Quality);
 				Assert.Equal(10f, GameObject.Find("CheckMark").transform.localPosition.x);
 			}
 			Directory.Delete(KeptDir("quality", false), true);

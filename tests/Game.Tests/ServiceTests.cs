@@ -199,7 +199,8 @@ public class ServiceTests
 		});
 	}
 
-	// Job 6: the Facebook button asks the bridge to sign in; nothing answers, so it stays not connected.
+	// Job 6: the Facebook button asks the bridge to sign in; the bridge answers a failure, so the title and
+	// Settings show the could-not-connect prompt, and Settings closes afterwards.
 	[Fact]
 	public void FacebookButtonTriesToSignIn()
 	{
@@ -209,9 +210,15 @@ public class ServiceTests
 			{
 				game.Run("wait 3", "click PanelFacebookLogin", "wait 1");
 				Assert.True(Called("FacebookBridgeForUnity.instance.logIn(com.unity3d.player.UnityPlayer.currentActivity, __Social, _LogInHandler, True"));
+				Assert.Contains("LabelMessage: \"Could not connect. Please try again.\"", game.Look());
+				game.Run("click PanelPromptOk", "wait 1", "click ButtonSlider", "wait 1", "click ButtonSettings", "wait 1", "click PanelFacebookLogin", "wait 1");
+				string shown = game.Look();
+				Assert.Contains("screens: Title > Settings > PromptSmall\n", shown);
+				Assert.Contains("LabelMessage: \"Could not connect. Please try again.\"", shown);
 				Assert.False(FacebookSELLARIA.Instance.IsConnected);
 				Assert.False(FacebookSELLARIA.Instance.IsTokenValid());
-				Assert.Contains("LabelFacebook: \"Connect\"", game.Look());
+				game.Run("click PanelPromptOk", "wait 1", "click PanelDlgCloseBtn", "wait 1");
+				Assert.Contains("screens: Title\n", game.Look());
 			}
 		});
 	}
