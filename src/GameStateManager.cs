@@ -237,10 +237,10 @@ public class GameStateManager : MonoBehaviour
                         this.propertyList.Add("unlockLevel", "1");
                     }
                 }
-                else if (GameData.Instance.CurrentPlayingLevelLocation.Equals(playerProgress))
+                else if (GameData.Instance.CurrentPlayingLevelLocation.Equals(playerProgress) && !AppController.isBonusLevelMode)
                 {
                     // Reached only when the won level is the player's furthest node, so replaying
-                    // an earlier level unlocks nothing. At progress 0 the node is advanced
+                    // an earlier level or winning a bonus level unlocks nothing. At progress 0 the node is advanced
                     // directly instead of through UnlockNextLevel.
                     if (playerProgress.GetProgress() == 0)
                     {

@@ -159,6 +159,7 @@ public class LevelNode : MapNode
 		if (treasureRoomMarker != null)
 		{
 			treasureRoomMarker.SetActive(true);
+			treasureRoomMarker.GetComponent<TreasureRoomMarker>().LevelName = treasureRoomName;
 		}
 	}
 

@@ -98,6 +98,8 @@ public class MapManager : MonoBehaviour
 	public void ShowMap(Dictionary<string, string> propertyList)
 	{
 		gameObject.SetActive(true);
+		// A bonus level played from here is over once the map is back.
+		AppController.isBonusLevelMode = false;
 		LoadMaps();
 		bool unlockPending = propertyList != null && propertyList.ContainsKey("unlockLevel");
 		MapLocation progress = GameData.Instance.PlayerInfo.Progress;
@@ -387,11 +389,19 @@ public class MapManager : MonoBehaviour
 	// The player walks to the node at the current progress, which then unlocks unless a gate holds it.
 	public void PlayUnlockLevelAnimation()
 	{
-		MapNode node = GetLevelIcon(GameData.Instance.PlayerInfo.Progress);
+		MapLocation progress = GameData.Instance.PlayerInfo.Progress;
+		MapNode node = GetLevelIcon(progress);
 		if (node == null)
 		{
 			canAcceptTouch = true;
 			return;
+		}
+		// Nodes get their presents up to the progress they were built at; a node unlocked since gets its own now.
+		string presentID = GCSDataHelper.getLevelsInMap(progress.mapID)[progress.nodeID].presentID;
+		if (node is LevelNode && presentID != string.Empty && !presentID.ToLower().Contains("null")
+			&& !GameData.Instance.PlayerInfo.collectedMapPresents.Contains(MapPresent.getPresentNameFromID(presentID)))
+		{
+			((LevelNode)node).addPresent("MapLoc:" + progress.mapID + "-" + progress.nodeID, presentID);
 		}
 		canAcceptTouch = false;
 		StartCoroutine(unlockRoutine(node));

@@ -48,8 +48,8 @@ public class LevelTests
 		return Object.FindObjectOfType(typeof(Player)) as Player;
 	}
 
-	// A returning player on the map opens a 3x3 test level (left column x=0, bottom row y=0) at node 3 as a map
-	// node does, and plays it from its pre-level screen.
+	// A returning player on the map opens a 3x3 test level of the tests' own data (left column x=0, bottom row y=0)
+	// at node 3 as a map node does, and plays it from its pre-level screen.
 	static GameRun Open(string level)
 	{
 		GameRun game = new GameRun();
@@ -240,11 +240,12 @@ public class LevelTests
 	}
 
 	// Crates: three crates matched. Order: colour 0, then 1. Recipe: colour 2, then 0 under 1; after the first
-	// recipe clears, the stack holds 0 1 0, a run of the second recipe with a piece above it.
+	// recipe clears, the stack holds 0 1 0, a run of the second recipe with a piece above it. A treasure level ends on
+	// its first pickup, a loss where its goal is not met yet.
 	[Fact]
 	public void CrateOrderAndRecipeGoalsWinWhenMet()
 	{
-		string[][] runs = { new[] { "level_goal_crates", "LUDD" }, new[] { "level_goal_order", "LUDDRUUR" }, new[] { "level_goal_recipe", "LURRD" } };
+		string[][] runs = { new[] { "level_goal_crates", "LUDD", "LevelResultsWin" }, new[] { "level_goal_order", "LUDDRUUR", "LevelResultsWin" }, new[] { "level_goal_recipe", "LURRD", "LevelResultsWin" }, new[] { "level_treasure_1", "U", "LevelResultsLose" } };
 		foreach (string[] run in runs)
 		{
 			System.AppDomain.CurrentDomain.SetData("level-run", run);
@@ -255,7 +256,7 @@ public class LevelTests
 				{
 					Keys(game, r[1]);
 					game.Run("wait 6");
-					Assert.Equal(new[] { "InGameV2", "LevelResultsWin" }, HostPlayer.ScreenStack().Take(2));
+					Assert.Equal(new[] { "InGameV2", r[2] }, HostPlayer.ScreenStack().Take(2));
 					Assert.Empty(EngineLoop.Exceptions);
 				}
 			});

@@ -53,11 +53,12 @@ public class MapTests
 			using (game)
 			{
 				Assert.Contains("screens: Map", game.Look());
-				Assert.Equal(new[] { 11, 5 }, MapManager.Instance.mapLogicList.Select(m => m.MapNodeList.Length));
+				Assert.Equal(new[] { 11, 9 }, MapManager.Instance.mapLogicList.Select(m => m.MapNodeList.Length));
 				Assert.False(Node(0, 3).Locked);
 				Assert.True(Node(0, 4).Locked);
 				Assert.True(Node(1, 0).Locked);
 				Assert.Equal("level_4", Node(0, 3).LevelName);
+				Assert.Equal("SCORE SCORE CRATE ORDER RECIPE LETTERS SCORE SCORE SCORE BOSSBATTLE SCORE", string.Join(" ", MapManager.Instance.mapLogicList[0].MapNodeList.Select(n => n.LevelType)));
 				Assert.IsType<LetterNode>(Node(0, 5));
 				Assert.Equal(2, StarsShown((LevelNode)Node(0, 2)));
 				Assert.Equal(0, StarsShown((LevelNode)Node(0, 4)));
@@ -81,8 +82,9 @@ public class MapTests
 				Assert.Equal(new[] { "Map" }, HostPlayer.ScreenStack());
 				game.Run(Tap(Node(0, 1)), "wait 1");
 				Assert.Equal("PreLevel", HostPlayer.ScreenStack().Last());
-				Assert.Equal("level_2", DataHolder.getSingleton().getLevelName());
+				Assert.Equal("level_1", DataHolder.getSingleton().getLevelName());
 				Assert.Equal(1, GameData.Instance.CurrentPlayingLevelLocation.GetProgress());
+				Assert.Contains("Title: \"Level 1\"", game.Look());
 				game.Run("click ButtonPlay", "wait 3");
 				Assert.StartsWith("InGame", string.Join(" > ", HostPlayer.ScreenStack()));
 				Assert.Empty(EngineLoop.Exceptions);
@@ -150,6 +152,31 @@ public class MapTests
 				Assert.Equal(6, GameData.Instance.PlayerInfo.Progress.GetProgress());
 				Assert.False(Node(0, 6).Locked);
 				Assert.True(MapManager.Instance.CanAcceptTouch);
+				// The node unlocked comes with its present at once.
+				game.Run(Tap(Node(0, 6)), "wait 1");
+				Assert.Equal(new[] { "Map", "MapPresent" }, HostPlayer.ScreenStack());
+				Assert.Empty(EngineLoop.Exceptions);
+			}
+		});
+	}
+
+	// A tap on a node's treasure room marker plays the room as a bonus level; its win goes back to the map and
+	// moves no progress (here the player's furthest node, so no gate can be passed this way).
+	[Fact]
+	public void ATreasureRoomPlaysFromItsMarkerAndGoesBackToTheMap()
+	{
+		GameRun.Fresh(() =>
+		{
+			using (GameRun game = ToMap(0, 1))
+			{
+				LevelNode node = (LevelNode)Node(0, 1);
+				game.Run(Tap(node.treasureRoomMarker.transform), "wait 4");
+				Assert.Equal(new[] { "InGameV2" }, HostPlayer.ScreenStack());
+				Assert.Equal("level_treasure_2", LevelReader.Instance.getCurrentLevelName());
+				game.Run("key UpArrow", "wait 8", "click ButtonNext", "wait 6");
+				Assert.Equal(new[] { "Map" }, HostPlayer.ScreenStack());
+				Assert.Equal(1, GameData.Instance.PlayerInfo.Progress.GetProgress());
+				Assert.True(Node(0, 2).Locked);
 				Assert.Empty(EngineLoop.Exceptions);
 			}
 		});
@@ -193,7 +220,7 @@ public class MapTests
 				AppController.Instance.HandleOpenURL("map/level_12");
 				game.Run("wait 4");
 				Assert.Equal(new[] { "Map" }, HostPlayer.ScreenStack());
-				Assert.Equal(Node(1, 1).transform.position.x, MapManager.Instance.GetCameraLookPos().x, 3);
+				Assert.Equal(Node(1, 6).transform.position.x, MapManager.Instance.GetCameraLookPos().x, 3);
 				AppController.Instance.HandleOpenURL("inbox");
 				AppController.CheckDeepLinking(ScreenType.ST_Map);
 				game.Run("wait 2");
@@ -243,16 +270,16 @@ public class MapTests
 		});
 		GameRun.Fresh(() =>
 		{
-			using (GameRun game = ToMap(1, 4))
+			using (GameRun game = ToMap(1, 8))
 			{
 				// Past the gate without its ticket: no gate. The last node available is the end.
 				Assert.False(Node(0, 10).Locked || Node(0, 10).HasGate);
-				Assert.False(Node(1, 4).Locked);
-				GameData.Instance.CurrentPlayingLevelLocation = new MapLocation(1, 4);
+				Assert.False(Node(1, 8).Locked);
+				GameData.Instance.CurrentPlayingLevelLocation = new MapLocation(1, 8);
 				Assert.False(GameData.Instance.UnlockNextLevel());
 				UIManagerMS.Instance.GoToScreen(ScreenType.ST_Map, false, new Dictionary<string, string> { { "unlockLevel", "1" } }, "Test");
 				Assert.True(MapManager.Instance.CanAcceptTouch);
-				Assert.Equal(new[] { 11, 5 }, MapManager.Instance.mapLogicList.Select(m => m.MapNodeList.Length));
+				Assert.Equal(new[] { 11, 9 }, MapManager.Instance.mapLogicList.Select(m => m.MapNodeList.Length));
 				Assert.True(MapManager.Instance.mapLogicList.All(m => m.MapNodeList.All(n => !n.Locked)));
 			}
 		});

@@ -11,27 +11,34 @@ public class PowerupTests
 	static GameManager Manager { get { return (GameManager)Object.FindObjectOfType(typeof(GameManager)); } }
 	static uint Owned(ItemType t) { return PlayerProfileData.Instance.AmountOfPowerUp(t); }
 
-	// Boots with these powerups owned, goes to the map and opens the level's pre-level screen as a map node does.
-	static GameRun PreLevel(string level, params ItemType[] owned)
+	// Boots at this progress on the first farm (its presents already collected unless presents is true) with these
+	// powerups owned, goes to the map and taps the node there as a player does.
+	static GameRun TapNode(int nodeID, bool presents, params ItemType[] owned)
 	{
 		GameRun game = new GameRun();
 		game.Run("wait 3");
 		UnityEngine.Random.seed = 7;
-		GameData.Instance.PlayerInfo.Progress = new MapLocation(0, 4);
+		GameData.Instance.PlayerInfo.Progress = new MapLocation(0, nodeID);
+		for (int i = 1; i <= 6 && !presents; i++)
+			GameData.Instance.PlayerInfo.presentCollected("present_" + i);
 		foreach (ItemType t in owned)
 			GameData.Instance.PlayerInfo.AddPowerupAndSave(t, 1);
 		game.Run("click ButtonPlay", "wait 3");
-		GameData.Instance.CurrentPlayingLevelLocation = new MapLocation(0, 2);
-		DataHolder.getSingleton().setLevel(level);
-		LevelReader.Instance.loadLevelFromFile(level, false);
-		UIManagerMS.Instance.GoToScreen(ScreenType.ST_PreLevel, true, new Dictionary<string, string>());
-		game.Run("wait 2");
-		return game;
+		MapNode node = MapManager.Instance.GetLevelIcon(new MapLocation(0, nodeID));
+		Assert.Equal(presents, node.GetComponentInChildren<MapPresent>() != null);
+		Vector3 p = MapManager.Instance.CameraInMap.WorldToScreenPoint(node.transform.position);
+		return game.Run(string.Format(CultureInfo.InvariantCulture, "tap {0} {1}", p.x, p.y), "wait 0.5");
 	}
 
-	static GameRun Play(string level, params ItemType[] owned)
+	// Map nodes: 6 the powerup level, 7 the puzzle, 8 the obstacles, 9 the boss.
+	static GameRun PreLevel(int nodeID, params ItemType[] owned)
 	{
-		return PreLevel(level, owned).Run("click ButtonPlay", "wait 6");
+		return TapNode(nodeID, false, owned).Run("wait 2");
+	}
+
+	static GameRun Play(int nodeID, params ItemType[] owned)
+	{
+		return PreLevel(nodeID, owned).Run("click ButtonPlay", "wait 6");
 	}
 
 	static Vector2 At() { return Grid.getCellOf(Rabbit); }
@@ -57,7 +64,7 @@ public class PowerupTests
 	{
 		GameRun.Fresh(() =>
 		{
-			using (GameRun game = Play("level_powerups_1", ItemType.ClearStack, ItemType.CropDuster, ItemType.Telepathy))
+			using (GameRun game = Play(6, ItemType.ClearStack, ItemType.CropDuster, ItemType.Telepathy))
 			{
 				game.Run("key LeftArrow", "wait 1");
 				Assert.Equal(1, Rabbit.matchStack.getStackCount());
@@ -108,7 +115,7 @@ public class PowerupTests
 	{
 		GameRun.Fresh(() =>
 		{
-			using (GameRun game = Play("level_powerups_1"))
+			using (GameRun game = Play(6))
 			{
 				Assert.IsType<GP_Wild>(Grid.getGridCell(4, 0));
 				game.Run("key RightArrow", "wait 1", "key RightArrow", "wait 1", "key DownArrow", "wait 4");
@@ -134,7 +141,7 @@ public class PowerupTests
 	{
 		GameRun.Fresh(() =>
 		{
-			using (GameRun game = PreLevel("level_obstacles_1", ItemType.SeedPacket, ItemType.WildBlock))
+			using (GameRun game = PreLevel(8, ItemType.SeedPacket, ItemType.WildBlock))
 			{
 				game.Run("click Powerup1", "click Powerup3", "click ButtonPlay", "wait 6");
 				List<GrownPowerupTypes.Type> placed = Cells<GrownPowerup>().Select(c => ((GrownPowerup)Grid.getGridCell((int)c.x, (int)c.y)).getGrownPowerupType()).ToList();
@@ -180,7 +187,7 @@ public class PowerupTests
 	{
 		GameRun.Fresh(() =>
 		{
-			using (GameRun game = Play("level_obstacles_1"))
+			using (GameRun game = Play(8))
 			{
 				game.Run("key LeftArrow", "wait 1.5", "key UpArrow", "wait 1.5");
 				Assert.Equal(new Vector2(1, 2), At());
@@ -198,7 +205,7 @@ public class PowerupTests
 		// The switch opens its fence only while stood on; the closed fence stops the rabbit.
 		GameRun.Fresh(() =>
 		{
-			using (GameRun game = Play("level_obstacles_1"))
+			using (GameRun game = Play(8))
 			{
 				Vector2 fence = new Vector2(4, 4.5f);
 				Assert.True(Grid.hasFence(fence));
@@ -213,7 +220,7 @@ public class PowerupTests
 		// The spring carries the rabbit two cells on, here onto the burrow; one that would throw it off the board refuses it.
 		GameRun.Fresh(() =>
 		{
-			using (GameRun game = Play("level_obstacles_1"))
+			using (GameRun game = Play(8))
 			{
 				game.Run("key UpArrow", "wait 1.5", "key RightArrow", "wait 1.5");
 				Assert.Equal(new Vector2(2, 1), At());
@@ -224,17 +231,15 @@ public class PowerupTests
 		});
 	}
 
-	// Job 5: the dog knocks out a rabbit that stays in its column; a puzzle level wins on its goal and loses when the board runs out; a treasure level ends on the first pickup, a win only where its goal is already met.
+	// Job 5: the dog knocks out a rabbit that stays in its column; a puzzle level wins on its goal and loses when the board runs out.
 	[Fact]
 	public void SpecialModesWinAndLose()
 	{
 		string[][] runs =
 		{
-			new[] { "level_15", "LevelResultsLose", "wait 12" },
-			new[] { "level_puzzle_1", "LevelResultsWin", "key UpArrow", "wait 1", "key RightArrow", "wait 1", "key RightArrow", "wait 6" },
-			new[] { "level_puzzle_1", "LevelResultsLose", "key RightArrow", "wait 1", "key RightArrow", "wait 1", "key UpArrow", "wait 1", "key UpArrow", "wait 1", "key LeftArrow", "wait 1", "key DownArrow", "wait 1", "key LeftArrow", "wait 6" },
-			new[] { "level_treasure_1", "LevelResultsLose", "key UpArrow", "wait 6" },
-			new[] { "level_treasure_2", "LevelResultsWin", "key UpArrow", "wait 6" },
+			new[] { "9", "LevelResultsLose", "wait 12" },
+			new[] { "7", "LevelResultsWin", "key UpArrow", "wait 1", "key RightArrow", "wait 1", "key RightArrow", "wait 6" },
+			new[] { "7", "LevelResultsLose", "key RightArrow", "wait 1", "key RightArrow", "wait 1", "key UpArrow", "wait 1", "key UpArrow", "wait 1", "key LeftArrow", "wait 1", "key DownArrow", "wait 1", "key LeftArrow", "wait 6" },
 		};
 		foreach (string[] run in runs)
 		{
@@ -242,7 +247,7 @@ public class PowerupTests
 			GameRun.Fresh(() =>
 			{
 				string[] r = (string[])System.AppDomain.CurrentDomain.GetData("powerup-run");
-				using (GameRun game = Play(r[0]))
+				using (GameRun game = Play(int.Parse(r[0])))
 				{
 					Assert.Equal(new[] { "InGameV2" }, HostPlayer.ScreenStack());
 					game.Run(r.Skip(2).ToArray());
@@ -252,19 +257,6 @@ public class PowerupTests
 		}
 	}
 
-	// Boots at this progress, goes to the map and taps the node there.
-	static GameRun TapNode(int mapID, int nodeID)
-	{
-		GameRun game = new GameRun();
-		game.Run("wait 3");
-		GameData.Instance.PlayerInfo.Progress = new MapLocation(mapID, nodeID);
-		game.Run("click ButtonPlay", "wait 3");
-		MapNode node = MapManager.Instance.GetLevelIcon(new MapLocation(mapID, nodeID));
-		Assert.NotNull(node.GetComponentInChildren<MapPresent>());
-		Vector3 p = MapManager.Instance.CameraInMap.WorldToScreenPoint(node.transform.position);
-		return game.Run(string.Format(CultureInfo.InvariantCulture, "tap {0} {1}", p.x, p.y), "wait 0.5");
-	}
-
 	// Job 6: a grown powerup present on a map node opens, counts up, flies to its slot and closes on to the pre-level;
 	// an on-demand one on a node opens in the level after the objectives and flies to the level's powerup bar.
 	[Fact]
@@ -272,7 +264,7 @@ public class PowerupTests
 	{
 		GameRun.Fresh(() =>
 		{
-			using (GameRun game = TapNode(0, 6))
+			using (GameRun game = TapNode(6, true))
 			{
 				Assert.Equal(new[] { "Map", "MapPresent" }, HostPlayer.ScreenStack());
 				game.Run("wait 3");
@@ -289,7 +281,7 @@ public class PowerupTests
 		});
 		GameRun.Fresh(() =>
 		{
-			using (GameRun game = TapNode(1, 3))
+			using (GameRun game = TapNode(8, true))
 			{
 				Assert.Equal(new[] { "Map", "Leaderboard", "PreLevel" }, HostPlayer.ScreenStack());
 				game.Run("click ButtonPlay", "wait 5");
@@ -302,5 +294,29 @@ public class PowerupTests
 				Assert.Empty(EngineLoop.Exceptions);
 			}
 		});
+	}
+
+	// Before the gate, presents give each powerup that has a button or a pre-level choice: the grown ones open on the
+	// map, the on-demand ones in the level.
+	[Fact]
+	public void PresentsBeforeTheGateGiveEveryPowerup()
+	{
+		string[][] presents = { new[] { "2", "WeedWhacker" }, new[] { "3", "CropDuster" }, new[] { "4", "WildBlock" }, new[] { "6", "SeedPacket" }, new[] { "7", "Telepathy" }, new[] { "8", "ClearStack" } };
+		foreach (string[] present in presents)
+		{
+			System.AppDomain.CurrentDomain.SetData("present-run", present);
+			GameRun.Fresh(() =>
+			{
+				string[] r = (string[])System.AppDomain.CurrentDomain.GetData("present-run");
+				using (GameRun game = TapNode(int.Parse(r[0]), true))
+				{
+					game.Run("wait 5");
+					if (GrownPowerupTypes.stringToType(r[1]) == GrownPowerupTypes.Type.NONE)
+						game.Run("click ButtonPlay", "wait 10");
+					Assert.Equal(1u, Owned(StoreItemData.FindTypeByString(r[1])));
+					Assert.Empty(EngineLoop.Exceptions);
+				}
+			});
+		}
 	}
 }

@@ -28,7 +28,7 @@ public class ServerTests
 				Assert.False(AppController.IsGCSLoading);
 				string version = File.ReadAllText(Path.Combine(game.DataDir, "GCS", "Version.txt"));
 				Assert.Contains("Last Modified~" + GameRun.Server.ConfigLastModified.ToString(), version);
-				Assert.Equal("2005", GCSManager.Instance.queryValue("GlobalTable", "LastAvailableNode", false, "ge"));
+				Assert.Equal("2009", GCSManager.Instance.queryValue("GlobalTable", "LastAvailableNode", false, "ge"));
 				Assert.Contains("screens: Title", game.Look());
 			}
 		});
@@ -198,7 +198,7 @@ public class ServerTests
 					Assert.Contains("LabelPlay: \"Play\"", game.Look());
 					Assert.Equal(7u, GameData.Instance.PlayerInfo.Coins);
 					Assert.False(AppController.IsGCSLoading);
-					Assert.Equal("2005", GCSManager.Instance.queryValue("GlobalTable", "LastAvailableNode", false, "ge"));
+					Assert.Equal("2009", GCSManager.Instance.queryValue("GlobalTable", "LastAvailableNode", false, "ge"));
 				}
 			}
 			finally
