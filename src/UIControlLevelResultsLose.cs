@@ -71,8 +71,8 @@ public class UIControlLevelResultsLose : UIControlBase
 		}
 		
 		//set the appropriate title
-		string titleKey = string.Empty;
-		// SCORE, and any type not listed, leaves titleKey empty.
+		string titleKey = "LEVEL_FAILED";
+		// SCORE, and any type not listed, keeps the plain "Level failed" title.
 		switch(this.levelType)
 		{
 		case LevelType.CRATE:

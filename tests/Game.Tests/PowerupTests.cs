@@ -163,7 +163,7 @@ public class PowerupTests
 				game.Run("wait 1");
 				string shown = game.Look();
 				Assert.Contains("screens: Title > PowerupPreview", shown);
-				Assert.Contains("LabelDesc: \"Shuffles the whole field.\"", shown);
+				Assert.Contains("LabelDesc: \"Grows all the seeds on the field.\"", shown);
 				Assert.Contains("LabelPrice: \"Buy now\"", shown);
 				Assert.Contains("ms_ui_power_cropduster", shown);
 				game.Run("click PanelPUpPreviewBuy", "wait 1");
@@ -247,6 +247,7 @@ public class PowerupTests
 					Assert.Equal(new[] { "InGameV2" }, HostPlayer.ScreenStack());
 					game.Run(r.Skip(2).ToArray());
 					Assert.Contains(r[1], HostPlayer.ScreenStack());
+					Assert.DoesNotContain("*S*", game.Look());
 				}
 			});
 		}

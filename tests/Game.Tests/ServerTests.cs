@@ -83,9 +83,9 @@ public class ServerTests
 				game.Run("wait 1");
 				Assert.Contains("LabelEmailSupport: \"Contacter l'assistance\"", game.Look());
 				Assert.Equal("NO_SUCH_TEXT*S*", TextManager.Instance.getString(string.Empty, "NO_SUCH_TEXT"));
-				// Every fixed text key of the shipped views has its text in both languages.
+				// Every fixed text key of the shipped views has its text in every offered language.
 				string missing = "";
-				foreach (Language language in new[] { Language.FRENCH_NTSC, Language.ENGLISH_NTSC })
+				foreach (Language language in TextManager.Instance.SupportedLanguages)
 				{
 					TextManager.Instance.CurrentLanguage = language;
 					foreach (string file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Resources", "UIScreens"), "*.prefab"))
