@@ -33,6 +33,7 @@ public class LevelNode : MapNode
 		{
 			return;
 		}
+		GameData.Instance.PlayerInfo.UpdateLiveReward();
 		if (GameData.Instance.IsEnergyEmpty())
 		{
 			UIManagerMS.Instance.GoToScreen(ScreenType.ST_OuttaEnergy, true, null, "MapEnergy");

@@ -96,6 +96,10 @@ public class UIControlMap : UIControlBase
 			showStore = false;
 			OnBtnStore();
 		}
+		else if (PlayerPrefs.GetInt("LEVELS_PLAYED") >= 3 && !PlayerPrefs.HasKey("RATE_THIS_NEVER") && !PlayerPrefs.HasKey("RATE_THIS_LATER"))
+		{
+			UIManagerMS.Instance.GoToScreen(ScreenType.ST_RateThisApp, true, null, "MapRate");
+		}
 		else
 		{
 			AppController.CheckDeepLinking(ScreenType.ST_Map);

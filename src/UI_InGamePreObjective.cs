@@ -19,6 +19,7 @@ public class UI_InGamePreObjective : UIElementBase
 	public AnimationCurve introCurve;
 	public AnimationCurve outroCurve;
 	public GameObject presentPrefab;
+	public UISysFontLabel title;
 	#endregion
 
 	#region Private Variables
@@ -176,6 +177,10 @@ public class UI_InGamePreObjective : UIElementBase
 		int turns = LevelReader.Instance.getNumTurns(allowOverrides);
 		matchesLabel.text = turns + string.Empty;
 		NGUITools.SetActive(matchesTransform.gameObject, turns > 0);
+		if (title)
+		{
+			title.Text = TextManager.Instance.getStringWithParams(controller.GetUIIdentifier(), "PRE_LEVEL_TITLE", GameData.Instance.getCurrentLevelIndex());
+		}
 
 		kickoffFade(true, true);
 		animatedHandle.localPosition = Vector3.zero;

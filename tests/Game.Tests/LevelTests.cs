@@ -90,6 +90,26 @@ public class LevelTests
 		});
 	}
 
+	// One hint at a time: the move hint alone at the start, the match hint alone once the first match is counted.
+	[Fact]
+	public void TutorialHintsShowOneStepAtATime()
+	{
+		GameRun.Fresh(() =>
+		{
+			using (GameRun game = new GameRun())
+			{
+				Play(game, Start);
+				string shown = game.Look();
+				Assert.Contains("Swipe to hop onto a veggie", shown);
+				Assert.DoesNotContain("Stack three of a kind", shown);
+				Play(game, "swipe left|wait 1|swipe up|wait 1|key RightArrow|wait 5");
+				shown = game.Look();
+				Assert.DoesNotContain("Swipe to hop onto a veggie", shown);
+				Assert.Contains("Stack three of a kind", shown);
+			}
+		});
+	}
+
 	[Fact]
 	public void RabbitMovesBySwipeAndByKeys()
 	{
@@ -262,6 +282,27 @@ public class LevelTests
 		}
 	}
 
+	// The session's third win opens Rate this app on the map; after Later, the way back from a win does not.
+	[Fact]
+	public void RateThisAppOpensAfterTheThirdWinAndNotAgainAfterLater()
+	{
+		GameRun.Fresh(() =>
+		{
+			using (GameRun game = Open("level_goal_crates"))
+			{
+				PlayerPrefs.SetInt("LEVELS_PLAYED", 2);
+				Keys(game, "LUDD");
+				game.Run("wait 12", "click ButtonNext", "wait 5");
+				Assert.Equal(new[] { "Map", "RateThisApp" }, HostPlayer.ScreenStack());
+				game.Run("click ButtonRateLater", "wait 1");
+				UIManagerMS.Instance.GoToScreen(ScreenType.ST_Map, false, new Dictionary<string, string>(), "PreLevelClose");
+				game.Run("wait 5");
+				Assert.Equal(new[] { "Map" }, HostPlayer.ScreenStack());
+				Assert.Empty(EngineLoop.Exceptions);
+			}
+		});
+	}
+
 	// Orders count only in turn: three of colour 1 first leave the first order (colour 0) undone.
 	[Fact]
 	public void OrdersCountOnlyInTurn()
@@ -304,6 +345,8 @@ public class LevelTests
 				Assert.Contains("LabelScore: \"" + PlayerProfileData.Instance.GetLevelScore(here) + "\"", shown);
 				Assert.Equal(3u, PlayerProfileData.Instance.GetLevelStarNumber(here));
 				Assert.Equal(3, GameData.Instance.PlayerInfo.Progress.GetProgress());
+				SubAnimator rabbit = World3DManager.Instance.getScene(World3DManager.SceneType.LevelResults_Win).GetComponentInChildren<SubAnimator>();
+				Assert.Equal("WinLoop", rabbit.CurrentAnimation.Name);
 				game.Run("click ButtonNext", "wait 5");
 				Assert.Equal(new[] { "Map" }, HostPlayer.ScreenStack());
 				Assert.Empty(EngineLoop.Exceptions);

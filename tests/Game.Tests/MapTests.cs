@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -79,12 +80,18 @@ public class MapTests
 			{
 				game.Run(Tap(Node(0, 2)), "wait 1");
 				Assert.Equal(new[] { "Map" }, HostPlayer.ScreenStack());
+				// Out of carrots, two grown back since: the tap credits them and opens the level.
+				GameData.Instance.PlayerInfo.NoLife();
+				GameData.Instance.PlayerInfo.lastLiveRewardTime = System.DateTime.Now.AddMinutes(-PlayerProfileData.lifeTimer * 2);
 				game.Run(Tap(Node(0, 1)), "wait 1");
+				Assert.Equal(2, GameData.Instance.PlayerInfo.Lives);
 				Assert.Equal("PreLevel", HostPlayer.ScreenStack().Last());
+				Assert.DoesNotContain("Check: [ms_ui_check]", game.Look());
 				Assert.Equal("level_2", DataHolder.getSingleton().getLevelName());
 				Assert.Equal(1, GameData.Instance.CurrentPlayingLevelLocation.GetProgress());
-				game.Run("click ButtonPlay", "wait 3");
+				game.Run("click ButtonPlay", "wait 1");
 				Assert.StartsWith("InGame", string.Join(" > ", HostPlayer.ScreenStack()));
+				Assert.Contains("Title: \"Level 1\"", game.Look());
 				Assert.Empty(EngineLoop.Exceptions);
 			}
 		});
@@ -169,6 +176,9 @@ public class MapTests
 				Assert.Equal(new[] { "Map" }, HostPlayer.ScreenStack());
 				game.Run(Tap(gate), "wait 2");
 				Assert.Equal(new[] { "Map", "Gating" }, HostPlayer.ScreenStack());
+				game.Run("click ButtonAskFriends", "wait 1");
+				Assert.Equal("REQUEST_TICKET", typeof(UIControlAskFriend).GetField("requestType", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(UIControlAskFriend.Instance).ToString());
+				game.Run("click PanelDlgCloseBtn", "wait 1");
 				game.Run("click PanelDlgCloseBtn", "wait 1");
 				Assert.Equal(new[] { "Map" }, HostPlayer.ScreenStack());
 				Assert.True(node.Locked);

@@ -56,6 +56,9 @@ public class ScreenTests
 				Assert.Contains("ButtonSound: [ms_ui_sound_off]", game.Look());
 				game.Run("click PanelDlgCloseBtn", "wait 1");
 				Assert.Contains("screens: Title\n", game.Look());
+				// A tap on the dim backdrop closes the top screen as its close button does.
+				game.Run("click ButtonSettings", "wait 1", "click DarkBackground", "wait 1");
+				Assert.Contains("screens: Title\n", game.Look());
 			}
 		});
 		GameRun.Fresh(() =>

@@ -124,6 +124,11 @@ public class StoreTests
 				Assert.Equal(2, player.Lives);
 				Assert.Matches("LabelTimer: \"" + (period - period / 2 - 1) + ":5[0-9]\"", shown);
 				Assert.DoesNotContain("Full!", shown);
+				// Signed out, asking friends for carrots shows the sign-in button.
+				game.Run("click ButtonAskFriends", "wait 1");
+				Assert.Contains("screens: Title > OuttaEnergy > AskFriends\n", game.Look());
+				Assert.Contains("LabelFacebook: \"Connect\"", game.Look());
+				game.Run("click PanelDlgCloseBtn", "wait 1");
 
 				game.Run("click PanelDlgCloseBtn", "wait 1");
 				player.lastLiveRewardTime = DateTime.Now.AddMinutes(-period * 100);
