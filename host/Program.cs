@@ -9,6 +9,8 @@ public static class Program
 		string dataDir = args.Length > 0 ? args[0] : Path.Combine(Environment.CurrentDirectory, ".gamedata");
 		HostPlayer player = new HostPlayer(dataDir, Console.Out);
 		player.Boot();
+		if (args.Length > 1 && args[1] == "editor")
+			player.OpenEditor();
 		string line;
 		while ((line = Console.ReadLine()) != null)
 		{

@@ -12,15 +12,14 @@ public class EditorTests
 		+ "<Col index=\"2\" row=\"CCC\" /></Cols><Player pos=\"1,1\" /><Rules><Rule name=\"turns\" value=\"20\" />"
 		+ "<Rule name=\"minScore\" value=\"1500\" /></Rules><Colors><Color name=\"0\" value=\"0\" /><Color name=\"1\" value=\"0\" /></Colors></LevelData>";
 
-	// The editor pushed over the level scene with a level loaded, as a tester opens it.
-	static GameRun OpenEditor()
+	// The editor as its start opens it, with a level put in its folder and loaded through its file list.
+	static GameRun OpenEditor(string level = Level)
 	{
 		GameRun game = new GameRun();
-		game.Run("wait 3");
-		World3DManager.Instance.enableScene(World3DManager.SceneType.Game);
-		LevelReader.Instance.loadLevelString(Level, "test");
-		UIManagerMS.Instance.GoToScreen(ScreenType.ST_LevelEditor);
-		game.Run("wait 1");
+		game.Player.OpenEditor();
+		File.WriteAllText(Path.Combine(game.DataDir, "test.txt"), level);
+		game.Run("click ButtonLoad", "wait 0.5");
+		PickFile(game, "test");
 		return game;
 	}
 
@@ -152,7 +151,7 @@ public class EditorTests
 			using (GameRun game = OpenEditor())
 			{
 				game.Run("click Toggle_Crate", Tap(Cell(3, 1)), "click Toggle_Fence", Tap(Part("Fence_Root/Col_2/01")));
-				Type("LevelName", "my_level");
+				game.Run("type LevelName my_level");
 				Type("Star1Score_Input", "1200");
 				Type("Order_Input", "1-4");
 				game.Run("click ButtonSave");
@@ -187,7 +186,7 @@ public class EditorTests
 		{
 			string back = browser.GetAsync(url).Result.Headers.Location.OriginalString;
 			Assert.StartsWith("mseditor://auth_token_received?code=", back);
-			GameObject.Find("BoxHandler").SendMessage("OnBoxAuthCodeGet", back.Split("code=")[1]);
+			game.Run("send BoxHandler OnBoxAuthCodeGet " + back.Split("code=")[1]);
 		}
 	}
 
@@ -221,15 +220,8 @@ public class EditorTests
 	{
 		GameRun.Fresh(() =>
 		{
-			using (GameRun game = new GameRun())
+			using (GameRun game = OpenEditor(((TextAsset)Resources.Load("level_goal_crates")).text))
 			{
-				game.Run("wait 3");
-				GameData.Instance.PlayerInfo.Progress = GameData.Instance.CurrentPlayingLevelLocation = new MapLocation(0, 2);
-				DataHolder.getSingleton().setLevel(((TextAsset)Resources.Load("level_goal_crates")).text, "test");
-				UIManagerMS.Instance.GoToScreen(ScreenType.ST_Level, false, null);
-				game.Run("wait 3");
-				UIManagerMS.Instance.GoToScreen(ScreenType.ST_LevelEditor);
-				game.Run("wait 1");
 				game.Run("click Toggle_Rock", Tap(Cell(1, 2)), "click ButtonPlay", "wait 3");
 				Assert.True(UIControlInGame.Instance.TestingLevel);
 				Assert.Equal(LevelParser.GridTypes.Rock, LevelReader.Instance.getGridTypeAt(2, 1));

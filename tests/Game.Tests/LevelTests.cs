@@ -78,12 +78,13 @@ public class LevelTests
 		{
 			using (GameRun game = new GameRun())
 			{
-				Play(game, Start);
+				// A new player's powerup buttons are greyed out: a tap on one does nothing.
+				Play(game, Start + "|click Powerup1|wait 1");
 				Assert.Empty(EngineLoop.Exceptions);
 				Assert.Equal(" b0  b0  b0 \n b0 @s0  b0 \n b0  b0  b0 \n", Board());
 				Assert.Equal(10, Turns().getRemainingTurns());
 				string shown = game.Look();
-				Assert.Contains("screens: InGameV2", shown);
+				Assert.Contains("screens: InGameV2\n", shown);
 				Assert.Contains("LabelGoal: \"3000\"", shown);
 				Assert.Contains("Swipe to hop onto a veggie", shown);
 			}
@@ -103,6 +104,9 @@ public class LevelTests
 				Assert.StartsWith("@s0  b0  b0 \n", Board());
 				Play(game, "key RightArrow|wait 1|key DownArrow|wait 3");
 				Assert.Equal(" s1  s1  b0 \n s1 @s0  b0 \n b0  b0  b0 \n", Board());
+				// Back from the background, the level shows its pause prompt.
+				Play(game, "pause|wait 1");
+				Assert.Contains("LabelMessage: \"Game paused\"", game.Look());
 				Assert.Empty(EngineLoop.Exceptions);
 			}
 		});

@@ -190,8 +190,7 @@ public class MapTests
 		{
 			using (GameRun game = new GameRun())
 			{
-				AppController.Instance.HandleOpenURL("map/level_12");
-				game.Run("wait 4");
+				game.Run("send AppController HandleOpenURL map/level_12", "wait 4");
 				Assert.Equal(new[] { "Map" }, HostPlayer.ScreenStack());
 				Assert.Equal(Node(1, 1).transform.position.x, MapManager.Instance.GetCameraLookPos().x, 3);
 				AppController.Instance.HandleOpenURL("inbox");

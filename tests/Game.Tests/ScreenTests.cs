@@ -84,10 +84,7 @@ public class ScreenTests
 				game.Run("click ButtonLanguage", "wait 1");
 				Assert.Contains("screens: Title > Settings > LanguageSelection\n", game.Look());
 				// The buttons are clones of one name; the French one is told by its sprite.
-				foreach (UIElementLanguageButton button in UnityEngine.Object.FindObjectsOfType(typeof(UIElementLanguageButton)))
-					if (button.languageLabel.spriteName == "ms_ui_lang_fr")
-						button.OnLanguageSelected();
-				game.Run("key Escape", "wait 1");
+				game.Run("click ButtonLanguageChoice(Clone) ms_ui_lang_fr", "key Escape", "wait 1");
 				string shown = game.Look();
 				Assert.Equal(Language.FRENCH_NTSC, TextManager.Instance.CurrentLanguage);
 				Assert.Contains("screens: Title > Settings\n", shown);
@@ -110,7 +107,10 @@ public class ScreenTests
 				using (GameRun game = new GameRun())
 				{
 					game.Run(OpenSettings);
-					game.Run("click ButtonLegal", "wait 1", "click ButtonPrivacy", "click ButtonTerms");
+					// A second tap on Legal finds the button covered by the Legal screen.
+					game.Run("click ButtonLegal", "wait 1", "click ButtonLegal", "wait 1");
+					Assert.Equal(new[] { "Title", "Settings", "Legal" }, HostPlayer.ScreenStack());
+					game.Run("click ButtonPrivacy", "click ButtonTerms");
 					Assert.Contains("OpenURL: http://www.publisher.example/privacy\n", printed.ToString());
 					Assert.Contains("OpenURL: http://www.publisher.example/terms\n", printed.ToString());
 					Application.internetReachability = NetworkReachability.NotReachable;
