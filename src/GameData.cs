@@ -417,6 +417,8 @@ public class GameData
 	/// </summary>
 	private GameData()
 	{
+		// Set before the profile loads: its first load can call LoadGameParameters, which reads Instance.
+		instance = this;
 		PlayerInfo = new PlayerProfileData();
 
 		string strFirstLaunchUTC = PlayerPrefs.GetString("FirstPlayerdUTC", string.Empty);

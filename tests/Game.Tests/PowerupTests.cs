@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -14,8 +15,11 @@ public class PowerupTests
 	// Boots with these powerups owned, goes to the map and opens the level's pre-level screen as a map node does.
 	static GameRun PreLevel(string level, params ItemType[] owned)
 	{
-		GameRun game = new GameRun();
-		game.Run("wait 3");
+		return PreLevel(new GameRun().Run("wait 3"), level, owned);
+	}
+
+	static GameRun PreLevel(GameRun game, string level, params ItemType[] owned)
+	{
 		UnityEngine.Random.seed = 7;
 		GameData.Instance.PlayerInfo.Progress = new MapLocation(0, 4);
 		foreach (ItemType t in owned)
@@ -49,6 +53,33 @@ public class PowerupTests
 	{
 		Vector3 p = Manager.getGameCamera(0).WorldToScreenPoint(Grid.getPositionAt((int)cell.x, (int)cell.y));
 		return string.Format(CultureInfo.InvariantCulture, "tap {0} {1}", p.x, p.y);
+	}
+
+	// A gift granted at the start prompts of a restart goes to the one profile the level's buttons read: usable at once.
+	[Fact]
+	public void GiftGrantedOnARestartIsUsableAtOnce()
+	{
+		System.AppDomain.CurrentDomain.SetData("gift-dir", Path.Combine(Path.GetTempPath(), "game-test-" + System.Guid.NewGuid().ToString("N")));
+		GameRun.Fresh(() =>
+		{
+			string dir = (string)System.AppDomain.CurrentDomain.GetData("gift-dir");
+			Directory.CreateDirectory(dir);
+			File.WriteAllText(Path.Combine(dir, "device-id.txt"), System.Guid.NewGuid().ToString("N"));
+			GameRun.Server.AddGift(File.ReadAllText(Path.Combine(dir, "device-id.txt")), "ClearStack");
+			using (GameRun game = new GameRun(dir, GameRun.Server))
+				game.Run("wait 3");
+		});
+		GameRun.Fresh(() =>
+		{
+			string dir = (string)System.AppDomain.CurrentDomain.GetData("gift-dir");
+			using (GameRun game = new GameRun(dir, GameRun.Server).Run("wait 3", "click PanelDlgCloseBtn"))
+			{
+				PreLevel(game, "level_powerups_1").Run("click ButtonPlay", "wait 6", "key LeftArrow", "wait 1", "click Powerup4", "wait 4");
+				Assert.Equal(0, Rabbit.matchStack.getStackCount());
+				Assert.Equal(0u, Owned(ItemType.ClearStack));
+			}
+			Directory.Delete(dir, true);
+		});
 	}
 
 	// Job 1: each on-demand powerup does what its class says (telepathy's taps launch their water spouts); the three with buttons use one owned each.
