@@ -555,7 +555,9 @@ public class StoreItemData
 
         List<string> theIds = new List<string>();
         string[] allStoreItems;
-        if (MIGSInterface.Instance.GetStoreItems(out allStoreItems) == MIGSInterface.Result.Success)
+        // Before the server's store has ever arrived (a first session), the shipped store gives the ids.
+        if (MIGSInterface.Instance.GetStoreItems(out allStoreItems) == MIGSInterface.Result.Success
+            || MIGSInterface.Instance.GetStoreItemsRes(string.Empty, false, out allStoreItems) == MIGSInterface.Result.Success)
         {
             foreach (string itemId in allStoreItems)
             {

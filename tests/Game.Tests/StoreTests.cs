@@ -50,7 +50,7 @@ public class StoreTests
 		});
 	}
 
-	// Job 2: unpaid, the failed prompt shows and nothing changes; paid (test switch), the refill is granted and saved.
+	// Job 2: unpaid (billing asked for the store id, also in a first session), the failed prompt shows and nothing changes; paid (test switch), the refill is granted and saved.
 	[Fact]
 	public void BuyingFailsUnpaidAndGrantsWhenPaid()
 	{
@@ -62,7 +62,13 @@ public class StoreTests
 				PlayerProfileData player = GameData.Instance.PlayerInfo;
 				player.NoLife();
 				UIManagerMS.Instance.GoToScreen(ScreenType.ST_OuttaEnergy, true);
+				TextWriter log = Console.Error;
+				StringWriter billing = new StringWriter();
+				Console.SetError(billing);
+				GoogleIAB.enableLogging(true);
 				game.Run("wait 1", "click ButtonBuy", "wait 1");
+				Console.SetError(log);
+				Assert.Contains("GoogleIAB purchaseProduct carrot_refill\n", billing.ToString());
 				Assert.Contains("screens: Title > OuttaEnergy > PromptMedium", game.Look());
 				Assert.Contains("The purchase did not go through.", game.Look());
 				Assert.Equal(0, player.Lives);
