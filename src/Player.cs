@@ -116,26 +116,6 @@ public class Player : GridCharacter {
             }
         }
 
-        //setup matrix for visiting every cell
-        if(LevelReader.Instance != null) {
-            int cols = LevelReader.Instance.getCols();
-            int rows = LevelReader.Instance.getRows();
-            if(cols > 0 && rows > 0) {
-                // Stays null on an empty grid, and onMove then skips marking. Cells that are not
-                // valid squares start as visited so they never block the every-cell check.
-                visitedCells = new bool[cols, rows];
-                for(int col = 0; col < cols; ++col) {
-                    for(int row = 0; row < rows; ++row) {
-                        if(LevelReader.Instance.validSquare(LevelReader.Instance.getGridTypeAt(col, row))) {
-                            visitedCells[col, row] = false;
-                        } else {
-                            visitedCells[col, row] = true;
-                        }
-                    }
-                }
-            }
-        }
-
         // reset the Rabbit's blink materials to the default color
         for(int i = 0; i < blinkMaterials.Length; i++) {
             blinkMaterials[i].color = defaultColor;
@@ -257,6 +237,25 @@ public class Player : GridCharacter {
         invalidMoves = 0;
         toroCount = 0;
         
+        //setup matrix for visiting every cell
+        if(LevelReader.Instance != null) {
+            int cols = LevelReader.Instance.getCols();
+            int rows = LevelReader.Instance.getRows();
+            if(cols > 0 && rows > 0) {
+                // Stays null on an empty grid, and onMove then skips marking. Cells that are not
+                // valid squares start as visited so they never block the every-cell check.
+                visitedCells = new bool[cols, rows];
+                for(int col = 0; col < cols; ++col) {
+                    for(int row = 0; row < rows; ++row) {
+                        if(LevelReader.Instance.validSquare(LevelReader.Instance.getGridTypeAt(col, row))) {
+                            visitedCells[col, row] = false;
+                        } else {
+                            visitedCells[col, row] = true;
+                        }
+                    }
+                }
+            }
+        }
     }
 
     public override bool moveRelative(int xMove, int zMove, bool ignoreConnections = false) {

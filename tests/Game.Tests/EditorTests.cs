@@ -214,8 +214,9 @@ public class EditorTests
 		});
 	}
 
-	// The editor pushed over a level being played (a 3x3 level with three crates down its left column); Play hands
-	// it the edited level as a test run, whose end brings the editor back; so does the level screen's exit.
+	// The editor pushed over a level being played (a 3x3 level with three crates down its left column, loaded as the
+	// pre-level screen loads it); Play hands it the edited level as a test run, whose end brings the editor back; so
+	// does the level screen's exit.
 	[Fact]
 	public void PlaysTheEditedLevelAndComesBack()
 	{
@@ -226,6 +227,7 @@ public class EditorTests
 				game.Run("wait 3");
 				GameData.Instance.PlayerInfo.Progress = GameData.Instance.CurrentPlayingLevelLocation = new MapLocation(0, 2);
 				DataHolder.getSingleton().setLevel(((TextAsset)Resources.Load("level_goal_crates")).text, "test");
+				LevelReader.Instance.loadLevelFromFile("level_goal_crates");
 				UIManagerMS.Instance.GoToScreen(ScreenType.ST_Level, false, null);
 				game.Run("wait 3");
 				UIManagerMS.Instance.GoToScreen(ScreenType.ST_LevelEditor);
@@ -241,10 +243,12 @@ public class EditorTests
 				Assert.Equal(0f, UIControlLevelEditor.Instance.transform.localPosition.x);
 				game.Run("click Toggle_Void", Tap(Cell(1, 2)));
 				Assert.Equal("editor_tile_void", Sprite(Cell(1, 2)));
-				// A second run plays the repainted level; the level screen's exit brings it back to the editor.
-				game.Run("click ButtonPlay", "wait 3");
+				// A second run plays the repainted level, made the largest the editor allows (7x10, so row 1 is y 8) by a rock
+				// in the far corner: the rabbit moves on it; the level screen's exit brings it back to the editor.
+				game.Run("click Toggle_Rock", Tap(Cell(9, 6)), "click ButtonPlay", "wait 3", "key LeftArrow", "wait 1");
 				Assert.False(GameStateManager.Instance.isGameOver());
-				Assert.Equal(LevelParser.GridTypes.Null, LevelReader.Instance.getGridTypeAt(2, 1));
+				Assert.Equal(LevelParser.GridTypes.Null, LevelReader.Instance.getGridTypeAt(2, 8));
+				Assert.Equal(LevelParser.GridTypes.Rock, LevelReader.Instance.getGridTypeAt(6, 0));
 				game.Run("click ButtonExitLevel", "wait 1");
 				Assert.Equal(0f, UIControlLevelEditor.Instance.transform.localPosition.x);
 				Assert.Empty(EngineLoop.Exceptions);
