@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -15,8 +16,11 @@ public class PowerupTests
 	// powerups owned, goes to the map and taps the node there as a player does.
 	static GameRun TapNode(int nodeID, bool presents, params ItemType[] owned)
 	{
-		GameRun game = new GameRun();
-		game.Run("wait 3");
+		return TapNode(new GameRun().Run("wait 3"), nodeID, presents, owned);
+	}
+
+	static GameRun TapNode(GameRun game, int nodeID, bool presents, params ItemType[] owned)
+	{
 		UnityEngine.Random.seed = 7;
 		GameData.Instance.PlayerInfo.Progress = new MapLocation(0, nodeID);
 		for (int i = 1; i <= 6 && !presents; i++)
@@ -56,6 +60,33 @@ public class PowerupTests
 	{
 		Vector3 p = Manager.getGameCamera(0).WorldToScreenPoint(Grid.getPositionAt((int)cell.x, (int)cell.y));
 		return string.Format(CultureInfo.InvariantCulture, "tap {0} {1}", p.x, p.y);
+	}
+
+	// A gift granted at the start prompts of a restart goes to the one profile the level's buttons read: usable at once.
+	[Fact]
+	public void GiftGrantedOnARestartIsUsableAtOnce()
+	{
+		System.AppDomain.CurrentDomain.SetData("gift-dir", Path.Combine(Path.GetTempPath(), "game-test-" + System.Guid.NewGuid().ToString("N")));
+		GameRun.Fresh(() =>
+		{
+			string dir = (string)System.AppDomain.CurrentDomain.GetData("gift-dir");
+			Directory.CreateDirectory(dir);
+			File.WriteAllText(Path.Combine(dir, "device-id.txt"), System.Guid.NewGuid().ToString("N"));
+			GameRun.Server.AddGift(File.ReadAllText(Path.Combine(dir, "device-id.txt")), "ClearStack");
+			using (GameRun game = new GameRun(dir, GameRun.Server))
+				game.Run("wait 3");
+		});
+		GameRun.Fresh(() =>
+		{
+			string dir = (string)System.AppDomain.CurrentDomain.GetData("gift-dir");
+			using (GameRun game = new GameRun(dir, GameRun.Server).Run("wait 3", "click PanelDlgCloseBtn", "wait 1"))
+			{
+				TapNode(game, 6, false).Run("wait 2", "click ButtonPlay", "wait 6", "key LeftArrow", "wait 1", "click Powerup4", "wait 4");
+				Assert.Equal(0, Rabbit.matchStack.getStackCount());
+				Assert.Equal(0u, Owned(ItemType.ClearStack));
+			}
+			Directory.Delete(dir, true);
+		});
 	}
 
 	// Job 1: each on-demand powerup does what its class says (telepathy's taps launch their water spouts); the three with buttons use one owned each.
