@@ -187,7 +187,9 @@ public class GameStateManager : MonoBehaviour
 		{
             case BaseGameState.WinLoseTypes.Win:
 
-                GameData.Instance.PlayerInfo.AddLife(1);
+                // A bonus level's win leaves the map's scores, stars and carrots as they were.
+                if (!AppController.isBonusLevelMode)
+                    GameData.Instance.PlayerInfo.AddLife(1);
 
                 this.propertyList.Add("MatchesLeft", remainingTurns+"");
 
@@ -212,13 +214,14 @@ public class GameStateManager : MonoBehaviour
 				this.propertyList.Add("Stars", starsAchieved + "");
 				
 				int finalScore = gsScore.CurrentScore + scoreFromTurns;
-                GameData.Instance.UpdateScoreForCurrentLevel(finalScore);
+                if (!AppController.isBonusLevelMode)
+                    GameData.Instance.UpdateScoreForCurrentLevel(finalScore);
 
 				// The clamped value is used only for saving and analytics.
 				starsAchieved = Mathf.Clamp(starsAchieved, 0, 3);
                 MapLocation currentPlayingNode = GameData.Instance.CurrentPlayingLevelLocation;
                 // Stars are saved only for levels whose progress is not 0.
-                if (currentPlayingNode.GetProgress() != 0)
+                if (currentPlayingNode.GetProgress() != 0 && !AppController.isBonusLevelMode)
                 {
                     GameData.Instance.UpdateStarForCurrentLevel(starsAchieved);
                 }

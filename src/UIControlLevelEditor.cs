@@ -1855,9 +1855,13 @@ public class UIControlLevelEditor : UIControlBase
 		int index = 0;
 		for( int i = 0; i < finalList.Count; i++ )
 		{
+			string newFile = finalList[i];
+			if( newFile.Length == 0 )
+			{
+				continue;
+			}
 			bool parentDirectory = finalList[i].Equals( "../" );
 			bool childDirectory = finalList[i][0] == '/';
-			string newFile = finalList[i];
 			if( parentDirectory )
 			{
 				newFile = "../";
@@ -1869,10 +1873,6 @@ public class UIControlLevelEditor : UIControlBase
 				newFile = finalList[i].Substring( finalList[i].LastIndexOf( "/" ) );
 			}
 			
-			if( newFile.Length == 0 )
-			{
-				continue;
-			}
 			GameObject newLevelFileButton = null;
 			// The first entry reuses the template button; later entries are copies of it.
 			if( i == 0 )

@@ -36,6 +36,7 @@ public class UIControlPreLevel : UIControlBase
 		presentID = string.Empty;
 		openTutorialForType = GrownPowerupTypes.Type.NONE;
 		powerupUI.controllerInit ();
+		powerupUI.EnablePowerUpsTouch ();
 		if (propertyList != null) {
 			if (propertyList.ContainsKey ("levelType")) {
 				string levelTypeString = propertyList ["levelType"];

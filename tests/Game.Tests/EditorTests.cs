@@ -159,6 +159,9 @@ public class EditorTests
 				string file = File.ReadAllText(Path.Combine(game.DataDir, "my_level.txt"));
 				Assert.Contains("<StarObjective name=\"score1\" value=\"1200\" />", file);
 				Assert.Contains("<Rule name=\"matchOrder\" value=\"1-4\" />", file);
+				// A save with no name writes ".txt"; the list skips it and lists the rest.
+				game.Run("type LevelName", "click ButtonSave");
+				Assert.True(File.Exists(Path.Combine(game.DataDir, ".txt")));
 				game.Run("click Toggle_Void", Tap(Cell(0, 0)), Tap(Cell(3, 1)));
 				Type("Star1Score_Input", "");
 				Assert.NotEqual(saved, Board());

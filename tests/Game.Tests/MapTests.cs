@@ -168,7 +168,8 @@ public class MapTests
 	}
 
 	// A tap on a node's treasure room marker plays the room as a bonus level; its win goes back to the map and
-	// moves no progress (here the player's furthest node, so no gate can be passed this way).
+	// moves no progress (here the player's furthest node, so no gate can be passed this way), and gives the node
+	// no score or stars and the player no carrot (the room spends none).
 	[Fact]
 	public void ATreasureRoomPlaysFromItsMarkerAndGoesBackToTheMap()
 	{
@@ -177,6 +178,7 @@ public class MapTests
 			using (GameRun game = ToMap(0, 1))
 			{
 				LevelNode node = (LevelNode)Node(0, 1);
+				GameData.Instance.PlayerInfo.NoLife();
 				game.Run(Tap(node.treasureRoomMarker.transform), "wait 4");
 				Assert.Equal(new[] { "InGameV2" }, HostPlayer.ScreenStack());
 				Assert.Equal("level_treasure_2", LevelReader.Instance.getCurrentLevelName());
@@ -184,6 +186,9 @@ public class MapTests
 				Assert.Equal(new[] { "Map" }, HostPlayer.ScreenStack());
 				Assert.Equal(1, GameData.Instance.PlayerInfo.Progress.GetProgress());
 				Assert.True(Node(0, 2).Locked);
+				Assert.Equal(0u, GameData.Instance.PlayerInfo.GetLevelScore(new MapLocation(0, 1)));
+				Assert.Equal(0, StarsShown(node));
+				Assert.Equal(0, GameData.Instance.PlayerInfo.Lives);
 				Assert.Empty(EngineLoop.Exceptions);
 			}
 		});

@@ -34,6 +34,12 @@ public class PowerupTests
 		return game.Run(string.Format(CultureInfo.InvariantCulture, "tap {0} {1}", p.x, p.y), "wait 0.5");
 	}
 
+	static string TapNode(int nodeID)
+	{
+		Vector3 p = MapManager.Instance.CameraInMap.WorldToScreenPoint(MapManager.Instance.GetLevelIcon(new MapLocation(0, nodeID)).transform.position);
+		return string.Format(CultureInfo.InvariantCulture, "tap {0} {1}", p.x, p.y);
+	}
+
 	// Map nodes: 6 the powerup level, 7 the puzzle, 8 the obstacles, 9 the boss.
 	static GameRun PreLevel(int nodeID, params ItemType[] owned)
 	{
@@ -179,6 +185,31 @@ public class PowerupTests
 				Assert.Equal(new[] { GrownPowerupTypes.Type.SeedPacket, GrownPowerupTypes.Type.WildBlock }, placed.OrderBy(t => t));
 				Assert.Equal(0u, Owned(ItemType.SeedPacket));
 				Assert.Equal(0u, Owned(ItemType.WildBlock));
+				Assert.Empty(EngineLoop.Exceptions);
+			}
+		});
+	}
+
+	// A pick on the pre-level takes touch from all three slots; the next pre-level gives it back to each slot enabled
+	// then, here the Wild Block a map present gave since.
+	[Fact]
+	public void APresentsSlotAnswersAfterAnEarlierPick()
+	{
+		GameRun.Fresh(() =>
+		{
+			using (GameRun game = new GameRun().Run("wait 3"))
+			{
+				GameData.Instance.PlayerInfo.setRecentPowerup(true, "WeedWhacker");
+				GameData.Instance.PlayerInfo.AddPowerupAndSave(ItemType.WeedWhacker, 1);
+				GameData.Instance.PlayerInfo.Progress = new MapLocation(0, 4);
+				game.Run("click ButtonPlay", "wait 3").Run(TapNode(1), "wait 2", "click Powerup2", "wait 3");
+				Assert.Contains("LabelTitle: \"Weed Whacker\"", game.Look());
+				game.Run("click PanelDlgCloseBtn", "wait 3", "click ButtonClose", "wait 3").Run(TapNode(4), "wait 7");
+				UI_GrownPowerup wildBlock = GameObject.Find("Powerup3").GetComponent<UI_GrownPowerup>();
+				Assert.Equal("PowerupInfo", HostPlayer.ScreenStack().Last());
+				Assert.True(wildBlock.getIsEnabled());
+				game.Run("click PanelDlgCloseBtn", "wait 3", "click Powerup3");
+				Assert.False(wildBlock.getIsEnabled());
 				Assert.Empty(EngineLoop.Exceptions);
 			}
 		});
