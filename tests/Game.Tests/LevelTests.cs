@@ -164,6 +164,7 @@ public class LevelTests
 				Play(game, Start + "|swipe left|wait 1|swipe up|wait 1|key RightArrow|wait 3|key RightArrow|wait 1|key DownArrow|wait 1|key DownArrow|wait 9");
 				Assert.Equal(3000, Score().CurrentScore);
 				Assert.Contains("screens: InGameV2 > LevelResultsWin", game.Look());
+				Assert.DoesNotContain("Stack three of a kind", game.Look());
 				Assert.Equal(1, GameData.Instance.PlayerInfo.Progress.GetProgress());
 				Assert.Empty(EngineLoop.Exceptions);
 			}

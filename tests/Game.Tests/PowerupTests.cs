@@ -233,7 +233,7 @@ public class PowerupTests
 				Assert.Empty(EngineLoop.Exceptions);
 			}
 		});
-		// The switch opens its fence only while stood on; the closed fence stops the rabbit.
+		// The switch opens its fence for good; the rabbit then passes it.
 		GameRun.Fresh(() =>
 		{
 			using (GameRun game = Play(8))
@@ -244,8 +244,8 @@ public class PowerupTests
 				Assert.Equal(new Vector2(2, 4), At());
 				Assert.False(Grid.hasFence(fence));
 				game.Run("key RightArrow", "wait 1.5", "key RightArrow", "wait 1.5", "key UpArrow", "wait 1.5");
-				Assert.True(Grid.hasFence(fence));
-				Assert.Equal(new Vector2(4, 4), At());
+				Assert.False(Grid.hasFence(fence));
+				Assert.Equal(new Vector2(4, 5), At());
 			}
 		});
 		// The spring carries the rabbit two cells on, here onto the burrow; one that would throw it off the board refuses it.
