@@ -91,7 +91,12 @@ public class MapTests
 				Assert.Equal("level_1", DataHolder.getSingleton().getLevelName());
 				Assert.Equal(1, GameData.Instance.CurrentPlayingLevelLocation.GetProgress());
 				Assert.Contains("Title: \"Level 1\"", game.Look());
-				game.Run("click ButtonPlay", "wait 3");
+				// The open pre-level takes a second tap on its node; a tap outside it lands on the dark mask, which closes it.
+				game.Run(Tap(Node(0, 1)), "wait 1");
+				Assert.Equal(new[] { "Map", "Leaderboard", "PreLevel" }, HostPlayer.ScreenStack());
+				game.Run("tap 320 40", "wait 2");
+				Assert.Equal(new[] { "Map" }, HostPlayer.ScreenStack());
+				game.Run(Tap(Node(0, 1)), "wait 1", "click ButtonPlay", "wait 3");
 				Assert.StartsWith("InGame", string.Join(" > ", HostPlayer.ScreenStack()));
 				Assert.Contains("Title: \"Level 1\"", game.Look());
 				Assert.Empty(EngineLoop.Exceptions);

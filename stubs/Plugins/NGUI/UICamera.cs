@@ -1,8 +1,9 @@
 // Replacement of NGUI: UICamera.
+using System.Collections.Generic;
 using UnityEngine;
 
-// The component on the UI camera. The host finds the tapped object and sends it OnPress/OnClick,
-// setting currentTouchID first; a touch that hits nothing goes to fallThrough.
+// The component on the UI camera: a device touch goes to the UI collider in front of it, one that hits
+// nothing to fallThrough (currentTouchID set first).
 public class UICamera : MonoBehaviour
 {
 	public static int currentTouchID = -1;
@@ -10,16 +11,43 @@ public class UICamera : MonoBehaviour
 
 	public bool allowMultiTouch = true;
 
-	// The views have no widget colliders, so every device touch falls through: pressed as it
-	// begins, released as it ends.
+	// The object each finger pressed as it began.
+	Dictionary<int, GameObject> pressed = new Dictionary<int, GameObject>();
+
+	// The object a touch meets through this camera (its culling mask) is pressed as the touch begins, released
+	// as it ends, and clicked if the touch ends on it.
 	void Update()
 	{
 		foreach (Touch touch in Input.touches)
 		{
-			if (fallThrough == null || touch.phase == TouchPhase.Moved || touch.phase == TouchPhase.Stationary)
+			if (touch.phase == TouchPhase.Moved || touch.phase == TouchPhase.Stationary)
 				continue;
 			currentTouchID = touch.fingerId;
-			fallThrough.SendMessage("OnPress", touch.phase == TouchPhase.Began, SendMessageOptions.DontRequireReceiver);
+			GameObject current = Raycast(touch.position);
+			if (touch.phase == TouchPhase.Began)
+			{
+				pressed[touch.fingerId] = current;
+				if (current != null)
+					current.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
+				continue;
+			}
+			GameObject target;
+			if (!pressed.TryGetValue(touch.fingerId, out target) || target == null)
+				continue;
+			pressed.Remove(touch.fingerId);
+			target.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
+			if (target == current)
+				target.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
 		}
+	}
+
+	GameObject Raycast(Vector2 position)
+	{
+		Camera cam = GetComponent<Camera>();
+		Ray ray = cam.ScreenPointToRay(position);
+		RaycastHit hit;
+		if (Physics.Raycast(ray.origin, ray.direction, out hit, cam.farClipPlane - cam.nearClipPlane, cam.cullingMask))
+			return hit.collider.gameObject;
+		return fallThrough;
 	}
 }
