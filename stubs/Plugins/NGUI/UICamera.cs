@@ -10,12 +10,15 @@ public class UICamera : MonoBehaviour
 	public static GameObject fallThrough;
 
 	public bool allowMultiTouch = true;
+	// A touch that moved further (a swipe) clicks nothing.
+	public float touchClickThreshold = 40f;
 
-	// The object each finger pressed as it began.
+	// The object each finger pressed as it began, and where.
 	Dictionary<int, GameObject> pressed = new Dictionary<int, GameObject>();
+	Dictionary<int, Vector2> pressedAt = new Dictionary<int, Vector2>();
 
 	// The object a touch meets through this camera (its culling mask) is pressed as the touch begins, released
-	// as it ends, and clicked if the touch ends on it.
+	// as it ends, and clicked if the touch ends on it no further than touchClickThreshold from where it began.
 	void Update()
 	{
 		foreach (Touch touch in Input.touches)
@@ -27,6 +30,7 @@ public class UICamera : MonoBehaviour
 			if (touch.phase == TouchPhase.Began)
 			{
 				pressed[touch.fingerId] = current;
+				pressedAt[touch.fingerId] = touch.position;
 				if (current != null)
 					current.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
 				continue;
@@ -36,7 +40,7 @@ public class UICamera : MonoBehaviour
 				continue;
 			pressed.Remove(touch.fingerId);
 			target.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
-			if (target == current)
+			if (target == current && (touch.position - pressedAt[touch.fingerId]).magnitude <= touchClickThreshold)
 				target.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
 		}
 	}
