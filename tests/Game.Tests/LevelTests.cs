@@ -254,6 +254,7 @@ public class LevelTests
 			using (GameRun game = Open("level_goal_crates"))
 			{
 				Keys(game, "LURRDDLL");
+				Assert.NotEmpty(Rabbit().subAnimator.getCurrentAnimationName());
 				Assert.Equal(0, Rabbit().matchStack.getStackCount());
 				Assert.Equal(7, Turns().getRemainingTurns());
 				Assert.StartsWith(" c0  s0  s0 \n c0  s0  s0 \n c0 @s0  s0 \n", Board());
