@@ -30,10 +30,10 @@ public class PowerupTests
 		game.Run("click ButtonPlay", "wait 3");
 		MapNode node = MapManager.Instance.GetLevelIcon(new MapLocation(0, nodeID));
 		Assert.Equal(presents, node.GetComponentInChildren<MapPresent>() != null);
-		Vector3 p = MapManager.Instance.CameraInMap.WorldToScreenPoint(node.transform.position);
-		return game.Run(string.Format(CultureInfo.InvariantCulture, "tap {0} {1}", p.x, p.y), "wait 0.5");
+		return game.Run(TapNode(nodeID), "wait 0.5");
 	}
 
+	// The "tap X Y" line on a first-farm node through the map camera.
 	static string TapNode(int nodeID)
 	{
 		Vector3 p = MapManager.Instance.CameraInMap.WorldToScreenPoint(MapManager.Instance.GetLevelIcon(new MapLocation(0, nodeID)).transform.position);
