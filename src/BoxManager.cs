@@ -344,12 +344,13 @@ public class BoxManager
 		var req = WebRequest.Create(FILE_UPLOAD_FORMAT) as HttpWebRequest;
 		req.Headers.Add("Authorization", string.Format("Bearer {0}", auth_token));
 
-		var responseData = UploadHelper.HttpUploadHelper.Upload(req, uploadFiles, data);
+		using (var responseData = UploadHelper.HttpUploadHelper.Upload(req, uploadFiles, data))
+		{
+			UnityEngine.Debug
+					   .Log("uploadFile("+filepath+","+filename+") response:"+responseData.StatusDescription);
 
-		UnityEngine.Debug
-				   .Log("uploadFile("+filepath+","+filename+") response:"+responseData.StatusDescription);
-
-		return responseData.StatusDescription;
+			return responseData.StatusDescription;
+		}
 	}
 
 	/// <summary>
@@ -367,12 +368,13 @@ public class BoxManager
 		var req = WebRequest.Create(string.Format(FILE_UPDATE_FORMAT, fileID)) as HttpWebRequest;
 		req.Headers.Add("Authorization", string.Format("Bearer {0}", auth_token));
 
-		var responseData = UploadHelper.HttpUploadHelper.Upload(req, uploadFiles, data);
+		using (var responseData = UploadHelper.HttpUploadHelper.Upload(req, uploadFiles, data))
+		{
+			UnityEngine.Debug
+					   .Log("updateFile("+filepath+","+filename+") response:"+responseData.StatusDescription);
 
-		UnityEngine.Debug
-				   .Log("updateFile("+filepath+","+filename+") response:"+responseData.StatusDescription);
-
-		return responseData.StatusDescription;
+			return responseData.StatusDescription;
+		}
 	}
 
 	public void clearFolderCache(){
