@@ -80,7 +80,7 @@ public class Cameraman : MonoBehaviour {
     worldFarDown = Vector3.zero;
     Vector2 viewportMin = new Vector2(1f, 1f);
     Vector2 viewportMax = new Vector2(0f, 0f);
-    // Because of the else-if, a point that lowers a minimum cannot raise the maximum in the same
+    // A point may lower a minimum and raise the maximum in the same
     // pass. worldFarUp ends as the point with the smallest viewport y and worldFarDown as the
     // largest. With no positions, all four stay at the world origin.
     foreach ( Vector3 pos in gridPositions ) {
@@ -88,14 +88,16 @@ public class Cameraman : MonoBehaviour {
       if ( viewportMin.x > viewportPos.x ) {
         viewportMin.x = viewportPos.x;
         worldFarLeft = pos;
-      } else if ( viewportMax.x < viewportPos.x ) {
+      }
+      if ( viewportMax.x < viewportPos.x ) {
         viewportMax.x = viewportPos.x;
         worldFarRight = pos;
       }
       if ( viewportMin.y > viewportPos.y ) {
         viewportMin.y = viewportPos.y;
         worldFarUp = pos;
-      } else if ( viewportMax.y < viewportPos.y ) {
+      }
+      if ( viewportMax.y < viewportPos.y ) {
         viewportMax.y = viewportPos.y;
         worldFarDown = pos;
       }
