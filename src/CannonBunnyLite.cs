@@ -110,7 +110,7 @@ public class CannonBunnyLite : MonoBehaviour
 			{
 				animT = -1;
 				finished = true;
-				lastVector = transform.position - lastPosition;
+				lastVector = (transform.position - lastPosition) / Time.deltaTime;
 
 				if (gagType == GagType.Eat)
 				{
