@@ -167,6 +167,11 @@ public class DownloadManager : MonoBehaviour {
 
     public void ResourceCallback(string inURL, UtAsyncEvent inEvent, object inObject)
     {
+        if (state != DownLoadState.Downloading)
+        {
+            return;
+        }
+
         if (inEvent == UtAsyncEvent.COMPLETE)
         {
             OnDownloadSucccess(inObject);
@@ -235,6 +240,12 @@ public class DownloadManager : MonoBehaviour {
     public void OnDownloadCancel()
     {
         //reset status, reset species name, reset timer, reset progress with new state
+        if (state == DownLoadState.Downloading)
+        {
+            ResourceManager.Unload(GetResBundleURL(loadingResName));
+        }
+        eventHandler = null;
+        ResetStatus();
         state = DownLoadState.NotStarted;
 
         //increase number of times canceled
