@@ -103,7 +103,8 @@ public class GCSCSSManager : GCSManager
 	}
 			
 	public override string GetLocalizedString(string TextID, string language) {
-		return GCS.queryLocalizationForString(TextID, TextManager.GetLanguageCode());
+		Language requested = Language.UNRECOGNIZED;
+		return GCS.queryLocalizationForString(TextID, TextManager.Instance.stringToLanguage(language, ref requested) ? TextManager.GetLanguageCode(requested) : TextManager.GetLanguageCode());
 	}
 	
 	public override int GetGameParameterInt(string key, int defaultval) {
