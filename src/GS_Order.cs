@@ -113,7 +113,7 @@ public class GS_Order : BaseGameState
     /// <param name='grid'>Grid.</param>
 	public override bool shimmer(Grid grid, IGridValue player)
 	{
-		if (currentOrderIndex < orderInfoList.Length)
+		if (orderInfoList != null && currentOrderIndex < orderInfoList.Length)
 		{
 			grid.shimmer(orderInfoList[currentOrderIndex].getMatchIndex(), false, player);
 		}
@@ -128,7 +128,7 @@ public class GS_Order : BaseGameState
     {
         int currentMatches = 0;
         int totalMatches = 0;
-        for (int i = 0; i < orderInfoList.Length; ++i)
+        for (int i = 0; orderInfoList != null && i < orderInfoList.Length; ++i)
         {
             totalMatches += orderInfoList[i].getMatchAmount();
             if (i < currentOrderIndex)
