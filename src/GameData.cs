@@ -626,11 +626,13 @@ public class GameData
 
 		bool test = true;
 		// Sets progress to the last node of each map in turn and stops at the first map whose
-		// level list is empty.
+		// section is missing or whose level list is empty.
 		while(test)
 		{
-			IList<LevelInfoForMap> levels = GCSDataHelper.getLevelsInMap(mapId);
-			if(levels.Count > 0)
+			IList<LevelInfoForMap> levels = null;
+			if(GCSManager.Instance.querySection("map_" + (mapId + 1).ToString()) != null)
+				levels = GCSDataHelper.getLevelsInMap(mapId);
+			if(levels != null && levels.Count > 0)
 			{
 				playerInfo.Progress = new MapLocation(mapId, levels.Count-1);
 				mapId++;
