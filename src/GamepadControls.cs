@@ -18,12 +18,12 @@ public class GamepadControls : MonoBehaviour, IControls
 		{
 			if (Mathf.Abs(stick.x) > Mathf.Abs(stick.y))
 			{
-				if (Mathf.Abs(stick.x) > HOP_THRESHOLD)
+				if (Mathf.Abs(stick.x) > 0f)
 				{
 					xMove = (int)Mathf.Sign(stick.x);
 				}
 			}
-			else if (Mathf.Abs(stick.y) > HOP_THRESHOLD)
+			else if (Mathf.Abs(stick.y) > 0f)
 			{
 				zMove = (int)Mathf.Sign(stick.y);
 			}
