@@ -1413,6 +1413,7 @@ public class Grid : MonoBehaviour
             if (iters <= 0)
             {
                 notify.Warning("Grid.cs > requestGridValueAt(): Over " + 3 + " changes were made to the Grid by GridModManager!  This means the grid is in an impossible configuration.");
+                break;
             }
         }
 
@@ -1420,6 +1421,10 @@ public class Grid : MonoBehaviour
 
         return ret;
     }
+
+    // outOfBlocks takes a turn and the turn checks again; this bounds that nesting on a board
+    // that can never hold 3 blocks.
+    private int outOfBlocksDepth = 0;
 
     //loops through entire grid....i in saying this is not efficient
     private bool checkForEmptyGrid(IGridValue removedGridValue, IGridValue byCharacter)
@@ -1461,9 +1466,17 @@ public class Grid : MonoBehaviour
         {
             // gridInitialized stays false until layoutGrid ends, so no refill happens during
             // layout.
-            if (gridInitialized && blocksOnBoard < 3)
+            if (gridInitialized && blocksOnBoard < 3 && outOfBlocksDepth < 3)
             {
-                block = gridModManager.outOfBlocks(blocksOnBoard, removedGridValue);
+                outOfBlocksDepth++;
+                try
+                {
+                    block = gridModManager.outOfBlocks(blocksOnBoard, removedGridValue);
+                }
+                finally
+                {
+                    outOfBlocksDepth--;
+                }
             }
         }
         return block;
