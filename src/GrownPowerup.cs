@@ -116,7 +116,7 @@ public abstract class GrownPowerup : Block {
 	/// <returns>Name of the pool.</returns>
 	/// <param name="nMatchIndex">Match index.</param>
 	public override string getPoolName (int nMatchIndex) {
-		return "GRNP-" + (int)grownPowerupType + "-" + matchIndex;
+		return "GRNP-" + (int)grownPowerupType + "-" + nMatchIndex;
 	}
 	
 	// SOUND WORK //
