@@ -340,7 +340,14 @@ public partial class InputManager : MonoBehaviour
 		localPos = Vector3.zero;
 		TouchPhase phase;
 		Vector3 scrPos;
-		if (getTouchInfo(fingerID, out phase, out scrPos))
+		int touchIndex = fingerID;
+		if (fingerID >= 0)
+		{
+			touchIndex = System.Array.FindIndex(Input.touches, tch => tch.fingerId == fingerID);
+			if (touchIndex < 0)
+				return false;
+		}
+		if (getTouchInfo(touchIndex, out phase, out scrPos))
 		{
 			// fingerID must currently be owned. An unowned id maps to camera index -1.
 			Camera camera = cameras[getOwnerCamera(fingerID)];
