@@ -108,6 +108,30 @@ public class LeaderboardData
     bool registeded = false;
 
     /// <summary>
+    /// forwards MIGS events without keeping this instance alive
+    /// </summary>
+    EventForwarder forwarder = null;
+
+    private class EventForwarder
+    {
+        readonly WeakReference target;
+
+        public EventForwarder(LeaderboardData owner)
+        {
+            target = new WeakReference(owner);
+        }
+
+        public void OnMIGSEvent(MIGSEvent evn, System.Object data)
+        {
+            LeaderboardData owner = target.Target as LeaderboardData;
+            if (owner != null)
+            {
+                owner.OnMIGSEvent(evn, data);
+            }
+        }
+    }
+
+    /// <summary>
     /// the query level name
     /// </summary>
     string lastQueryLevelName = String.Empty;
@@ -128,7 +152,8 @@ public class LeaderboardData
         // tries again.
         if (!registeded && MIGSEventManager.Instance != null)
         {
-            MIGSEventManager.Instance.RegisterForMIGSEvent(OnMIGSEvent);
+            forwarder = new EventForwarder(this);
+            MIGSEventManager.Instance.RegisterForMIGSEvent(forwarder.OnMIGSEvent);
             registeded = true;
         }
     }
@@ -138,9 +163,9 @@ public class LeaderboardData
     /// </summary>
     ~LeaderboardData()
     {
-        if (MIGSEventManager.Instance != null && registeded)
+        if (MIGSEventManager.Instance != null && registeded && forwarder != null)
         {
-            MIGSEventManager.Instance.UnRegisterForMIGSEvent(OnMIGSEvent);
+            MIGSEventManager.Instance.UnRegisterForMIGSEvent(forwarder.OnMIGSEvent);
         }
     }
 
