@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using System.Xml;
+using System.Globalization;
 
 public class LevelParser {
 	#region external declarations
@@ -458,10 +459,9 @@ public class LevelParser {
 
 
     public bool parseColors(XmlDocument doc, string filename) {
-        // These arrays have six slots while colorWeights has seven. getColorWeights checks the
-        // length, so the seventh weight always comes out 0.
-        colorValues = new float[6];
-        colorEnabled = new bool[6];
+        // These arrays have one slot for each entry in colorWeights.
+        colorValues = new float[colorWeights.Length];
+        colorEnabled = new bool[colorWeights.Length];
         for (int i = 0; i < colorValues.Length; ++i) {
         	colorValues[i] = 0;
         	colorEnabled[i] = false;
@@ -475,9 +475,11 @@ public class LevelParser {
             	int index = 0;
             	if (int.TryParse(ruleElem.GetAttribute("name"), out index)) {
 		            float val = 0;
-	                if (float.TryParse(ruleElem.GetAttribute("value"), out val)) {
-	                	// A name outside 0..5 throws IndexOutOfRangeException. float.TryParse
-	                	// follows the current culture's decimal separator.
+	                if (float.TryParse(ruleElem.GetAttribute("value"), NumberStyles.Float, CultureInfo.InvariantCulture, out val)
+	                    || float.TryParse(ruleElem.GetAttribute("value"), out val)) {
+	                	// A name outside 0..6 throws IndexOutOfRangeException. Values are read
+	                	// with the invariant culture's decimal separator, else (files the editor
+	                	// saved in the device's culture) with the current culture's.
 	                	colorValues[index] = val;
 	                	colorEnabled[index] = true;
 	                	
@@ -491,7 +493,7 @@ public class LevelParser {
         }
         
         // Defaults enable the first numColors slots, or 3 when no colors rule parsed, which relies
-        // on parseRules having run first. A numColors above 6 throws IndexOutOfRangeException.
+        // on parseRules having run first. A numColors above 7 throws IndexOutOfRangeException.
         if (!isAltered) {
         	// no colors, set defaults
         	int maxLength = numColors;
