@@ -133,9 +133,11 @@ public class LineDrawer : MonoBehaviour {
             // The view-space offset between the line segments start and end.
             Vector3 offset = (lineEnd - lineStart).normalized;
             // This direction is sideways on screen. A zero-length segment, or one pointing along
-            // viewForward, gives a zero vector, so the screen widths below are 0 and the thickness
-            // divides by zero.
+            // viewForward, gives a zero vector, so the camera's up vector is used instead.
             Vector3 viewOffset = Vector3.Cross(offset, viewForward).normalized;
+            if (viewOffset == Vector3.zero) {
+                viewOffset = sourceCamera.transform.up;
+            }
             // This is the pixels spanned by one world unit sideways at the start point. Example:
             // 50 pixels per unit with thickness 5 gives 0.1 units each side.
             float startScreenWidth = Vector3.Distance(sourceCamera.WorldToScreenPoint(lineStart), sourceCamera.WorldToScreenPoint(lineStart + viewOffset));
