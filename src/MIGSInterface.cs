@@ -302,7 +302,7 @@ public abstract class MIGSInterface : MonoBehaviour
 	{
 		// Builds a one-field JSON object whose value is always a string, so ("level","5") gives
 		// {"level":"5"}.
-		return UpdateProfile("{\"" + key + "\":\"" + value  +"\"}");
+		return UpdateProfile(Json.Serialize(new Dictionary<string, object> { { key, value } }));
 	}
 	
 	/// <summary>
