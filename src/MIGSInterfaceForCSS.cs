@@ -189,7 +189,7 @@ class MIGSInterfaceForCSS : MIGSInterface, IMIGSClient
 				localValue = localProfile[key];
 			}
 			// If local does not have the value (or local's value is null) then take the server value
-			if (null == localValue)
+			if (null == localValue && !mergedProfile.ContainsKey(key))
 			{
 				mergedProfile.Add(key, serverValue);
 			}
