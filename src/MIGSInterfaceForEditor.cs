@@ -149,8 +149,8 @@ class MIGSInterfaceForEditor : MIGSInterface
 				// Convert.ToInt32 throws for values outside the int range.
 				PlayerPrefs.SetInt(_prefskey, Convert.ToInt32(_fieldvalue));
 			} else
-			if (typeof(float) == _fieldType) {
-				PlayerPrefs.SetFloat(_prefskey, (float) _fieldvalue);
+			if ((typeof(float) == _fieldType) || (typeof(double) == _fieldType)) {
+				PlayerPrefs.SetFloat(_prefskey, Convert.ToSingle(_fieldvalue));
 			} else
 			if (typeof(Dictionary<string, object>) == _fieldType) {
 				SetProfile((Dictionary<string, object>) _fieldvalue);
