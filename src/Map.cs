@@ -488,6 +488,12 @@ public class Map : MonoBehaviour
 			}
 		}
 		
+		if(lastAnimatedLandMarkIndex < 0)
+		{
+			MapManager.Instance.ShowLandMarksFinished();
+			return;
+		}
+		
 		// An X distance is used as a time. At 0.25 s per unit, a 40-unit pan takes 10 s.
 		float panDuration = landMarks[lastAnimatedLandMarkIndex].transform.position.x - MapManager.Instance.PlayerPosition.x;
 		float panSpeedFixDuration = panDuration * 0.25f;
