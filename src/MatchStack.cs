@@ -304,14 +304,15 @@ public class MatchStack : World3DMember
                 {
                     // Rescans while skipping cleared pieces; a run found there is matched with
                     // isSandwich set, and this group is marked as having a sandwich pending.
+                    Matchable clearedFirst = matchableStack[validIndices[0]];
                     bool pendingSandwich = matchCheck(true);
                     if (pendingSandwich)
                     {
                         // MatchableGroup is a struct, so the dictionary hands back a copy; the
                         // flag is set on that copy and written back, or the change would be lost.
-                        var group = matchableToGroup[matchableStack[validIndices[0]]];
+                        var group = matchableToGroup[clearedFirst];
                         group.pendingSandwich = true;
-                        matchableToGroup[matchableStack[validIndices[0]]] = group;
+                        matchableToGroup[clearedFirst] = group;
                     }
                 }
             }
@@ -567,8 +568,8 @@ public class MatchStack : World3DMember
 
     private MatchableGroup getMatchableGroup(Matchable[] matchables, bool isSandwich, bool isRecipe)
     {
-        // Pooled groups are struct copies; matchables, isSandwich and isRecipe are overwritten
-        // before reuse.
+        // Pooled groups are struct copies; matchables, isSandwich, isRecipe and pendingSandwich
+        // are overwritten before reuse.
         if (matchableGroupPool.Count > 0)
         {
             var matchableGroup = matchableGroupPool[matchableGroupPool.Count - 1];
@@ -576,6 +577,7 @@ public class MatchStack : World3DMember
             matchableGroup.matchables = matchables;
             matchableGroup.isSandwich = isSandwich;
             matchableGroup.isRecipe = isRecipe;
+            matchableGroup.pendingSandwich = false;
             return matchableGroup;
         }
         return new MatchableGroup(matchables, isSandwich, isRecipe);
