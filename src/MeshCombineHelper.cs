@@ -100,7 +100,7 @@ public class MeshCombineHelper
             foreach (MeshFilter filter in filters)
             {
                 // One CombineInstance per submesh, all referencing the shared mesh.
-                for (int i = 0; i < filter.mesh.subMeshCount; i++)
+                for (int i = 0; i < filter.sharedMesh.subMeshCount; i++)
                 {
                     CombineInstance ci = new CombineInstance();
 
