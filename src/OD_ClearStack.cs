@@ -164,6 +164,10 @@ public class OD_ClearStack : OnDemandPowerup
 		{
 			makeBunny(bunnyLaunchTransform.position, matchable, 0f);
 		}
+		else
+		{
+			bunnyComplete();
+		}
 
 		followT = 0f;
 	}
@@ -177,13 +181,17 @@ public class OD_ClearStack : OnDemandPowerup
 		{
 			Matchable matchable = matchStack.getMatchableAt(i);
 
-			Vector3 position = matchable.cachedTransform.position;
-			position += Vector3.left*30f;
-
-			float delay = (lastPlace-i)*DELAY_DURATION;
 			if (matchable)
 			{
+				Vector3 position = matchable.cachedTransform.position;
+				position += Vector3.left*30f;
+
+				float delay = (lastPlace-i)*DELAY_DURATION;
 				makeBunny(position, matchable, delay);
+			}
+			else
+			{
+				bunnyComplete();
 			}
 		}
 	}
