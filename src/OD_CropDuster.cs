@@ -39,6 +39,7 @@ public class OD_CropDuster : OnDemandPowerup
 
 
     private float animT = -1.0f;                //-1 when inactive
+    private bool finishPending = false;         //set by the instant shuffle, finished in the next Update
     /// <summary>
     /// With duration 5 s, dust emits from 3.0 s to 4.0 s, the shuffle fires at 4.75 s and the
     /// power-up finishes at 5.0 s.
@@ -111,6 +112,11 @@ public class OD_CropDuster : OnDemandPowerup
 
     void Update()
     {
+        if (this.finishPending)
+        {
+            this.powerupFinished();
+            return;
+        }
 
         // The intro phase runs first. animT stays -1 until setToPath starts the path phase, so the
         // two phases never advance in the same frame.
@@ -209,7 +215,9 @@ public class OD_CropDuster : OnDemandPowerup
         {
             //otherwise the crop duster is just an instantaneous powerup
             this._shuffleBoard();
-            this.powerupFinished();
+            // Finished from the next Update: applyOnDemandPowerup sets the powerup screen state
+            // after applyPowerup returns, so finishing here would leave it set.
+            this.finishPending = true;
         }
     }
 
@@ -295,6 +303,7 @@ public class OD_CropDuster : OnDemandPowerup
 
         //revert back to the game camera
         this.animT = -1.0f;
+        this.finishPending = false;
         if(this.dustGroup)
         {
             this.dustGroup.stop();
