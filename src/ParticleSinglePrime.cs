@@ -209,7 +209,7 @@ public class ParticleSinglePrime : MonoBehaviour
     {
         bool completed = false;
 
-        _update(Time.deltaTime, out completed);
+        _update(deltaTime, out completed);
 
         return completed;
     }
