@@ -312,7 +312,9 @@ public class Player : GridCharacter {
             // Immediate items bypass the stack. They are cleared here if standing, otherwise in
             // onLand, and pauseMovement holds the actor meanwhile.
             clearMatchableOnLand = ((Matchable)gridValue);
-            theDog.resetToTop(false);
+            if(theDog != null) {
+                theDog.resetToTop(false);
+            }
             if(!isMoving()) {
                 if(!clearMatchableOnLand.isCleared()) {
                     clearMatchableOnLand.clear();
