@@ -477,7 +477,7 @@ public class PlayerProfileData : ProfileData
 
     public void AddTicket()
     {
-        NumTickets = (int)numTickets + 1;
+        NumTickets = NumTickets + 1;
 
     }
 
