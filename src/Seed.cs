@@ -46,6 +46,7 @@ public class Seed : Matchable, IGridValue, IPoolable
 
 	private SeedData[] seedDatas = new SeedData[3];
 	private GameObject[] seedStepModels = new GameObject[3];
+	private Material[] budMaterials = new Material[3];
 	private GrownPowerupTypes.Type grownPowerupType = GrownPowerupTypes.Type.NONE;
 	public Material wildRenderer;
 
@@ -92,9 +93,12 @@ public class Seed : Matchable, IGridValue, IPoolable
 				stepModel.transform.localPosition = Vector3.zero;
 
 				seedDatas[i] = stepModel.GetComponent<SeedData>();
+				budMaterials[i] = seedDatas[i].budRenderer.sharedMaterial;
 
 				seedStepModels[i] = stepModel;
 			}
+
+			seedDatas[i].budRenderer.sharedMaterial = budMaterials[i];
 
 			//Setup batching stuff
 			if (SystemManager.AllowBatching(ShaderBatch.BatchedObjectTypes.Grid))
