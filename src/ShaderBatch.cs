@@ -110,6 +110,7 @@ public class ShaderBatch : MonoBehaviour
 			
 		// Any add or remove rebuilds here first, before matrices are uploaded. This keeps the
 		// dictionary order below the same as the slot order baked into the vertex colors.
+		bool uploadAll = RegenNeeded;
 		if(RegenNeeded)
 		{
 			RegenNeeded = false;
@@ -133,7 +134,7 @@ public class ShaderBatch : MonoBehaviour
 				scale = zeroScale;
 			// A matrix is uploaded only when the transform changes. Still objects cost nothing per
 			// frame.
-			if (objPos != theObject.cachedPos ||
+			if (uploadAll || objPos != theObject.cachedPos ||
 			    rotation != theObject.cachedRot ||
 			    scale != theObject.cachedScale) {
 				
@@ -176,8 +177,8 @@ public class ShaderBatch : MonoBehaviour
 	 */
 	public void addObjectToBatch(GameObject obj)
 	{
-		// Duplicates are ignored. Only the MeshRenderer is checked, but _regenBatch reads
-		// filter.sharedMesh, so the object needs a MeshFilter as well.
+		// Duplicates are ignored. Only the MeshRenderer is checked; _regenBatch skips objects
+		// without a MeshFilter.
 		if(obj.GetComponent<MeshRenderer>() != null)
 		{
 			if(! ObjectsToBatch.ContainsKey(obj))
@@ -463,7 +464,7 @@ public class ShaderBatch : MonoBehaviour
 					BatchedObject bObj = currEnum.Current.Value;
 				
                     CombineInstance newCombine = new CombineInstance();
-					newCombine.mesh = bObj.filter.sharedMesh;
+					newCombine.mesh = bObj.filter != null ? bObj.filter.sharedMesh : null;
                     // The slot is skipped but still counted, so the color index below stays in
                     // line with LateUpdate's iCount. This object's renderer stays enabled.
                     if (newCombine.mesh == null) continue;
