@@ -43,7 +43,7 @@ public class SimpleScrollLoop : MonoBehaviour
 		}
 		else
 		{
-			return transform.TransformPoint(moveAmount * startOffset);
+			return transform.TransformPoint(-moveAmount * startOffset);
 		}
 	}
 
@@ -55,7 +55,7 @@ public class SimpleScrollLoop : MonoBehaviour
 		}
 		else
 		{
-			return transform.TransformPoint(-moveAmount * (1-startOffset));
+			return transform.TransformPoint(moveAmount * (1-startOffset));
 		}
 	}
 
