@@ -95,7 +95,7 @@ public class StoreItemData
     public bool isOnSale
     {
         get {
-            return costModifier < 0;
+            return costModifier >= 0 && costModifier < 1;
         }
     }
 
@@ -115,7 +115,7 @@ public class StoreItemData
     public bool IsLocalized
     {
         get {
-            return locale == string.Empty;
+            return locale != string.Empty;
         }
     }
 
