@@ -169,6 +169,7 @@ public class SubAnimator : MonoBehaviour {
 		}
 		
 		float prevT = PlaybackT;
+		int firedIdx = curTriggerIdx;
 		float newT = PlaybackT;
 		newT += deltaTime*CurrentAnimation.Speed;
 		
@@ -213,6 +214,7 @@ public class SubAnimator : MonoBehaviour {
 				newT = EndTime;
 				// Reaching the end of a non-looping range clamps at End and sets PlayCount to 1.
 				PlayCount = 1;
+				curTriggerIdx = curAnimationTriggers.Count;
 				
 				if (linkedAnimation == string.Empty && defaultIdle != string.Empty)
 				{
@@ -223,14 +225,14 @@ public class SubAnimator : MonoBehaviour {
 
 			PlaybackT = newT;
 	
-			// Triggers placed exactly on the End frame fire here. Frames before it are handled by
-			// the scan in the else branch.
+			// Triggers of this pass up to and including the End frame that have not fired yet
+			// fire here.
 			for (int i = 0; i < curAnimationTriggers.Count; i ++)
 			{
 				AnimationTrigger trigger = curAnimationTriggers[i];
-				int endFrame = Mathf.RoundToInt(EndTime*AnimationRef.clip.frameRate);
+				float triggerT = trigger.Frame/AnimationRef.clip.frameRate;
 		
-				if (trigger.Frame == endFrame)
+				if (i >= firedIdx && triggerT >= StartTime && triggerT <= EndTime)
 				{
 					_applyTrigger(trigger);
 				}
@@ -270,9 +272,9 @@ public class SubAnimator : MonoBehaviour {
 				AnimationTrigger trigger = curAnimationTriggers[i];
 				
 				float triggerT = trigger.Frame/AnimationRef.clip.frameRate;
-				// Fires triggers whose time lies in (prevT, newT]. Sorted order allows the break
-				// below.
-				if (prevT < triggerT && newT >= triggerT)
+				// Fires triggers not yet fired whose time lies in [StartTime, newT]. Sorted order
+				// allows the break below.
+				if (StartTime <= triggerT && newT >= triggerT)
 				{
 					curTriggerIdx = i+1;
 					
@@ -488,7 +490,7 @@ public class SubAnimator : MonoBehaviour {
 	{
 		if (CurrentAnimationState != null)
 		{
-			CurrentAnimationState.time = StartTime + (getCurrentAnimationLength()*interp);
+			CurrentAnimationState.time = StartTime + ((EndTime-StartTime)*interp);
 		}
 	}
 }
