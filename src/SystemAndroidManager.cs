@@ -9,6 +9,7 @@ public class SystemAndroidManager : SystemManager
 
 	private bool isQualityReset = false ;
 	System.Timers.Timer  startTimer;
+	System.Threading.SynchronizationContext mainContext;
 	public static AndroidJavaClass LocaleClass;
 	public  static AndroidJavaObject DefaultLocaleObject;
 	/// <summary>
@@ -160,6 +161,7 @@ public class SystemAndroidManager : SystemManager
 			notify.Info ("jdoe AND reset quality at start");
 			QualitySettings.SetQualityLevel(0);
 			isQualityReset = true;
+			mainContext = System.Threading.SynchronizationContext.Current;
 			startTimer = new System.Timers.Timer(35000);  //init the timer here and Enable the timer
 			startTimer.Elapsed += new ElapsedEventHandler(LoadTimerEvent);
 			startTimer.Start();
@@ -194,7 +196,11 @@ public class SystemAndroidManager : SystemManager
 	void LoadTimerEvent(object sender, ElapsedEventArgs e){
 		if(startTimer != null){
 			startTimer.Stop ();
-			UpdateLoadStatus (1);
+			if (mainContext != null) {
+				mainContext.Post (state => UpdateLoadStatus (1), null);
+			} else {
+				UpdateLoadStatus (1);
+			}
 			startTimer.Dispose ();
 			startTimer = null;
 		}
