@@ -78,7 +78,8 @@ public class TextManager
 	private TextManager()
 	{
 		// make sure that the current language is set to be the same as what was set before
-		stringToLanguage(PlayerPrefs.GetString("CurrentLanguage"), ref mCurrentLanguage);
+		if(!stringToLanguage(PlayerPrefs.GetString("CurrentLanguage"), ref mCurrentLanguage))
+			mCurrentLanguage = CurrentLanguage;
 	}
 
 	public bool IsDoubleByte()
@@ -101,7 +102,7 @@ public class TextManager
 		string str = null;
 		if( GCSManager.Instance != null )
 		{
-			str = GCSManager.Instance.GetLocalizedString(tempKeyToPull, languageToString(mCurrentLanguage));
+			str = GCSManager.Instance.GetLocalizedString(tempKeyToPull, languageToString(language));
 		}
 
 		if(str != null)
@@ -118,7 +119,7 @@ public class TextManager
 	*/
 	public string getStringExt(string key)
 	{
-		return getStringExt(key, mCurrentLanguage);
+		return getStringExt(key, CurrentLanguage);
 	}
 
 	/** 
@@ -197,8 +198,10 @@ public class TextManager
         {
 		    if(forceUseLanguage == Language.UNRECOGNIZED)
             {
-			    if(stringToLanguage(PlayerPrefs.GetString("CurrentLanguage"), ref mCurrentLanguage))
+			    Language savedLanguage = Language.UNRECOGNIZED;
+			    if(stringToLanguage(PlayerPrefs.GetString("CurrentLanguage"), ref savedLanguage))
 			    {
+				    mCurrentLanguage = savedLanguage;
 				    return mCurrentLanguage;
 			    }
                 else
@@ -209,6 +212,7 @@ public class TextManager
 					    if(language == Language.CHINESE_SIMPLE || language == Language.CHINESE_TRADITIONAL )
 						    language = Language.ENGLISH_NTSC;	// ENGLISH_NTSC
                     }
+                    mCurrentLanguage = language;
                     return language;
                 }
             }
@@ -579,19 +583,26 @@ public class TextManager
 		}
 		
 		//index stores where to look in the string array for a phrase. it's not 0 b/c column 0 will contain the KEY
-		columnCount = keyRowMap.Count+1;
+		columnCount = languages.Length;
 
 		mDictionary = new SortedDictionary< Language, SortedDictionary<string, string> >();
 		SortedDictionary<string, string> tempDict;
-		for(int i = 0; i< keyRowMap.Count; i++) {
+		foreach(Language mappedLanguage in keyRowMap.Values) {
 			tempDict = new SortedDictionary<string, string>();
-			mDictionary.Add(keyRowMap[i], tempDict);
+			mDictionary.Add(mappedLanguage, tempDict);
 		}
 
 		string rest = fileData.Substring( length );
 		
-		//stringarray[0] will contain string + \r + language + \r
-		string [] stringArray = rest.Split(splitTab);
+		//stringarray holds the cells of every row in order, each row padded to columnCount cells
+		List<string> cells = new List<string>();
+		foreach(string row in rest.Split(newLine, StringSplitOptions.RemoveEmptyEntries))
+		{
+			string[] rowCells = row.Split(splitTab);
+			for(int c = 0; c < columnCount; c++)
+				cells.Add(c < rowCells.Length ? rowCells[c] : string.Empty);
+		}
+		string [] stringArray = cells.ToArray();
 		
 		//set trim characters to="\t\n\r"
 		char [] trimChars = {'\t', '\n', '\r'};
@@ -615,15 +626,15 @@ public class TextManager
 				phrase = stringArray[i];
 				phrase = phrase.TrimStart(trimChars);
 				
-				if(phrase.Length != 0)
+				if(phrase.Length != 0 && keyRowMap.ContainsKey(currentColumn - 1))
                 {
 
                     if (mLanguagesToLoad.Count == 0 || containsLanguage(mLanguagesToLoad, keyRowMap[currentColumn - 1]))
                     {
                         mDictionary[keyRowMap[currentColumn - 1]][key] = phrase;
                     }
-					currentColumn++;
 				}
+				currentColumn++;
 			}
 		}
 
@@ -631,7 +642,6 @@ public class TextManager
         {
             mCurrentLanguage = mLanguagesToLoad[0];
         }
-		mLanguagesToLoad.Clear();
 
 	}
 	
