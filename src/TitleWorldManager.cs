@@ -130,6 +130,10 @@ public class TitleWorldManager : World3DMember
 	// Update is called once per frame
 	void Update() 
 	{
+		// player stays null until onPrefabsLoaded has run.
+		if(player == null)
+			return;
+		
 		//Keep player in correct position/orientation/scale
 		player.position = PlayerPlacementReference.position;
 		player.rotation = PlayerPlacementReference.rotation;
