@@ -59,6 +59,7 @@ public class UIAskFriendItem : MonoBehaviour
 				if (!FBBHVRManager.IsValidFBPhoto(tempTex))
 				{
                     notify.Warning ( inURL + "[[ bad FB photo]]]");
+					OnPhotoDone();
 					return;
 				}
 				
