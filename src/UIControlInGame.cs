@@ -266,6 +266,7 @@ public class UIControlInGame : UIControlBase
 	/// Passed to IntroManager.startIntro; controls are enabled before introComplete runs.
 	/// </summary>
 	public void introFinished() {
+		isIntro = false;
 		gameManager.enableControls(true);
 		gameManager.introComplete();
 	}
