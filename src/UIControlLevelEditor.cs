@@ -1026,6 +1026,7 @@ public class UIControlLevelEditor : UIControlBase
 			for( int c = 0; c < Columns; c++ )
 			{
 				UISlicedSprite sprite = getGridSprite( r, c );
+				sprite.transform.localEulerAngles = Vector3.zero;
 				// Editor row 0 is the top of the screen, while file row 0 is the bottom. With 10
 				// rows in the file, editor row 0 reads file row 9. Cells past the file's size stay
 				// type 0.
@@ -1531,12 +1532,12 @@ public class UIControlLevelEditor : UIControlBase
 					// Fences in the switch's group are written at their midpoints. A fence between
 					// columns is written at x + 0.5, and a fence between rows at y - 0.5. A plain
 					// "editor_fence_filled" has no trailing digit, so it never joins a group.
-					for( int r2 = 0; r2 < Rows - 1; r2++ )
+					for( int r2 = 0; r2 < Rows; r2++ )
 					{
-						for( int c2 = 0; c2 < Columns - 1; c2++ )
+						for( int c2 = 0; c2 < Columns; c2++ )
 						{
-							UISprite fenceSprite = getFenceSprite( r2, c2, r2, c2 + 1 );
-							if( fenceSprite.spriteName.Contains( "editor_fence_filled" ) )
+							UISprite fenceSprite = c2 < Columns - 1 ? getFenceSprite( r2, c2, r2, c2 + 1 ) : null;
+							if( fenceSprite != null && fenceSprite.spriteName.Contains( "editor_fence_filled" ) )
 							{
 								int switchIndex2 = 0;
 								if( getSwitchIndex( fenceSprite.spriteName, out switchIndex2 ) )
@@ -1555,8 +1556,8 @@ public class UIControlLevelEditor : UIControlBase
 									}
 								}
 							}
-							fenceSprite = getFenceSprite( r2, c2, r2 + 1, c2 );
-							if( fenceSprite.spriteName.Contains( "editor_fence_filled" ) )
+							fenceSprite = r2 < Rows - 1 ? getFenceSprite( r2, c2, r2 + 1, c2 ) : null;
+							if( fenceSprite != null && fenceSprite.spriteName.Contains( "editor_fence_filled" ) )
 							{
 								int switchIndex2 = 0;
 								if( getSwitchIndex( fenceSprite.spriteName, out switchIndex2 ) )
