@@ -34,6 +34,7 @@ public class UIElementGatingDisplay : UIElementBase
         for (int i = 0; i < numOfApplesInTotal; ++i)
         {
             apples[i].spriteName = emptyTexture;
+            apples[i].gameObject.SetActive(true);
         }
 
         for (int i = numOfApplesInTotal; i < apples.Length; ++i)
