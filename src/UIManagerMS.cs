@@ -577,7 +577,7 @@ public class UIManagerMS : MonoBehaviour
 		{
 			// When the map is already on top, the existing map opens its inbox instead of
 			// rebuilding the map.
-			if (CurrentScreen.ScreenType == ScreenType.ST_Map)
+			if (CurrentScreen != null && CurrentScreen.ScreenType == ScreenType.ST_Map)
 			{
 				UIControlMap.Instance.ObBtnInBox();
 				return UIControlMap.Instance;
@@ -589,7 +589,7 @@ public class UIManagerMS : MonoBehaviour
 		}
 		else if (tokens[0] == DEEPLINK_STORE)
 		{
-			if (CurrentScreen.ScreenType == ScreenType.ST_Map)
+			if (CurrentScreen != null && CurrentScreen.ScreenType == ScreenType.ST_Map)
 			{
 				// We shouldn't have this double-open situation, but we will check just the same.
 				if (!UIControlMap.Instance.isInTransition)
@@ -607,7 +607,7 @@ public class UIManagerMS : MonoBehaviour
 			if (tokens.Length < 2) return null;
 
 			// If map is already CurrentScreen then we can't control it.
-			if (CurrentScreen.ScreenType == ScreenType.ST_Map)
+			if (CurrentScreen != null && CurrentScreen.ScreenType == ScreenType.ST_Map)
 			{
 				// The existing map is pointed at the node, and the node is not passed as a
 				// property.
@@ -1234,8 +1234,8 @@ public class UIManagerMS : MonoBehaviour
     }
     bool cacheScreen(UIControlBase ui)
     {
-        // Only whitelisted types are kept. The caller destroys the others when false is returned.
-        if (!screenCacheWhiteList.Contains(ui.ScreenType))
+        // Only whitelisted types not already cached are kept. The caller destroys the others when false is returned.
+        if (!screenCacheWhiteList.Contains(ui.ScreenType) || screenCache.ContainsKey(ui.ScreenType))
         {
             return false;
         }
@@ -1253,8 +1253,8 @@ public class UIManagerMS : MonoBehaviour
         // The screen is disabled before being stored, so cached screens stay hidden until pushed
         // again.
         ui.DisableUI();
-        // Dictionary.Add throws if this type is already cached. Only one instance of each
-        // whitelisted type can be off the stack at a time.
+        // The type is not yet cached here, so Add cannot meet an existing key. Only one instance
+        // of each whitelisted type is kept off the stack at a time.
         screenCache.Add(ui.ScreenType, ui.gameObject);
         return true;
     }
