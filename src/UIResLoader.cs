@@ -77,7 +77,7 @@ public class UIResLoader : UIControlBase
             {
                 NGUITools.SetActive(closeButton, true);
                 NGUITools.SetActive(okButton, false);
-                NGUITools.SetActive(failedButton, true);
+                NGUITools.SetActive(failedButton, false);
                 NGUITools.SetActive(progressBar.gameObject, true);
 
                 OnBtnOK ();
