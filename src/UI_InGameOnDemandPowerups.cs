@@ -33,7 +33,7 @@ public class UI_InGameOnDemandPowerups : UIElementBase {
 						// Placed between the reference x and its mirror: count 1 is the midpoint,
 						// 2 is the mirror, e.g. x -200 gives 0, then 200, then 400.
 						float newPowerX = enabledPowerUpCount / 2.0f;
-						newPower.transform.localPosition = Vector3.Lerp(powerupReference.transform.localPosition, Vector3.Scale(powerupReference.transform.localPosition, new Vector3(-1, 1, 1)), newPowerX);
+						newPower.transform.localPosition = powerupReference.transform.localPosition + (Vector3.Scale(powerupReference.transform.localPosition, new Vector3(-1, 1, 1)) - powerupReference.transform.localPosition) * newPowerX;
 					}
 					
 					
