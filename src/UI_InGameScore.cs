@@ -39,6 +39,7 @@ public class UI_InGameScore : UIElementBase
 	private Vector3 lastPosSet = Vector3.zero;
 	private Color originalProgressColor = Color.white;
 	private float currentCountFactor = 1;
+	private float countRemainder = 0f;
 	// "Shake" test variables.
 	// The basic approach will be to animate a damped harmonic oscillator.
 	private Vector3 originalPosition = Vector3.zero;
@@ -130,10 +131,13 @@ public class UI_InGameScore : UIElementBase
 		if (animatedScore != delayedScore) //NOTE: Check if counting is needed.
 		{
 			float jumpCount = countBy * currentCountFactor;
-			// Truncating to int means a frame adds nothing while jumpCount * deltaTime is below 1,
-			// for example countBy 30 at 0.016s gives 0.48. The growing factor below eventually
-			// lifts the step above zero. Min stops the count from passing delayedScore.
-			int countStep = Mathf.Min(delayedScore - animatedScore, (int)(jumpCount * Time.deltaTime));
+			// The fraction left after truncating to int is carried to the next frame, so small
+			// steps such as countBy 30 at 0.016s (0.48) still add up. Min stops the count from
+			// passing delayedScore.
+			float exactStep = jumpCount * Time.deltaTime + countRemainder;
+			int wholeStep = (int)exactStep;
+			countRemainder = exactStep - wholeStep;
+			int countStep = Mathf.Min(delayedScore - animatedScore, wholeStep);
 			animatedScore += countStep;
 			scoreUI.text = animatedScore + string.Empty;
 			setProgressBar(animatedScore);
@@ -153,6 +157,7 @@ public class UI_InGameScore : UIElementBase
 			// speed.
 			consequtiveCountTime = 0f;
 			currentCountFactor = 1f;
+			countRemainder = 0f;
 		}
 
 		//NOTE: Always since Lerp will stop softly.
