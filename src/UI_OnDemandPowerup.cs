@@ -227,12 +227,12 @@ public class UI_OnDemandPowerup : MonoBehaviour, IPurchaseHandler {
     }
     /// <summary>
     /// Opens the info screen instead of using the power-up when it glows and this type has never
-    /// been used. Returns true only when that screen was opened.
+    /// been used. Returns true when that screen was opened or is still open.
     /// </summary>
     public bool tryTutorial() {
 
         if (this.glowing && !GameData.Instance.PlayerInfo.usedPowerups.Contains(type + string.Empty)) {
-            if(isSelected) return false;
+            if(isSelected) return true;
             this.isSelected = true;
             
             Dictionary<string, string> dictParam = new Dictionary<string, string>();
