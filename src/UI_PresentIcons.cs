@@ -47,6 +47,8 @@ public class UI_PresentIcons : UIElementBase
 	{
 		textPresenter.dismiss(true, -1.0f);
 		this.powerupCount.text = "+";
+		incremented = false;
+		animT = -1.0f;
 		NGUITools.SetActive(powerupIcon.gameObject, false);
 	}
 	
@@ -134,8 +136,8 @@ public class UI_PresentIcons : UIElementBase
 		if(animT >= 0.0f)
 		{
 			animT += Time.deltaTime;
-			// Fires once, after 2 s of animT. incremented is never reset, so a later kickoff does
-			// not increment again.
+			// Fires once, after 2 s of animT. incremented is only reset by Enable, so a later kickoff
+			// without Enable does not increment again.
 			if(incremented == false && animT >= incrementCountDelay)
 			{
 				incremented = true;
