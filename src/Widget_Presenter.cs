@@ -160,6 +160,11 @@ public class Widget_Presenter : MonoBehaviour
         }
         if (instant) {
             this.animT = this.animationDuration;
+            if (this.anchor && this.anchor.enabled) {
+                goalPosition += this.cachedTransform.localPosition - this.originalPosition;
+                this.originalPosition = this.cachedTransform.localPosition;
+                this.anchor.enabled = false;
+            }
             this.cachedTransform.localPosition = goalPosition;
             
         } else if (this.animT < 0) {
