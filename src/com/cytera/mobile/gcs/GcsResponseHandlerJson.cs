@@ -44,7 +44,7 @@ namespace com.cytera.mobile.gcs {
 			m_pathsFilename = m_directoryPath + "Version.txt";
 
 			// This is resolved from Version.txt before the Cache check, so it names the previously
-			// saved file. Without a WritePath line it is the cache directory itself.
+			// saved file. Without a WritePath line it is GCSCache.db in the cache directory.
 			string writePath = getWritePath() ;
 			
 			if (!fileOnDiskIsCache ())
@@ -393,6 +393,8 @@ namespace com.cytera.mobile.gcs {
 				// The "write path" is a relative path in the filename
 				// using m_directoryPath as base
 				writePath			+= writePathValue ;
+			} else {
+				writePath			+= "GCSCache.db" ;
 			}
 			return writePath ;
 		}
@@ -462,7 +464,7 @@ namespace com.cytera.mobile.gcs {
 				// If the string represents a number, cast to a float
 				if ( inputObject is string )					{
 					try	{
-						float valueAsFloat = float.Parse( inputObject as string ) ;
+						float valueAsFloat = float.Parse( inputObject as string, System.Globalization.CultureInfo.InvariantCulture ) ;
 						outputObj = valueAsFloat ;
 					} catch ( Exception ) {
 						// no error handling for now
@@ -512,7 +514,7 @@ namespace com.cytera.mobile.gcs {
 								if ( ValuesMap.ContainsKey ( lang ) )								{
 									object value	= ValuesMap[lang] ;
 									if ( enforceType && value != null ) {
-										value		= convertToType ( value, ( propertyMap ["type"] as string ) ) ;
+										value		= convertToType ( value, ( propertyMap.ContainsKey ( "type" ) ? propertyMap ["type"] as string : null ) ) ;
 									}
 									
 									// 'type' - check for things like decimal strings to cast...
