@@ -99,8 +99,8 @@ public class UILeaderboardItem : MonoBehaviour
     }
 
     /// <summary>
-    /// isPhotoLoaded means the attempt finished, not that it succeeded; ERROR sets it too. An
-    /// invalid photo returns before OnLoadPhotoDone.
+    /// isPhotoLoaded means the attempt finished, not that it succeeded; ERROR and an invalid photo
+    /// set it too, and the list hears OnLoadPhotoDone for each.
     /// </summary>
     public void PhotoEventHandler(string inURL, UtAsyncEvent inEvent, object inObject)
     {
@@ -113,6 +113,7 @@ public class UILeaderboardItem : MonoBehaviour
                 if (!FBBHVRManager.IsValidFBPhoto(photoTexture))
                 {
                     notify.Warning(inURL + "[[ bad FB photo]]]");
+                    this.uiControl.list.OnLoadPhotoDone();
                     return;
                 }
                 else
