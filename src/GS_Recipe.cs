@@ -98,7 +98,7 @@ public class GS_Recipe : BaseGameState
     /// <param name='grid'>Grid.</param>
 	public override bool shimmer(Grid grid, IGridValue player)
 	{
-		if (currentRecipeIndex < recipeInfoList.Length)
+		if (recipeInfoList != null && currentRecipeIndex < recipeInfoList.Length)
 		{
 			int matchIndex = -1;
 			int recipeCount = -1;
@@ -118,7 +118,7 @@ public class GS_Recipe : BaseGameState
     {
         int currentProgress = 0;
         int totalProgress = 0;
-        for (int i = 0; i < recipeInfoList.Length; ++i)
+        for (int i = 0; recipeInfoList != null && i < recipeInfoList.Length; ++i)
         {
             totalProgress += recipeInfoList[i].getRecipe().Length;
             if (i < currentRecipeIndex)
