@@ -46,7 +46,7 @@ public class UIControlLoaderFont : UIResLoader
 			if (forcedownload && noDownloadOKPrompt) {
 				NGUITools.SetActive(closeButton, true);
 				NGUITools.SetActive(okButton, false);
-				NGUITools.SetActive(failedButton, true);		
+				NGUITools.SetActive(failedButton, false);		
 				OnBtnOK();
 			} else {		
 				NGUITools.SetActive(closeButton, true);

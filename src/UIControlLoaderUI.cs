@@ -68,7 +68,7 @@ public class UIControlLoaderUI : UIResLoader
 			if (forcedownload && noDownloadOKPrompt) {
 				NGUITools.SetActive(closeButton, true);
 				NGUITools.SetActive(okButton, false);
-				NGUITools.SetActive(failedButton, true);
+				NGUITools.SetActive(failedButton, false);
 				OnBtnOK();
 			} else {		
 				NGUITools.SetActive(closeButton, true);
