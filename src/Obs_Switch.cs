@@ -100,7 +100,7 @@ public class Obs_Switch : Obstacle {
 							float xPos = 0.0f;
 							float yPos = 0.0f;
 							// Positions are parsed as floats here but are used as grid cells.
-							if(float.TryParse(axis[0], out xPos) && float.TryParse(axis[1], out yPos)) {
+							if(float.TryParse(axis[0], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out xPos) && float.TryParse(axis[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out yPos)) {
 								// A fence is permanent unless the third part parses to an integer
 								// other than 1.
 								bool perm = true;

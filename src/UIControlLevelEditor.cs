@@ -1198,8 +1198,8 @@ public class UIControlLevelEditor : UIControlBase
 							if( c1c2r.Length == 2 || c1c2r.Length == 3 )
 							{
 								// load in a fence instead.
-								float cA = float.Parse( c1c2r[0] );
-								float rA = float.Parse( c1c2r[1] );
+								float cA = float.Parse( c1c2r[0], System.Globalization.CultureInfo.InvariantCulture );
+								float rA = float.Parse( c1c2r[1], System.Globalization.CultureInfo.InvariantCulture );
 								
 								int cB = Mathf.FloorToInt( cA );
 								int cA2 = Mathf.CeilToInt( cA );
