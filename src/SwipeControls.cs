@@ -162,7 +162,7 @@ public class SwipeControls : World3DMember, IInputHandler, IControls {
 		string gcsResponse = GCSDataHelper.getGlobalTableValue("SWIPE_TIMEOUT");
 		if (null != gcsResponse && gcsResponse != string.Empty) {
 			float val = -1;
-			if (float.TryParse(gcsResponse, out val)) {
+			if (float.TryParse(gcsResponse, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out val)) {
 				swipeTimeout = val;
 			}
 		}
@@ -180,7 +180,7 @@ public class SwipeControls : World3DMember, IInputHandler, IControls {
 			string[] ary = gcsResponse.Split(',');
 			for (int i = 0; i < Mathf.Min(ary.Length, arrayToAdjust.Length); i++) {
 				float val = -1;
-				if (float.TryParse(ary[i], out val)) {
+				if (float.TryParse(ary[i], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out val)) {
 					arrayToAdjust[i] = val;
 					returnVal = true;
 				}
