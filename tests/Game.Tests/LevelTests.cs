@@ -289,6 +289,22 @@ public class LevelTests
 		}
 	}
 
+	// A board that can never hold three blocks (3x1, one void cell): a pickup finds it out of blocks, and play goes on.
+	[Fact]
+	public void ABoardThatCannotHoldThreeBlocksPlaysOn()
+	{
+		GameRun.Fresh(() =>
+		{
+			using (GameRun game = Open("level_too_small"))
+			{
+				game.Run("key RightArrow", "wait 2");
+				Assert.Equal(" b0 @s0  .  \n", Board());
+				Assert.Contains("screens: InGameV2\n", game.Look());
+				Assert.Empty(EngineLoop.Exceptions);
+			}
+		});
+	}
+
 	// The session's third win opens Rate this app on the map; after Later, the way back from a win does not.
 	[Fact]
 	public void RateThisAppOpensAfterTheThirdWinAndNotAgainAfterLater()
