@@ -1,5 +1,7 @@
+using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
@@ -10,7 +12,11 @@ public class MapTests
 	// Boots, gives the player this progress and presses Play: a returning player goes to the map.
 	static GameRun ToMap(int mapID, int nodeID, string gateTicket = null)
 	{
-		GameRun game = new GameRun();
+		return ToMap(new GameRun(), mapID, nodeID, gateTicket);
+	}
+
+	static GameRun ToMap(GameRun game, int mapID, int nodeID, string gateTicket)
+	{
 		game.Run("wait 3");
 		GameData.Instance.PlayerInfo.Progress = new MapLocation(mapID, nodeID);
 		if (gateTicket != null)
@@ -139,6 +145,40 @@ public class MapTests
 				Assert.True(GameObject.Find("LandMark2").activeSelf);
 				Assert.Equal(1000, GameData.Instance.PlayerInfo.Progress.GetProgress());
 				Assert.Empty(EngineLoop.Exceptions);
+			}
+		});
+		GameRun.Fresh(() =>
+		{
+			// A server whose last node available is the next farm's first, left of all that farm's landmarks.
+			string dir = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+			string resources = Path.Combine(AppContext.BaseDirectory, "Resources");
+			Directory.CreateDirectory(Path.Combine(dir, "server", "GCS"));
+			Directory.CreateDirectory(Path.Combine(dir, "server", "MIGS"));
+			File.Copy(Path.Combine(resources, "MIGS", "store.json"), Path.Combine(dir, "server", "MIGS", "store.json"));
+			string gcs = File.ReadAllText(Path.Combine(resources, "GCS", "GCS.json"));
+			File.WriteAllText(Path.Combine(dir, "server", "GCS", "GCS.json"), gcs.Replace("\"LastAvailableNode\":{\"type\":\"numeric\",\"values\":{\"ge\":\"2009\"}", "\"LastAvailableNode\":{\"type\":\"numeric\",\"values\":{\"ge\":\"2001\"}"));
+			GameRun.RestartServer();
+			ServerStandIn server = ServerStandIn.Start(HostPlayer.ServerPort, Path.Combine(dir, "server"));
+			try
+			{
+				using (GameRun game = ToMap(new GameRun(Path.Combine(dir, "data"), server), 0, 10, "ProgressionGate1"))
+				{
+					Assert.Equal("2001", GCSManager.Instance.queryValue("GlobalTable", "LastAvailableNode", false, "ge"));
+					GameData.Instance.CurrentPlayingLevelLocation = new MapLocation(0, 10);
+					Assert.True(GameData.Instance.UnlockNextLevel());
+					UIManagerMS.Instance.GoToScreen(ScreenType.ST_Map, false, new Dictionary<string, string> { { "unlockLevel", "1" } }, "Test");
+					game.Run("wait 12");
+					// The map takes taps again: the new node opens its pre-level.
+					Assert.True(MapManager.Instance.CanAcceptTouch);
+					game.Run(Tap(Node(1, 0)), "wait 1");
+					Assert.Equal("PreLevel", HostPlayer.ScreenStack().Last());
+					Assert.Empty(EngineLoop.Exceptions);
+				}
+			}
+			finally
+			{
+				server.Stop();
+				Directory.Delete(dir, true);
 			}
 		});
 	}
