@@ -202,7 +202,8 @@ public class StoreTests
 		});
 	}
 
-	// Job 5: powerup counts go down when used, up when granted, and are kept across a restart.
+	// Job 5: powerup counts go down when used, up when granted, and are kept across a restart; so are tickets, which a
+	// ticket gift accepted in the inbox after the restart adds to.
 	[Fact]
 	public void PowerupCountsAreKeptAcrossRestart()
 	{
@@ -216,6 +217,7 @@ public class StoreTests
 			player.AddPowerupAndSave(ItemType.ClearStack, 3);
 			Assert.True(player.UsePowerUp(ItemType.ClearStack));
 			Assert.Equal(2u, player.AmountOfPowerUp(ItemType.ClearStack));
+			player.NumTickets = 3;
 			host.Quit();
 		});
 		GameRun.Fresh(() =>
@@ -225,6 +227,12 @@ public class StoreTests
 			host.Boot(GameRun.Server);
 			host.Execute("wait 3");
 			Assert.Equal(2u, GameData.Instance.PlayerInfo.AmountOfPowerUp(ItemType.ClearStack));
+			GameData.Instance.PlayerInfo.FBMessages.Add(new FacebookSELLARIA.Message("", "Ann", "42", "m1", "SEND_TICKET", "2020-01-01"));
+			UIManagerMS.Instance.GoToScreen(ScreenType.ST_Messages, true);
+			foreach (string line in new[] { "wait 1", "click PanelAskFriendsAll", "click ButtonAccept", "wait 1" })
+				host.Execute(line);
+			Assert.Empty(GameData.Instance.PlayerInfo.FBMessages);
+			Assert.Equal(4, GameData.Instance.PlayerInfo.NumTickets);
 			host.Quit();
 			Directory.Delete(dir, true);
 		});
