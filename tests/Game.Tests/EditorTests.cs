@@ -175,6 +175,34 @@ public class EditorTests
 		});
 	}
 
+	// A save keeps a switch's fences on the last row and column and the seventh colour; a load keeps that colour and unturns ramps.
+	[Fact]
+	public void SavesAndLoadsTheEditorsEdges()
+	{
+		GameRun.Fresh(() =>
+		{
+			using (GameRun game = OpenEditor())
+			{
+				// The seventh colour's box is on no layer the UI camera sees: it is clicked as PickFile clicks.
+				Part("PanelLevelEditorSettings/BlockWeights/6/Checkbox").gameObject.SendMessage("OnClick");
+				game.Run("click WeightPlus_6", "click Toggle_Block", Tap(Cell(9, 6)), "click Toggle_Switch", Tap(Cell(2, 0)), "click Toggle_Fence");
+				game.Run(Tap(Part("Fence_Root/Row_9/00")), Tap(Part("Fence_Root/Row_9/00")), Tap(Part("Fence_Root/Col_6/00")), Tap(Part("Fence_Root/Col_6/00")));
+				game.Run("click Toggle_Ramp", Tap(Cell(2, 1)), "type LevelName edges", "click ButtonSave");
+				string file = Path.Combine(game.DataDir, "edges.txt");
+				Assert.Contains("<Obstacle pos=\"0,7\" connections=\"6,8.5;0.5,0\" />", File.ReadAllText(file));
+				Assert.Contains("<Color name=\"6\"", File.ReadAllText(file));
+				// The ramp saved facing the default way is turned, then the level is loaded and saved again.
+				game.Run(Tap(Cell(2, 1)), "click ButtonLoad", "wait 0.5");
+				PickFile(game, "edges");
+				Assert.Empty(EngineLoop.Exceptions);
+				Assert.True(Part("PanelLevelEditorSettings/BlockWeights/6/Checkbox").GetComponent<UICheckbox>().isChecked);
+				Assert.Equal("0.11", Text("BlockWeights/6/Weight"));
+				game.Run("click ButtonSave");
+				Assert.DoesNotContain("direction=", File.ReadAllText(file));
+			}
+		});
+	}
+
 	// Signs in to the cloud folder as the device does: the browser opens the sign-in page, which sends
 	// the code back to the app.
 	static void SignIn(GameRun game)
