@@ -449,13 +449,13 @@ public class LevelReader {
 			return levelInfo.parScore2;
 		}
 		
-		int par3 = parser.getParScore2();
+		int par2 = parser.getParScore2();
 		// A parsed -1 means unset, so the value doubles the par score: par 100 gives 200.
-		if ( par3 == -1 ) {
+		if ( par2 == -1 ) {
 			return (getParScore() * 2);
 		}
 		
-		return par3;
+		return par2;
 	}
 	// Getter for par score
 	public int getParScore3( bool allowGCS = true ) {
