@@ -64,11 +64,11 @@ public class UIControlPUpPreview : UIControlBase
 		// POWERUP_PURCHASE_OPTIONS rules. "BOTH" prices both buttons. "LOW", the default, prices
 		// only the first, with the category 0 item. Any other value shows the category 1 item on
 		// the first button and sets isHIGHOnly, so OnBuyClicked buys purchasingItem2.
-		string requiredStage = GameData.GetGameParameterString(GameParameters.POWERUP_PURCHASE_OPTIONS, "LOW");
-		if (requiredStage == "BOTH") {
+		string purchaseOptions = GameData.GetGameParameterString(GameParameters.POWERUP_PURCHASE_OPTIONS, "LOW");
+		if (purchaseOptions == "BOTH") {
 			buyButton.SetPrice (AppController.GetPriceString (purchasingItem, "BUY_NOW"), purchasingItem.Quantity, true);
 			buyButton2.SetPrice (AppController.GetPriceString (purchasingItem2, "BUY_NOW"), purchasingItem2.Quantity, true);
-		} else if (requiredStage == "LOW") {
+		} else if (purchaseOptions == "LOW") {
 			buyButton.SetPrice (AppController.GetPriceString (purchasingItem, "BUY_NOW"), purchasingItem.Quantity, true);
 		} else {
 			isHIGHOnly = true;
