@@ -52,7 +52,7 @@ public class PlayerProfileData : ProfileData
     /// </summary>
     public static bool forceNoPayer = false; //for testing purpose Ex: PlayerPrefs.SetInt("FORCENOPAYER",1);
 
-    private int nonePlayerLavel = 100; //level that non player experience funnel change, configured MAC, NONE_PAYER_LEVEL
+    private int nonPayerLevel = 100; //level that non player experience funnel change, configured MAC, NONE_PAYER_LEVEL
     private int secondsLeftToGainLife;
 
 
@@ -162,7 +162,7 @@ public class PlayerProfileData : ProfileData
     public void LoadGameData()
     {
         showInboxInterval = GameData.GetGameParameterInt(GameParameters.INBOX_OPEN_INTERVAL, 3);
-        nonePlayerLavel = GameData.GetGameParameterInt(GameParameters.NONE_PAYER_LEVEL, 99999);
+        nonPayerLevel = GameData.GetGameParameterInt(GameParameters.NONE_PAYER_LEVEL, 99999);
 
 		// Grab our string
 		string lifeTimerString = GameData.GetGameParameterString(GameParameters.CARROT_REGEN_WALLET, string.Empty);
@@ -448,7 +448,7 @@ public class PlayerProfileData : ProfileData
         {
             return false;
         }
-        return (purchaseData != string.Empty || (facebookID != string.Empty && facebookID != "N/A") || Progress.GetProgress() <= nonePlayerLavel);
+        return (purchaseData != string.Empty || (facebookID != string.Empty && facebookID != "N/A") || Progress.GetProgress() <= nonPayerLevel);
     }
 
     public void UpdatePurchaseData(string itemID, int amount)
