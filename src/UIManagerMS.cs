@@ -644,40 +644,40 @@ public class UIManagerMS : MonoBehaviour
 	}
 	
 	/* Returns true if we should log the navigation action. For now this is maintained in a whitelist*/
-	private bool ShouldLogNavigation(string banme)
+	private bool ShouldLogNavigation(string buttonName)
 	{
 		// Only these exact button names log a navigation action. The default empty name never
 		// logs.
-		if (   banme == "OutOfMoveEnd"
-			|| banme == "Replay" 
-			|| banme == "MainPlay"
-			|| banme == "PreLevelClose"
-			|| banme == "PreLevelPlay"
-			|| banme == "GamePause"
-			|| banme == "level_novicefence"
-			|| banme == "level_nottoscale"
-			|| banme == "level_new_handbag"
-			|| banme == "MapExit"
-			|| banme == "level_crate_hand"
-			|| banme == "level_novice_crate"
-			|| banme == "MainSettings"
-			|| banme == "level_first_crate"
-			|| banme == "MapEnergy"
-			|| banme == "LostFocus"
-			|| banme == "MapStore"
-			|| banme == "MapInBox"
-			|| banme == "SeedPacket"
-            || banme ==  "WeedWhacker"
-            || banme ==  "WildBlock"
-            || banme ==  "ClearStack"
-            || banme ==  "Telepathy"
-			|| banme == "ResetProfile"
-			|| banme == "ResetSuccess" 
-			|| banme == "Legal" 
-			|| banme == "level_bank_vault" 
-			|| banme == "level_inducer"
-			|| banme == "PreLevelExit" 
-			|| banme == "SettingsLanguage" )
+		if (   buttonName == "OutOfMoveEnd"
+			|| buttonName == "Replay" 
+			|| buttonName == "MainPlay"
+			|| buttonName == "PreLevelClose"
+			|| buttonName == "PreLevelPlay"
+			|| buttonName == "GamePause"
+			|| buttonName == "level_novicefence"
+			|| buttonName == "level_nottoscale"
+			|| buttonName == "level_new_handbag"
+			|| buttonName == "MapExit"
+			|| buttonName == "level_crate_hand"
+			|| buttonName == "level_novice_crate"
+			|| buttonName == "MainSettings"
+			|| buttonName == "level_first_crate"
+			|| buttonName == "MapEnergy"
+			|| buttonName == "LostFocus"
+			|| buttonName == "MapStore"
+			|| buttonName == "MapInBox"
+			|| buttonName == "SeedPacket"
+            || buttonName ==  "WeedWhacker"
+            || buttonName ==  "WildBlock"
+            || buttonName ==  "ClearStack"
+            || buttonName ==  "Telepathy"
+			|| buttonName == "ResetProfile"
+			|| buttonName == "ResetSuccess" 
+			|| buttonName == "Legal" 
+			|| buttonName == "level_bank_vault" 
+			|| buttonName == "level_inducer"
+			|| buttonName == "PreLevelExit" 
+			|| buttonName == "SettingsLanguage" )
 			return true;
 		else
 			return false;
