@@ -26,26 +26,26 @@ public class CameraZoomAnimation : UnityEngine.MonoBehaviour
 	{
 		if (isZooming)
 		{
-			float num = zoomInHeight;
-			float num2 = zoomOutHeight;
-			float num3 = zoomInFoV;
-			float num4 = zoomOutFoV;
+			float startHeight = zoomInHeight;
+			float endHeight = zoomOutHeight;
+			float startFoV = zoomInFoV;
+			float endFoV = zoomOutFoV;
 			// Swaps start and end values so the zoom runs back toward zoom-in.
 			if (isZoomedOut)
 			{
-				num = zoomOutHeight;
-				num2 = zoomInHeight;
-				num3 = zoomOutFoV;
-				num4 = zoomInFoV;
+				startHeight = zoomOutHeight;
+				endHeight = zoomInHeight;
+				startFoV = zoomOutFoV;
+				endFoV = zoomInFoV;
 			}
 			zoomTimer += UnityEngine.Time.deltaTime;
 			// The last frame sets the exact end values. The state flips only here, so a call made
 			// mid-zoom restarts from the start values.
 			if (zoomTimer >= zoomDuration)
 			{
-				base.transform.position = new UnityEngine.Vector3(base.transform.position.x, num2, base.transform.position.z);
+				base.transform.position = new UnityEngine.Vector3(base.transform.position.x, endHeight, base.transform.position.z);
 				base.transform.forward = pointCameraLooksAt - base.transform.position;
-				camera.fieldOfView = num4;
+				camera.fieldOfView = endFoV;
 				isZoomedOut = (!isZoomedOut);
 				isZooming = false;
 				if (callbackScript != null)
@@ -57,9 +57,9 @@ public class CameraZoomAnimation : UnityEngine.MonoBehaviour
 			{
 				// With the defaults at 1 s of 2 s, t is 0.5, so the height is 45 and the field of
 				// view is 10.5.
-				base.transform.position = new UnityEngine.Vector3(base.transform.position.x, UnityEngine.Mathf.SmoothStep(num, num2, zoomTimer / zoomDuration), base.transform.position.z);
+				base.transform.position = new UnityEngine.Vector3(base.transform.position.x, UnityEngine.Mathf.SmoothStep(startHeight, endHeight, zoomTimer / zoomDuration), base.transform.position.z);
 				base.transform.forward = pointCameraLooksAt - base.transform.position;
-				camera.fieldOfView = UnityEngine.Mathf.SmoothStep(num3, num4, zoomTimer / zoomDuration);
+				camera.fieldOfView = UnityEngine.Mathf.SmoothStep(startFoV, endFoV, zoomTimer / zoomDuration);
 			}
 		}
 	}
