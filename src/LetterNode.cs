@@ -107,32 +107,32 @@ public class LetterNode : MapNode
 		// Must run before the anchor is chosen because it sets isDog.
 		_loadLetterRenderScenePrefabs(root);
 		UnityEngine.Camera cameraInMap = MapManager.Instance.CameraInMap;
-		UnityEngine.Transform transform = null;
+		UnityEngine.Transform anchor = null;
 		if (isDog)
 		{
-			transform = cameraInMap.transform.FindChild("DogLetterNode_Root");
+			anchor = cameraInMap.transform.FindChild("DogLetterNode_Root");
 		}
 		else
 		{
-			transform = cameraInMap.transform.FindChild("CousinsLetterNode_Root");
+			anchor = cameraInMap.transform.FindChild("CousinsLetterNode_Root");
 		}
 		UnityEngine.Vector3 localScale = base.transform.localScale;
 		// Divides by the node's scale so the letter matches the anchor. An anchor of 2 on a node
 		// of 0.5 gives 4.
-		UnityEngine.Vector3 vector = new UnityEngine.Vector3(transform.localScale.x / localScale.x, transform.localScale.y / localScale.y, transform.localScale.z / localScale.z);
-		UnityEngine.Vector3 vector2 = transform.position;
+		UnityEngine.Vector3 targetScale = new UnityEngine.Vector3(anchor.localScale.x / localScale.x, anchor.localScale.y / localScale.y, anchor.localScale.z / localScale.z);
+		UnityEngine.Vector3 targetPosition = anchor.position;
 		if (SystemManager.Instance.GetDeviceGeneration() == DeviceGeneration.iPhone5)
 		{
-			vector2 += new UnityEngine.Vector3(0f, -0.1f, 0.1f);
+			targetPosition += new UnityEngine.Vector3(0f, -0.1f, 0.1f);
 		}
 		// The letter at the player's current progress plays "Open"; earlier letters play "Reopen".
 		if (mapLocation.GetProgress() == GameData.Instance.PlayerInfo.Progress.GetProgress())
 		{
-			letterAnimation.PlayAnimationTo(vector2, vector, transform.rotation, "Open", OpenAnimationFinished);
+			letterAnimation.PlayAnimationTo(targetPosition, targetScale, anchor.rotation, "Open", OpenAnimationFinished);
 		}
 		else
 		{
-			letterAnimation.PlayAnimationTo(vector2, vector, transform.rotation, "Reopen", OpenAnimationFinished);
+			letterAnimation.PlayAnimationTo(targetPosition, targetScale, anchor.rotation, "Reopen", OpenAnimationFinished);
 		}
 		UnityEngine.MeshRenderer[] letterContentRenderers = LetterContentRenderers;
 		for (int i = 0; i < letterContentRenderers.Length; i++)
@@ -151,18 +151,18 @@ public class LetterNode : MapNode
 	{
 		if (isPressed)
 		{
-			Fabric.EventManager instance = Fabric.EventManager.Instance;
-			if (instance != null)
+			Fabric.EventManager eventManager = Fabric.EventManager.Instance;
+			if (eventManager != null)
 			{
-				instance.PostEvent("UI/Button/Press");
+				eventManager.PostEvent("UI/Button/Press");
 			}
 		}
 		else
 		{
-			Fabric.EventManager instance2 = Fabric.EventManager.Instance;
-			if (instance2 != null)
+			Fabric.EventManager eventManager = Fabric.EventManager.Instance;
+			if (eventManager != null)
 			{
-				instance2.PostEvent("UI/Button/Release");
+				eventManager.PostEvent("UI/Button/Release");
 			}
 		}
 	}
@@ -171,14 +171,14 @@ public class LetterNode : MapNode
 	{
 		// The level name is prefix_number, for example cousins_01 loads Letter_cousins_01. The
 		// prefix comparison ignores case, but the prefab path keeps it as written.
-		string[] array = mLevelName.Split('_');
+		string[] nameParts = mLevelName.Split('_');
 		string path = string.Empty;
-		if (array[0].ToLower() == "dog")
+		if (nameParts[0].ToLower() == "dog")
 		{
 			isDog = true;
 			path = "LetterPrefabs/Letter_Dog_Base";
 		}
-		else if (array[0].ToLower() == "cousins")
+		else if (nameParts[0].ToLower() == "cousins")
 		{
 			path = "LetterPrefabs/Letter_Cousins_Base";
 		}
@@ -187,33 +187,33 @@ public class LetterNode : MapNode
 			// Unknown prefixes get the dog base, but isDog stays false.
 			path = "LetterPrefabs/Letter_Dog_Base";
 		}
-		UnityEngine.GameObject gameObject = null;
+		UnityEngine.GameObject letterContent = null;
 		try
 		{
-			UnityEngine.GameObject gameObject2 = (UnityEngine.Object.Instantiate(UnityEngine.Resources.Load(path)) as UnityEngine.GameObject);
-			gameObject2.transform.parent = root.transform;
-			gameObject2.SetActive(true);
-			gameObject = (UnityEngine.Object.Instantiate(UnityEngine.Resources.Load("LetterPrefabs/Letter_" + array[0] + "_" + array[1])) as UnityEngine.GameObject);
-			gameObject.transform.parent = root.transform;
-			gameObject.SetActive(true);
+			UnityEngine.GameObject letterBase = (UnityEngine.Object.Instantiate(UnityEngine.Resources.Load(path)) as UnityEngine.GameObject);
+			letterBase.transform.parent = root.transform;
+			letterBase.SetActive(true);
+			letterContent = (UnityEngine.Object.Instantiate(UnityEngine.Resources.Load("LetterPrefabs/Letter_" + nameParts[0] + "_" + nameParts[1])) as UnityEngine.GameObject);
+			letterContent.transform.parent = root.transform;
+			letterContent.SetActive(true);
 			// Letter text is shrunk for French, and for German on the first cousins letter.
 			if (TextManager.Instance.CurrentLanguage == Language.FRENCH_NTSC || TextManager.Instance.CurrentLanguage == Language.FRENCH_PAL)
 			{
-				SysFontText[] array2 = gameObject.transform.GetComponentsInChildren<SysFontText>();
+				SysFontText[] array2 = letterContent.transform.GetComponentsInChildren<SysFontText>();
 				foreach (SysFontText sysFontText in array2)
 				{
 					sysFontText.FontSize = 20;
 				}
 			}
-			if (TextManager.Instance.CurrentLanguage == Language.GERMAN && array[0].ToLower() == "cousins" && array[1] == "01")
+			if (TextManager.Instance.CurrentLanguage == Language.GERMAN && nameParts[0].ToLower() == "cousins" && nameParts[1] == "01")
 			{
-				SysFontText[] array4 = gameObject.transform.GetComponentsInChildren<SysFontText>();
-				foreach (SysFontText sysFontText2 in array4)
+				SysFontText[] array4 = letterContent.transform.GetComponentsInChildren<SysFontText>();
+				foreach (SysFontText sysFontText in array4)
 				{
-					sysFontText2.FontSize = 19;
+					sysFontText.FontSize = 19;
 				}
 			}
-			dogHelper = (gameObject2.GetComponent(typeof(DogLetterHelper)) as DogLetterHelper);
+			dogHelper = (letterBase.GetComponent(typeof(DogLetterHelper)) as DogLetterHelper);
 			if ((bool)dogHelper)
 			{
 				dogHelper.fade(true, letterAnimation.AnimationDuration);
@@ -227,13 +227,13 @@ public class LetterNode : MapNode
 		{
 			PhotoRendererRef.enabled = false;
 		}
-		else if (gameObject != null)
+		else if (letterContent != null)
 		{
-			LetterPhotoReference component = (gameObject.GetComponent(typeof(LetterPhotoReference)) as LetterPhotoReference);
-			if (component != null)
+			LetterPhotoReference photoReference = (letterContent.GetComponent(typeof(LetterPhotoReference)) as LetterPhotoReference);
+			if (photoReference != null)
 			{
 				// Non-dog letters show the photo named by the letter prefab.
-				PhotoRendererRef.material.mainTexture = (UnityEngine.Texture)component.Photo;
+				PhotoRendererRef.material.mainTexture = (UnityEngine.Texture)photoReference.Photo;
 			}
 		}
 	}
