@@ -145,20 +145,20 @@ public class FBPhotoRoot : UnityEngine.MonoBehaviour, IInputHandler
 			size.x = 0f;
 			UnityEngine.Renderer componentInChildren = topPhoto.GetComponentInChildren<UnityEngine.Renderer>();
 			// The top photo's rendered width is the spacing for the spread-out row.
-			float x = componentInChildren.bounds.size.x;
+			float photoWidth = componentInChildren.bounds.size.x;
 			if (fbFriendsList.Count > 1)
 			{
 				for (int j = 1; j < fbFriendsList.Count; j++)
 				{
 					// Spreads the photos to the left, one photo width apart.
-					fbFriendsList[j].transform.localPosition = fbPhotoRootPos + new UnityEngine.Vector3(-1f, 0f, 0f) * (float)j * x;
+					fbFriendsList[j].transform.localPosition = fbPhotoRootPos + new UnityEngine.Vector3(-1f, 0f, 0f) * (float)j * photoWidth;
 				}
 			}
-			size.x = (float)fbFriendsList.Count * x;
+			size.x = (float)fbFriendsList.Count * photoWidth;
 			photoCollider.size = size;
 			// Shifts the collider left so it spans from the top photo leftward. With width 1 and 3
 			// photos: size 3, center -1.
-			center.x = x / 2f - size.x / 2f;
+			center.x = photoWidth / 2f - size.x / 2f;
 			photoCollider.center = center;
 			isExpanded = true;
 		}
@@ -174,19 +174,19 @@ public class FBPhotoRoot : UnityEngine.MonoBehaviour, IInputHandler
 		{
 			return false;
 		}
-		UnityEngine.GameObject gameObject = null;
+		UnityEngine.GameObject photoGameObject = null;
 		PhotoObject photoObject = null;
 		if (fbFriendsList.Count == 0)
 		{
-			gameObject = topPhoto;
-			photoObject = (gameObject.GetComponent(typeof(PhotoObject)) as PhotoObject);
+			photoGameObject = topPhoto;
+			photoObject = (photoGameObject.GetComponent(typeof(PhotoObject)) as PhotoObject);
 			photoObject.LoadPhoto(indata, updatePhoto);
 			photoObject.gameObject.SetActive(true);
 		}
 		else if (fbFriendsList.Count == 1)
 		{
-			gameObject = secondPhoto;
-			photoObject = (gameObject.GetComponent(typeof(PhotoObject)) as PhotoObject);
+			photoGameObject = secondPhoto;
+			photoObject = (photoGameObject.GetComponent(typeof(PhotoObject)) as PhotoObject);
 			photoObject.LoadPhoto(indata, updatePhoto);
 			photoObject.gameObject.SetActive(true);
 		}
@@ -196,11 +196,11 @@ public class FBPhotoRoot : UnityEngine.MonoBehaviour, IInputHandler
 			{
 				photoUIPrefab = (UnityEngine.GameObject)UnityEngine.Resources.Load("UIElementPrefabs/Photo3D");
 			}
-			gameObject = (UnityEngine.GameObject)UnityEngine.Object.Instantiate(photoUIPrefab);
-			photoObject = (gameObject.GetComponent(typeof(PhotoObject)) as PhotoObject);
+			photoGameObject = (UnityEngine.GameObject)UnityEngine.Object.Instantiate(photoUIPrefab);
+			photoObject = (photoGameObject.GetComponent(typeof(PhotoObject)) as PhotoObject);
 			photoObject.LoadPhoto(indata, updatePhoto);
-			gameObject.transform.parent = base.transform;
-			gameObject.transform.localPosition = fbPhotoRootPos + (float)fbFriendsList.Count * fbPhotoRelativePos;
+			photoGameObject.transform.parent = base.transform;
+			photoGameObject.transform.localPosition = fbPhotoRootPos + (float)fbFriendsList.Count * fbPhotoRelativePos;
 		}
 		fbFriendsList.Add(photoObject);
 		return true;
