@@ -7,31 +7,31 @@ public class Clouds : UnityEngine.MonoBehaviour
 	public UnityEngine.Transform sky;
 	private System.Collections.Generic.List<Cloud> cloudList = new System.Collections.Generic.List<Cloud>();
 	
-	public void InitClouds (int num)
+	public void InitClouds (int cloudCount)
 	{
-		UnityEngine.GameObject gameObject = null;
+		UnityEngine.GameObject cloudObject = null;
 		Cloud cloud = null;
-		UnityEngine.Vector3 vector = UnityEngine.Vector3.zero;
-		System.Collections.Generic.List<UnityEngine.GameObject> list = new System.Collections.Generic.List<UnityEngine.GameObject>();
+		UnityEngine.Vector3 spawnPosition = UnityEngine.Vector3.zero;
+		System.Collections.Generic.List<UnityEngine.GameObject> cloudPrefabs = new System.Collections.Generic.List<UnityEngine.GameObject>();
 		// Loads the prefabs Cloud1, Cloud2 and Cloud3.
 		for (int i = 1; i < 4; i++)
 		{
-			list.Add((UnityEngine.GameObject)UnityEngine.Resources.Load("MapPrefabs/Cloud" + i));
+			cloudPrefabs.Add((UnityEngine.GameObject)UnityEngine.Resources.Load("MapPrefabs/Cloud" + i));
 		}
-		for (int j = 0; j < num; j++)
+		for (int j = 0; j < cloudCount; j++)
 		{
 			// The integer Random.Range excludes its maximum, so the index is 0 to Count - 1.
-			gameObject = (UnityEngine.Object.Instantiate(list[UnityEngine.Random.Range(0, list.Count)]) as UnityEngine.GameObject);
-			gameObject.transform.parent = base.transform;
+			cloudObject = (UnityEngine.Object.Instantiate(cloudPrefabs[UnityEngine.Random.Range(0, cloudPrefabs.Count)]) as UnityEngine.GameObject);
+			cloudObject.transform.parent = base.transform;
 			// Spreads clouds across the map width and in depth from the map's yMin to the sky's z.
-			vector.x = UnityEngine.Random.Range(0f, (float)MapManager.Instance.Bounds.width);
-			vector.y = UnityEngine.Random.Range(0f, 1f);
-			vector.z = UnityEngine.Random.Range(0f, sky.position.z - MapManager.Instance.Bounds.yMin);
-			gameObject.transform.localPosition = vector;
-			cloud = (gameObject.GetComponent(typeof(Cloud)) as Cloud);
+			spawnPosition.x = UnityEngine.Random.Range(0f, (float)MapManager.Instance.Bounds.width);
+			spawnPosition.y = UnityEngine.Random.Range(0f, 1f);
+			spawnPosition.z = UnityEngine.Random.Range(0f, sky.position.z - MapManager.Instance.Bounds.yMin);
+			cloudObject.transform.localPosition = spawnPosition;
+			cloud = (cloudObject.GetComponent(typeof(Cloud)) as Cloud);
 			// Each cloud turns back once it drifts more than 30 units from where it spawned.
-			cloud.left = vector - new UnityEngine.Vector3(30f, 0f, 0f);
-			cloud.right = vector + new UnityEngine.Vector3(30f, 0f, 0f);
+			cloud.left = spawnPosition - new UnityEngine.Vector3(30f, 0f, 0f);
+			cloud.right = spawnPosition + new UnityEngine.Vector3(30f, 0f, 0f);
 			cloud.lifeDuration = UnityEngine.Random.Range(4f, 15f);
 			// Speed is 0.01 to 0.03 units per frame.
 			cloud.speed = new UnityEngine.Vector3(1f, 0f, 0f) * UnityEngine.Random.Range(0.01f, 0.03f);
