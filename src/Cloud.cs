@@ -48,8 +48,8 @@ public class Cloud : UnityEngine.MonoBehaviour
 		else if (lifeTimer >= transitionDuration * 2f + lifeDuration)
 		{
 			lifeTimer = 0f;
-			UnityEngine.Vector3 vector = new UnityEngine.Vector3(UnityEngine.Random.Range(10f, 20f), 0f, 0f);
-			position += ((UnityEngine.Random.Range(0, 2) == 0) ? (-1f) : 1f) * vector;
+			UnityEngine.Vector3 jump = new UnityEngine.Vector3(UnityEngine.Random.Range(10f, 20f), 0f, 0f);
+			position += ((UnityEngine.Random.Range(0, 2) == 0) ? (-1f) : 1f) * jump;
 			speed.x *= ((UnityEngine.Random.Range(0, 2) == 0) ? (-1f) : 1f);
 		}
 		if (position.x < left.x || position.x > right.x)
