@@ -37,8 +37,7 @@ public class UI_InGameOnDemandPowerups : UIElementBase {
 					}
 					
 					
-					UI_OnDemandPowerup powerupUG = (UI_OnDemandPowerup)newPower.GetComponent<UI_OnDemandPowerup>();
-					powerupUIs[i] = powerupUG;
+					powerupUIs[i] = newPower.GetComponent<UI_OnDemandPowerup>();
 				}
 				
 				int powerAmount = 0;
