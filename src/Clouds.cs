@@ -24,7 +24,7 @@ public class Clouds : UnityEngine.MonoBehaviour
 			cloudObject = (UnityEngine.Object.Instantiate(cloudPrefabs[UnityEngine.Random.Range(0, cloudPrefabs.Count)]) as UnityEngine.GameObject);
 			cloudObject.transform.parent = base.transform;
 			// Spreads clouds across the map width and in depth from the map's yMin to the sky's z.
-			spawnPosition.x = UnityEngine.Random.Range(0f, (float)MapManager.Instance.Bounds.width);
+			spawnPosition.x = UnityEngine.Random.Range(0f, MapManager.Instance.Bounds.width);
 			spawnPosition.y = UnityEngine.Random.Range(0f, 1f);
 			spawnPosition.z = UnityEngine.Random.Range(0f, sky.position.z - MapManager.Instance.Bounds.yMin);
 			cloudObject.transform.localPosition = spawnPosition;

@@ -281,7 +281,7 @@ public class DMUtils{
 		if (value == 0) {
 			return "0";
 		}
-		int localValue = (int)Mathf.Abs(value);
+		int localValue = Mathf.Abs(value);
 		string result = string.Empty;
 
 		for (; localValue > 0; localValue /= 1000) {

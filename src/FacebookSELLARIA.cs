@@ -576,7 +576,7 @@ public abstract class FacebookSELLARIA : MonoBehaviour
   {
     string[] usersIds = new string[] { userId };
     Dictionary<string, string> parameters = new Dictionary<string, string>();
-    parameters.Add(kGraphPropertiesType, FacebookSELLARIA.GetDescription((PictureSize)size));
+    parameters.Add(kGraphPropertiesType, FacebookSELLARIA.GetDescription(size));
     GetPicture(usersIds, parameters, callback);
   }
 
@@ -597,7 +597,7 @@ public abstract class FacebookSELLARIA : MonoBehaviour
   public void GetPicture(string[] usersIds, PictureSize size, DelegatePictureResult callback = null)
   {
     Dictionary<string, string> parameters = new Dictionary<string, string>();
-    parameters.Add(kGraphPropertiesType, FacebookSELLARIA.GetDescription((PictureSize)size));
+    parameters.Add(kGraphPropertiesType, FacebookSELLARIA.GetDescription(size));
     GetPicture(usersIds, parameters, callback);
   }
 

@@ -93,7 +93,7 @@ public abstract class GrownPowerup : Block {
 	public override LevelParser.GridTypes getGridType () {
 		// Grid types for powerups follow GrownPowerupStart in enum order. For example, WildBlock
 		// (2) maps to GrownPowerupStart + 2.
-		return (LevelParser.GridTypes)(LevelParser.GridTypes.GrownPowerupStart + (int)grownPowerupType);
+		return LevelParser.GridTypes.GrownPowerupStart + (int)grownPowerupType;
 	}
 	
 	public override void endMatch () {

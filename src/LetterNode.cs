@@ -233,7 +233,7 @@ public class LetterNode : MapNode
 			if (photoReference != null)
 			{
 				// Non-dog letters show the photo named by the letter prefab.
-				PhotoRendererRef.material.mainTexture = (UnityEngine.Texture)photoReference.Photo;
+				PhotoRendererRef.material.mainTexture = photoReference.Photo;
 			}
 		}
 	}

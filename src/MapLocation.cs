@@ -24,8 +24,8 @@ public struct MapLocation
     {
         // This is the inverse of GetProgress: 2005 gives map 2, node 5. A negative progress gives
         // a zero or negative map and node.
-        mapID = (int)progress / BASE;
-        nodeID = (int)progress % BASE;
+        mapID = progress / BASE;
+        nodeID = progress % BASE;
     }
 
     public MapLocation(int mapID, int nodeID) {

@@ -85,15 +85,15 @@ public class ObjectMaker : MonoBehaviour {
 		
 		if( gridObj != null ) {
 			Transform gridObjectTransform = gridObj.transform;
-			gridSqaureHandle              = ( Transform ) gridObjectTransform.FindChild( "Squares" );
-			blockHandle                   = ( Transform ) gridObjectTransform.FindChild( "Blocks" );
-			seedHandle                    = ( Transform ) gridObjectTransform.FindChild( "Seeds" );
-			gridGrassHandle               = ( Transform ) gridObjectTransform.FindChild( "GrassTufts" );
-			innerFenceHandle              = ( Transform ) gridObjectTransform.FindChild( "Fences_Inner" );
-			outerFenceHandle              = ( Transform ) gridObjectTransform.FindChild( "Fences_Outer" );
-			obstacleHandle                = ( Transform ) gridObjectTransform.FindChild( "Obstacles" );
-			grownPowerupHandle            = ( Transform ) gridObjectTransform.FindChild( "GrownPowerups" );
-			waterSpoutHandle			  = ( Transform ) gridObjectTransform.FindChild( "WaterSpoutHandle" );
+			gridSqaureHandle              = gridObjectTransform.FindChild( "Squares" );
+			blockHandle                   = gridObjectTransform.FindChild( "Blocks" );
+			seedHandle                    = gridObjectTransform.FindChild( "Seeds" );
+			gridGrassHandle               = gridObjectTransform.FindChild( "GrassTufts" );
+			innerFenceHandle              = gridObjectTransform.FindChild( "Fences_Inner" );
+			outerFenceHandle              = gridObjectTransform.FindChild( "Fences_Outer" );
+			obstacleHandle                = gridObjectTransform.FindChild( "Obstacles" );
+			grownPowerupHandle            = gridObjectTransform.FindChild( "GrownPowerups" );
+			waterSpoutHandle			  = gridObjectTransform.FindChild( "WaterSpoutHandle" );
 
 			blockBatch = _setupBatching("Block_Batcher", gridObjectTransform);
 			crateBatch = _setupBatching("Crate_Batcher", gridObjectTransform);

@@ -866,11 +866,11 @@ public class Player : GridCharacter {
         // A 2 x 4 x 1 collider plus TouchMeAlert on the look-at transform, which messages this
         // object.
         lookAtMeTransform.gameObject.AddComponent<BoxCollider>();        
-        BoxCollider boxCollider = (BoxCollider)lookAtMeTransform.gameObject.GetComponent<BoxCollider>();        
+        BoxCollider boxCollider = lookAtMeTransform.gameObject.GetComponent<BoxCollider>();        
         boxCollider.size = new Vector3(2,4,1);
 
         lookAtMeTransform.gameObject.AddComponent<TouchMeAlert>();
-        TouchMeAlert touchMeAlert = (TouchMeAlert)lookAtMeTransform.gameObject.GetComponent<TouchMeAlert>();
+        TouchMeAlert touchMeAlert = lookAtMeTransform.gameObject.GetComponent<TouchMeAlert>();
         touchMeAlert.messageReciever = gameObject;
     }
     public void TouchedAlert() {

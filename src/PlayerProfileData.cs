@@ -983,7 +983,7 @@ public class PlayerProfileData : ProfileData
 
     private static string SaveMessageToJson(FacebookSELLARIA.Message msg)
     {
-        return msg.MessageBody + MSSBODYEPERATOR + msg.FromName + MSSBODYEPERATOR + msg.FromId + MSSBODYEPERATOR + msg.MessageId + MSSBODYEPERATOR + (string)msg.Data;
+        return msg.MessageBody + MSSBODYEPERATOR + msg.FromName + MSSBODYEPERATOR + msg.FromId + MSSBODYEPERATOR + msg.MessageId + MSSBODYEPERATOR + msg.Data;
     }
 
     private static bool FieldsContains(string[] fields, string s)

@@ -26,7 +26,7 @@ public class PoolManager : MonoBehaviour
         if (poolNameToTransform.ContainsKey(poolName))
         {
             // Check that there is an object in this named pool
-            Transform poolTransform = (Transform)poolNameToTransform[poolName];
+            Transform poolTransform = poolNameToTransform[poolName];
             if (poolTransform.childCount > 0)
             {
                 // The object is activated but not reparented. The caller must move it out of the
@@ -56,7 +56,7 @@ public class PoolManager : MonoBehaviour
         }
         
         // Include it in the pool
-        Transform poolTransform = (Transform)poolNameToTransform[poolName];
+        Transform poolTransform = poolNameToTransform[poolName];
         // Storing reparents the object under its pool, zeroes its local position and deactivates
         // it.
         trans.parent = poolTransform;

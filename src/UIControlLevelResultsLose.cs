@@ -169,7 +169,7 @@ public class UIControlLevelResultsLose : UIControlBase
 		// Turned off at once so a second tap can't start another reload.
 		if(reloadButton)
 		{
-			(reloadButton.GetComponentInChildren<BoxCollider>() as BoxCollider).enabled = false;
+			reloadButton.GetComponentInChildren<BoxCollider>().enabled = false;
 		}
 
 
@@ -296,7 +296,7 @@ public class UIControlLevelResultsLose : UIControlBase
 		UIElementBase reloadButton = FindElement("PanelReload", false);
 		if(reloadButton)
 		{
-			(reloadButton.GetComponentInChildren<BoxCollider>() as BoxCollider).enabled = true;
+			reloadButton.GetComponentInChildren<BoxCollider>().enabled = true;
 		}
 	}
 	
@@ -313,7 +313,7 @@ public class UIControlLevelResultsLose : UIControlBase
 		UIElementBase reloadButton = FindElement("PanelReload", false);
 		if(reloadButton)
 		{
-			(reloadButton.GetComponentInChildren<BoxCollider>() as BoxCollider).enabled = true;
+			reloadButton.GetComponentInChildren<BoxCollider>().enabled = true;
 		}
 	}
 	

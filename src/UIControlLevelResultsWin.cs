@@ -301,7 +301,7 @@ public class UIControlLevelResultsWin : UIControlBase
 			yield return new WaitForSeconds(6.0f);
 			
 			
-			(transitionRef as UIElementBase).enabled = true;
+			transitionRef.enabled = true;
 			(transitionRef as IScreenTransition).Play(true, "OnTransitionEnd");
 			
 			

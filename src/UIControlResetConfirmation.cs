@@ -72,9 +72,9 @@ public class UIControlResetConfirmation : UIControlBase {
 
 				PlayerProfileData.Instance.MaxLives = maxLives;
 				// Power-up counts are added onto the freshly reset profile rather than assigned.
-				PlayerProfileData.Instance.AddPowerupAndSave(ItemType.BiggerStack, (uint)biggerStackCount);
-				PlayerProfileData.Instance.AddPowerupAndSave(ItemType.ExtraMoves, (uint)extraMovesCount);
-				PlayerProfileData.Instance.AddPowerupAndSave(ItemType.ExtraLives, (uint)extraLivesCount);
+				PlayerProfileData.Instance.AddPowerupAndSave(ItemType.BiggerStack, biggerStackCount);
+				PlayerProfileData.Instance.AddPowerupAndSave(ItemType.ExtraMoves, extraMovesCount);
+				PlayerProfileData.Instance.AddPowerupAndSave(ItemType.ExtraLives, extraLivesCount);
 
 				MIGSInterface.Instance.FlushProfile();
 				TextManager.Instance.SaveLanguageSelection();

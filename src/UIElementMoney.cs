@@ -9,7 +9,7 @@ public class UIElementMoney : UIElementBase {
 public override void Init(Dictionary<string, string> propertyList)
 {
 	// The label shows the coin count at init, and OnCoinUpdated keeps it in step afterwards.
-	SetMoney((uint)GameData.Instance.PlayerInfo.Coins);
+	SetMoney(GameData.Instance.PlayerInfo.Coins);
 }
 
 public void HideBuyutton(){

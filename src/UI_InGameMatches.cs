@@ -326,7 +326,7 @@ public class UI_InGameMatches : UIElementBase {
 	public override Dictionary<string, string> WriteAttributesToDictionary() {
 		Dictionary<string, string> returnValue = base.WriteAttributesToDictionary();
 		
-		UIAnchor anchor = (UIAnchor)transform.GetComponent<UIAnchor>();
+		UIAnchor anchor = transform.GetComponent<UIAnchor>();
 		if (anchor != null) {
 			returnValue.Add("anchorRelativeOffset", StringUtils.formatVector3(anchor.relativeOffset));
 		}
@@ -337,7 +337,7 @@ public class UI_InGameMatches : UIElementBase {
 	public override void ReadAttributesFromDictionary(Dictionary<string, string> attributes) {
 		base.ReadAttributesFromDictionary(attributes);
 		if (attributes.ContainsKey("anchorRelativeOffset")) {
-			UIAnchor anchor = (UIAnchor)transform.GetComponent<UIAnchor>();
+			UIAnchor anchor = transform.GetComponent<UIAnchor>();
 			if (anchor != null) {
 				// Stored as a Vector3; z is dropped.
 				anchor.relativeOffset = (Vector2)StringUtils.stringToVector3(attributes["anchorRelativeOffset"]);

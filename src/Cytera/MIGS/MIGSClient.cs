@@ -1738,7 +1738,7 @@ namespace Cytera.MIGS {
 					// Create a new array of item whose keys match
 					// the key name/value parameters
 					for (int i = 0; i < storeItems.Count; i += 1) {
-						Dictionary<string, object> storeItem = (Dictionary<string, object>)storeItems[i];
+						Dictionary<string, object> storeItem = storeItems[i];
 						
 						string dictItemValue = MIGSUtils.getStringFromDictionary(storeItem, keyName);
 						// The first item whose keyName value equals keyValue wins; later

@@ -312,7 +312,7 @@ namespace com.cytera.mobile.gcs {
 		private bool saveCacheToDisk( string filename, IDictionary<string, object> cache ) {
 			string jsonStr = null;
 			try {
-				jsonStr = MiniJSON.Json.Serialize ( cache ) as string ;
+				jsonStr = MiniJSON.Json.Serialize ( cache ) ;
 			} catch ( Exception e ) {
 				GCS.debugLog ( "Ran into issues serializing cache to JSON string to write to disk:" + e.Message );
 				return false;
@@ -586,7 +586,7 @@ namespace com.cytera.mobile.gcs {
 								&& propertyMap.ContainsKey ( "values" ) )							{
 								var valuesMap			= propertyMap["values"] as IDictionary<string, object> ;
 								if ( valuesMap != null && valuesMap.ContainsKey ( lang ) )								{
-									convertedPropertyGroup[potentialPropertyCode] = valuesMap[lang] as object ;
+									convertedPropertyGroup[potentialPropertyCode] = valuesMap[lang] ;
 								}
 							}
 						}
