@@ -110,13 +110,13 @@ sealed class StandInAccounts
 		case "store":
 			return List(reply, "storeItems", StoreItems(), trafficReducerCode);
 		case "game/get-news":
-			return List(reply, "news", new JsonArray(News.ConvertAll(n => (JsonNode)n.DeepClone()).ToArray()), trafficReducerCode);
+			return List(reply, "news", new JsonArray(News.ConvertAll(n => n.DeepClone()).ToArray()), trafficReducerCode);
 		case "gift/get-gifts":
 			if (account == null)
 			{
 				return Fail(400, "missing DMOId");
 			}
-			return List(reply, "gifts", new JsonArray(account.Gifts.ConvertAll(g => (JsonNode)g.DeepClone()).ToArray()), trafficReducerCode);
+			return List(reply, "gifts", new JsonArray(account.Gifts.ConvertAll(g => g.DeepClone()).ToArray()), trafficReducerCode);
 		case "gift/consume-gift":
 			if (account == null || account.Gifts.RemoveAll(g => (int)g["giftId"] == Int(request, "giftId")) == 0)
 			{
