@@ -857,8 +857,7 @@ public class GameData
 
 	public int getCurrentLevelForAnalytics()
 	{
-		int returnValue = getCurrentLevelIndex();
-		return returnValue;
+		return getCurrentLevelIndex();
 	}
 
 	private static Dictionary<int, string> gateLocationData = null;

@@ -374,8 +374,7 @@ public partial class InputManager : MonoBehaviour
 	{
 		if (FingerOwners.ContainsKey(touchID))
 		{
-			IInputHandler ret = FingerOwners[touchID];
-			return ret;
+			return FingerOwners[touchID];
 		}
 		return null;
 	}

@@ -332,8 +332,7 @@ public abstract class MIGSInterface : MonoBehaviour
 	/// <returns>The profile.</returns>
 	public Result FlushProfile()
 	{
-		Result result = _FlushProfile();
-		return result;
+		return _FlushProfile();
 	}
 	protected abstract Result _FlushProfile();
 

@@ -482,9 +482,7 @@ class MIGSInterfaceForCSS : MIGSInterface, IMIGSClient
         // CSS has a precomputed & formatted local currency in the queried store items.
         
 		CultureInfo culture = new CultureInfo(locale);
-		String str = num.ToString("c", culture);
-
-		return str;
+		return num.ToString("c", culture);
 	}
 
 	override protected string _GetPurchaseToken()

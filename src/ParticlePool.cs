@@ -157,8 +157,7 @@ public class ParticlePool : MonoBehaviour {
             int index = (int)indexPack.x; //get current index
             indexPack.x = (index + 1) % (int)indexPack.y; //iterate index for next use
             poolNameToParticleIndices[poolName] = indexPack;
-            ParticleSinglePrime toReturn = poolNameToParticleSingles[poolName][index];
-            return toReturn;
+            return poolNameToParticleSingles[poolName][index];
         }
         return null;
     }

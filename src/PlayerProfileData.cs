@@ -1157,14 +1157,12 @@ public class PlayerProfileData : ProfileData
     {
         Dictionary<string, object> dict = SaveToDictionary(fields);
 
-        string s = MiniJSON.Json.Serialize(dict);
-        return s;
+        return MiniJSON.Json.Serialize(dict);
     }
 
     private string DictionaryToJSON(Dictionary<string, object> dict)
     {
-        string str = MiniJSON.Json.Serialize(dict);
-        return str;
+        return MiniJSON.Json.Serialize(dict);
     }
     #endregion
     #region MIGS EVENTS

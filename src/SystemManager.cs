@@ -313,9 +313,7 @@ public class SystemManager
 	
 	public static string GetFarmPrefabSuffix ()
 	{
-		string suffix = string.Empty;
-
-		return suffix;
+		return string.Empty;
 	}
 	
 	/// <summary>
@@ -521,9 +519,7 @@ public class SystemManager
 	/// </summary>
 	public virtual int GetLoadStatus ()
 	{
-		int status = 1;
-		
-		return status;
+		return 1;
 	}
 
 	public  virtual void ExitApp(){
