@@ -143,9 +143,8 @@ public class FBPhotoRoot : UnityEngine.MonoBehaviour, IInputHandler
 		else
 		{
 			size.x = 0f;
-			UnityEngine.Renderer componentInChildren = topPhoto.GetComponentInChildren<UnityEngine.Renderer>();
 			// The top photo's rendered width is the spacing for the spread-out row.
-			float photoWidth = componentInChildren.bounds.size.x;
+			float photoWidth = topPhoto.GetComponentInChildren<UnityEngine.Renderer>().bounds.size.x;
 			if (fbFriendsList.Count > 1)
 			{
 				for (int j = 1; j < fbFriendsList.Count; j++)

@@ -199,16 +199,14 @@ public class LetterNode : MapNode
 			// Letter text is shrunk for French, and for German on the first cousins letter.
 			if (TextManager.Instance.CurrentLanguage == Language.FRENCH_NTSC || TextManager.Instance.CurrentLanguage == Language.FRENCH_PAL)
 			{
-				SysFontText[] array2 = letterContent.transform.GetComponentsInChildren<SysFontText>();
-				foreach (SysFontText sysFontText in array2)
+				foreach (SysFontText sysFontText in letterContent.transform.GetComponentsInChildren<SysFontText>())
 				{
 					sysFontText.FontSize = 20;
 				}
 			}
 			if (TextManager.Instance.CurrentLanguage == Language.GERMAN && nameParts[0].ToLower() == "cousins" && nameParts[1] == "01")
 			{
-				SysFontText[] array4 = letterContent.transform.GetComponentsInChildren<SysFontText>();
-				foreach (SysFontText sysFontText in array4)
+				foreach (SysFontText sysFontText in letterContent.transform.GetComponentsInChildren<SysFontText>())
 				{
 					sysFontText.FontSize = 19;
 				}
