@@ -112,9 +112,8 @@ public class UI_ScoreNotifier : MonoBehaviour {
 		
 		Vector3 notePosition = basePosition + offset * activeCards[setIndex];
 		
-		// 3 here equals MAX_CARDS. A notice arriving at a full set is reported at once with
-		// Vector3.zero.
-		if(activeCards[setIndex] < 3) {
+		// A notice arriving at a full set is reported at once with Vector3.zero.
+		if(activeCards[setIndex] < MAX_CARDS) {
 			cards[setIndex, activeCards[setIndex]].setScore(amount, matchColor, notePosition, callback);
 			waitTs[setIndex] = WAIT_DURATION;
 			activeCards[setIndex]++;
