@@ -129,15 +129,15 @@ public class ServiceTests
 	public void StartInterstitialOnlyForNonPayingPlayers()
 	{
 		string dir = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
-		AppDomain.CurrentDomain.SetData("issJ-dir", dir);
-		GameRun.Fresh(() => BootWith((string)AppDomain.CurrentDomain.GetData("issJ-dir"), () =>
+		AppDomain.CurrentDomain.SetData("interstitial-dir", dir);
+		GameRun.Fresh(() => BootWith((string)AppDomain.CurrentDomain.GetData("interstitial-dir"), () =>
 		{
 			Assert.True(PlayerProfileData.Instance.IsPayingCustomer());
 			Assert.DoesNotContain("showAd pregame_interstitial", BurstlyAds.Log);
 			PlayerProfileData.ToggleForceNoPayer();
 			PlayerPrefs.Save();
 		}));
-		GameRun.Fresh(() => BootWith((string)AppDomain.CurrentDomain.GetData("issJ-dir"), () =>
+		GameRun.Fresh(() => BootWith((string)AppDomain.CurrentDomain.GetData("interstitial-dir"), () =>
 		{
 			Assert.False(PlayerProfileData.Instance.IsPayingCustomer());
 			Assert.Contains("showAd pregame_interstitial", BurstlyAds.Log);
@@ -152,13 +152,13 @@ public class ServiceTests
 	{
 		foreach (bool payer in new[] { true, false })
 		{
-			AppDomain.CurrentDomain.SetData("issJ-payer", payer);
+			AppDomain.CurrentDomain.SetData("interstitial-payer", payer);
 			GameRun.Fresh(() =>
 			{
 				using (GameRun game = new GameRun())
 				{
 					game.Run("wait 3", "click ButtonPlay", "wait 3", "click ButtonContinue", "wait 6");
-					bool paying = (bool)AppDomain.CurrentDomain.GetData("issJ-payer");
+					bool paying = (bool)AppDomain.CurrentDomain.GetData("interstitial-payer");
 					if (!paying)
 						PlayerProfileData.ToggleForceNoPayer();
 					(UnityEngine.Object.FindObjectOfType(typeof(GameManager)) as GameManager).turnTaken(10, false);
