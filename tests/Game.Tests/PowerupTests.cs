@@ -95,7 +95,7 @@ public class PowerupTests
 		});
 	}
 
-	// Job 1: each on-demand powerup does what its class says (telepathy's taps launch their water spouts); the three with buttons use one owned each.
+	// Each on-demand powerup does what its class says (telepathy's taps launch their water spouts); the three with buttons use one owned each.
 	[Fact]
 	public void OnDemandPowerupsActAndTheirCountsGoDown()
 	{
@@ -146,7 +146,7 @@ public class PowerupTests
 		});
 	}
 
-	// Job 2: the wild block joins a red pair, the weed wacker strikes every block of its colour, the seed packet recolours its neighbours.
+	// The wild block joins a red pair, the weed wacker strikes every block of its colour, the seed packet recolours its neighbours.
 	[Fact]
 	public void GrownPowerupsFireWhenPickedUp()
 	{
@@ -172,7 +172,7 @@ public class PowerupTests
 		});
 	}
 
-	// Job 3: grown powerups chosen on the pre-level screen are placed on the board and used up.
+	// Grown powerups chosen on the pre-level screen are placed on the board and used up.
 	[Fact]
 	public void ChosenGrownPowerupsArePutInTheLevel()
 	{
@@ -215,7 +215,7 @@ public class PowerupTests
 		});
 	}
 
-	// Job 3: the preview shows the offer's price and description; buying meets the unpaid billing stand-in.
+	// The preview shows the offer's price and description; buying meets the unpaid billing stand-in.
 	[Fact]
 	public void PreviewShowsPriceAndBuyingFailsUnpaid()
 	{
@@ -242,8 +242,8 @@ public class PowerupTests
 		});
 	}
 
-	// Job 4: mud slides the rabbit on, the ramp lets it in from below, the burrow sends it to its exit, the rock topples the stack.
-	// (The Gate of job 4 is the map's pig gate, tested in MapTests; levels have no gate obstacle.)
+	// Mud slides the rabbit on, the ramp lets it in from below, the burrow sends it to its exit, the rock topples the stack.
+	// (The Gate obstacle is the map's pig gate, tested in MapTests; levels have no gate obstacle.)
 	[Fact]
 	public void ObstaclesActWhenMet()
 	{
@@ -293,7 +293,7 @@ public class PowerupTests
 		});
 	}
 
-	// Job 5: the dog knocks out a rabbit that stays in its column; a puzzle level wins on its goal and loses when the board runs out.
+	// The dog knocks out a rabbit that stays in its column; a puzzle level wins on its goal and loses when the board runs out.
 	[Fact]
 	public void SpecialModesWinAndLose()
 	{
@@ -320,7 +320,7 @@ public class PowerupTests
 		}
 	}
 
-	// Job 6: a grown powerup present on a map node opens, counts up, flies to its slot and closes on to the pre-level;
+	// A grown powerup present on a map node opens, counts up, flies to its slot and closes on to the pre-level;
 	// an on-demand one on a node opens in the level after the objectives and flies to the level's powerup bar.
 	[Fact]
 	public void PresentsFlyToTheirSlotsAndClose()

@@ -10,7 +10,7 @@ public class ServiceTests
 		return AndroidJavaObject.CallLog.Exists(c => c.Contains(part));
 	}
 
-	// Job 1: each service's Awake picks one variant for the Android player; the others stand down.
+	// Each service's Awake picks one variant for the Android player; the others stand down.
 	[Fact]
 	public void EachServiceStartsItsAndroidPlayerVariant()
 	{
@@ -39,7 +39,7 @@ public class ServiceTests
 		});
 	}
 
-	// Job 2: page views, navigation, and a level's start and end (a loss) reach the device bridge through the
+	// Page views, navigation, and a level's start and end (a loss) reach the device bridge through the
 	// Android analytics manager.
 	[Fact]
 	public void AnalyticsReachTheBridge()
@@ -63,7 +63,7 @@ public class ServiceTests
 		});
 	}
 
-	// Slip 41: the amount paid goes out as paid, not negated.
+	// The amount paid goes out as paid, not negated.
 	[Fact]
 	public void PaymentIsLoggedWithThePaidAmount()
 	{
@@ -77,7 +77,7 @@ public class ServiceTests
 		});
 	}
 
-	// Job 3: AppController forces the editor A/B source, whose init fails, so each game parameter keeps its config value.
+	// AppController forces the editor A/B source, whose init fails, so each game parameter keeps its config value.
 	[Fact]
 	public void GameParametersPassThroughTheABSource()
 	{
@@ -93,7 +93,7 @@ public class ServiceTests
 		});
 	}
 
-	// Job 4: opening the settings (the credits) reaches the achievement once; it is kept in the profile.
+	// Opening the settings (the credits) reaches the achievement once; it is kept in the profile.
 	[Fact]
 	public void ViewingTheCreditsIsRecordedOnce()
 	{
@@ -124,7 +124,7 @@ public class ServiceTests
 		player.Quit();
 	}
 
-	// Job 5: the start's pre-game interstitial reaches the ads stand-in only for a non-paying player.
+	// The start's pre-game interstitial reaches the ads stand-in only for a non-paying player.
 	[Fact]
 	public void StartInterstitialOnlyForNonPayingPlayers()
 	{
@@ -146,7 +146,7 @@ public class ServiceTests
 		Directory.Delete(dir, true);
 	}
 
-	// Job 5: leaving a lost level's results for the map calls the post-game interstitial only for a non-paying player.
+	// Leaving a lost level's results for the map calls the post-game interstitial only for a non-paying player.
 	[Fact]
 	public void PostGameInterstitialOnlyForNonPayingPlayers()
 	{
@@ -181,7 +181,7 @@ public class ServiceTests
 		}
 	}
 
-	// Slip 37: the ads callback passes its event on to the callback object.
+	// The ads callback passes its event on to the callback object.
 	[Fact]
 	public void AdsCallbackPassesItsEventOn()
 	{
@@ -199,7 +199,7 @@ public class ServiceTests
 		});
 	}
 
-	// Job 6: the Facebook button asks the bridge to sign in; the bridge answers a failure, so the title and
+	// The Facebook button asks the bridge to sign in; the bridge answers a failure, so the title and
 	// Settings show the could-not-connect prompt, and Settings closes afterwards.
 	[Fact]
 	public void FacebookButtonTriesToSignIn()
@@ -223,7 +223,7 @@ public class ServiceTests
 		});
 	}
 
-	// Job 7: the HD download from its screens finishes and goes on; the font download saves the font.
+	// The HD download from its screens finishes and goes on; the font download saves the font.
 	[Fact]
 	public void HDAndFontDownloadsFinish()
 	{
@@ -253,7 +253,7 @@ public class ServiceTests
 		});
 	}
 
-	// Job 7, error path: a bundle the server lacks shows the failed panel; its button goes on without it.
+	// Error path: a bundle the server lacks shows the failed panel; its button goes on without it.
 	[Fact]
 	public void FailedDownloadShowsTheFailedPanel()
 	{
@@ -284,7 +284,7 @@ public class ServiceTests
 		}
 	}
 
-	// Job 8: a push destination handed over at launch, and one received later, open their screens.
+	// A push destination handed over at launch, and one received later, open their screens.
 	[Fact]
 	public void PushDestinationsOpenTheirScreens()
 	{

@@ -11,7 +11,7 @@ public class StoreTests
 		return Regex.Matches(text, Regex.Escape(part)).Count;
 	}
 
-	// Job 1: the coin store (also the energy screen) and the store list names, amounts and prices, each once.
+	// The coin store (also the energy screen) and the store list names, amounts and prices, each once.
 	[Fact]
 	public void CoinStoreAndStoreListTheirItemsOnce()
 	{
@@ -50,7 +50,7 @@ public class StoreTests
 		});
 	}
 
-	// Job 2: unpaid (billing asked for the store id, also in a first session), the failed prompt shows and nothing changes; paid (test switch), the refill is granted and saved.
+	// Unpaid (billing asked for the store id, also in a first session), the failed prompt shows and nothing changes; paid (test switch), the refill is granted and saved.
 	[Fact]
 	public void BuyingFailsUnpaidAndGrantsWhenPaid()
 	{
@@ -88,7 +88,7 @@ public class StoreTests
 		});
 	}
 
-	// Job 3: restoring with nothing owned restores nothing and leaves restore usable again.
+	// Restoring with nothing owned restores nothing and leaves restore usable again.
 	[Fact]
 	public void RestoreWithNothingOwnedRestoresNothing()
 	{
@@ -108,7 +108,7 @@ public class StoreTests
 		});
 	}
 
-	// Job 4: an empty count opens the out-of-energy screen with the next-carrot timer; one carrot comes back per
+	// An empty count opens the out-of-energy screen with the next-carrot timer; one carrot comes back per
 	// timer period, up to the maximum.
 	[Fact]
 	public void EmptyEnergyShowsTimerAndTimeRefills()
@@ -148,7 +148,7 @@ public class StoreTests
 		});
 	}
 
-	// Job 4: a level's first counted turn spends a life, once, and a loss keeps it spent; a retried level spends
+	// A level's first counted turn spends a life, once, and a loss keeps it spent; a retried level spends
 	// again; with none left, retry opens the out-of-energy screen in place of the level.
 	[Fact]
 	public void LosingSpendsALifeAndAnEmptyCountBlocksPlay()
@@ -202,7 +202,7 @@ public class StoreTests
 		});
 	}
 
-	// Job 5: powerup counts go down when used, up when granted, and are kept across a restart; so are tickets, which a
+	// Powerup counts go down when used, up when granted, and are kept across a restart; so are tickets, which a
 	// ticket gift accepted in the inbox after the restart adds to.
 	[Fact]
 	public void PowerupCountsAreKeptAcrossRestart()
@@ -238,7 +238,7 @@ public class StoreTests
 		});
 	}
 
-	// Job 6: the inbox and ask-friends screens open; signed out, the inbox shows the kept messages once and
+	// The inbox and ask-friends screens open; signed out, the inbox shows the kept messages once and
 	// ask-friends shows the Facebook sign-in in place of the list.
 	[Fact]
 	public void InboxAndAskFriendsOpenSignedOut()
