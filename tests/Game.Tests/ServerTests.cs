@@ -227,6 +227,15 @@ public class ServerTests
 				}
 				Assert.Equal(2, replies.Count);
 				Assert.All(replies, r => Assert.Contains("\"fbId\":\"1001\"", r));
+				// Ranked fourth of four on a board of two, the player sees the page that holds them.
+				GameRun.Server.AddFriend(SystemInfo.deviceUniqueIdentifier, new Dictionary<string, object> { { "fbId", "1002" }, { "progress", 4 } });
+				GameRun.Server.AddFriend(SystemInfo.deviceUniqueIdentifier, new Dictionary<string, object> { { "fbId", "1003" }, { "progress", 3 } });
+				MIGSInterface.Instance.GetLeaderboard(new[] { "progress" }, "progress", MIGSInterface.SortOrder.Descending, 2, out board);
+				game.Run("wait 0.5");
+				Assert.Equal(3, replies.Count);
+				Assert.Contains("\"fbId\":\"1003\"", replies[2]);
+				Assert.Contains("\"migsLeaderboardIsUser\":1", replies[2]);
+				Assert.DoesNotContain("\"fbId\":\"1001\"", replies[2]);
 			}
 		});
 	}

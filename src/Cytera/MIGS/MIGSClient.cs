@@ -2184,9 +2184,9 @@ namespace Cytera.MIGS {
 					leaderboardEnd = numEntriesToReturn;
 					
 					int leaderboardEndAfterUser = usersRank + numEntriesAfterUser;
-					if (leaderboardEndAfterUser > leaderboardEnd) 
+					if (leaderboardEndAfterUser > itemArray.Count) 
 					{
-						leaderboardEndAfterUser = leaderboardEnd - 1;
+						leaderboardEndAfterUser = itemArray.Count;
 					}
                 	leaderboardStart = leaderboardEndAfterUser - numEntriesToReturn;
                 	if (leaderboardStart < 0) 
