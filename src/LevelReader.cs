@@ -302,7 +302,7 @@ public class LevelReader {
 		if ( getGridTypeAt( c + dc, r + dr ) >= LevelParser.GridTypes.WallNorth && getGridTypeAt( c + dc, r + dr ) <= LevelParser.GridTypes.Pit ) {
 			IGridValue gridVal = grid.getGridCell( c + dc, r + dr );
 			if ( gridVal != null ) {
-				goAhead = ( ( Obstacle )gridVal ).validDirectionIn( dc, dr, grid.getGridCell( c, r ) );
+				goAhead = goAhead && ( ( Obstacle )gridVal ).validDirectionIn( dc, dr, grid.getGridCell( c, r ) );
 			}
 		}
 		
