@@ -17,9 +17,6 @@ class MIGSInterfaceForAndroid : MIGSInterface
 		currentActivity = up.GetStatic<AndroidJavaObject>("currentActivity");
 		AndroidJavaClass migsBridge = new AndroidJavaClass("com.sellaria.MIGSBridge.MIGSBridgeForUnity");
 		bridge = migsBridge.GetStatic<AndroidJavaObject>("instance");
-		// Registers the activity and this GameObject's name with the bridge before any other
-		// bridge call is made.
-		bridge.Call ("setObjectName", currentActivity, gameObject.name);
 	}
 
 	// Cache the notify calls
@@ -27,6 +24,9 @@ class MIGSInterfaceForAndroid : MIGSInterface
 
 	override protected void Awake ()
 	{
+		// Registers the activity and this GameObject's name with the bridge before any other
+		// bridge call is made; the GameObject is set up only by the time Awake runs.
+		bridge.Call ("setObjectName", currentActivity, gameObject.name);
 		// The static notify is shared by all instances. It is created once and named after the
 		// runtime type of the first instance that wakes.
 		if( notify == null ) {
@@ -94,7 +94,7 @@ class MIGSInterfaceForAndroid : MIGSInterface
 
 	override protected Result _EmailSupport(string subject, string bodyText)
 	{
-		return (Result)bridge.Call<Int32>("emailSupport", bodyText);
+		return (Result)bridge.Call<Int32>("emailSupport", subject, bodyText);
 	}
 
 	override protected Result _GetRewardsBalance()
