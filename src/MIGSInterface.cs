@@ -546,7 +546,7 @@ public abstract class MIGSInterface : MonoBehaviour
 	/// <returns>The store items.</returns>
 	/// <param name="applyIncentives">If set to <c>true</c> apply incentives.</param>
 	/// <param name="storeItems">Store items.</param>
-	public Result GetStoreItems(bool applyIncentives, string[] storeItems)
+	public Result GetStoreItems(bool applyIncentives, out string[] storeItems)
 	{
 		return GetStoreItems (string.Empty, applyIncentives, out storeItems);
 	}
