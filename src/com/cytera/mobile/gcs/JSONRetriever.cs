@@ -342,6 +342,8 @@ namespace com.cytera.mobile.gcs
 			}
 			else {
 				isCheckingNewDB = false;
+				processRequest = false;
+				urlQueue.Clear();
 				if (serverStatus != "OK" && !exceptionThrown ) {
 					// Reached only after a complete parse, so responseObject is set.
 					string message = responseObject["message"].ToString();
